@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using Lormerio.Platforms;
+using Lormerio.IO;
+
+namespace Lormerio.Installer.SerialDeployment
+{
+    class TransferXMODEM : Task
+    {
+        SerialStream m_serial;
+        Stream m_source;
+
+        public override event ProgressEventHandler OnProgress;
+
+        public override string ToString()
+        {
+            return "Transfer Firmware";
+        }
+
+        public TransferXMODEM(SerialStream target, Stream source)
+        {
+            this.m_serial = target;
+            this.m_source = source;
+        }
+
+        public override void Run()
+        {
+            this.m_serial.WriteString("dlbinpf\n");
+
+            byte c = 0;
+            // Waits for the device to send 'C' after the download command before the XMODEM
+            // transfer starts. Read errors are ignored, and only cancellation stops the wait.
+            while (c != 'C')
+            {
+                if (this.m_cancel)
+                    return;
+
+                try
+                {
+                    c = (byte)this.m_serial.ReadByte();
+                }
+                catch
+                {
+                }
+            }
+            
+
+            StreamConverter streamer = new StreamConverter();
+            streamer.Progress += new ProgressEventHandler(this.OnProgress);
+            // An exception from the transfer is caught and dropped, so Run goes on to wait for
+            // 0x24 whether or not the transfer completed.
+            try
+            {
+            streamer.TransferXModem2K(m_serial, m_source);
+            }
+            catch(Exception ex)
+            {
+                ex.ToString();
+            }
+
+            c = 0;
+
+            while (c != 0x24)
+            {
+                if (this.m_cancel)
+                    return;
+
+                try
+                {
+                    c = (byte)this.m_serial.ReadByte();
+                }
+                catch
+                {
+                }
+
+            }
+
+        }
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using Lormerio.Platforms.Evolution.XPort;
+using System.Windows.Forms;
+using Lormerio.Windows.Forms.XToolResource;
+using System.Runtime.InteropServices;
+
+namespace Lormerio.Platforms.Linux
+{
+    [ComVisible(false)]
+    [Serializable]
+    public class Device : XPortARDevice
+    {
+        
+        #region C'tors
+        public Device(IPAddress ipaddr, byte[] initdata, DeviceFinder finder)
+        : base(ipaddr, initdata, finder)
+        {
+            m_webServerEnabled = false;
+            m_emailTriggerAvailable = false;
+        }
+        
+        #endregion
+
+        #region Configuration
+        public override int SetConfiguration()
+        {
+            SetConfigurationViaXML(false);
+            return 0;
+        }
+        #endregion
+    }
+
+    class PremierWave : Device
+    {
+        public PremierWave(IPAddress ipaddr, byte[] initdata, DeviceFinder finder)
+        : base(ipaddr, initdata, finder)
+        {
+            if (m_firmwareType.ID == "P2") m_isWireless = true;
+        }
+    }
+}

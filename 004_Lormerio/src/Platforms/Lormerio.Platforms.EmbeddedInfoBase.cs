@@ -46,6 +46,10 @@ namespace Lormerio.Platforms
             firmwareTypes.Add(new FirmwareType("X4", "XPort-01", "XPort", GetFtType("CobOS.XPort.XPortDevice")));
             firmwareTypes.Add(new FirmwareType("X5", "XPort-03", "XPort", GetFtType("CobOS.XPort.XPortExDevice")));
             firmwareTypes.Add(new FirmwareType("XA", "XPort-IAP", "XPort", GetFtType("CobOS.XPort.XPortExIAPDevice")));
+            // The XPorts recover over the ColdFire "!DL" serial path, the FirmwareType defaults;
+            // a DeviceType marks a type the recovery dialog offers.
+            foreach (string id in new string[] { "X1", "X2", "X3", "X4", "X5", "XA" })
+                firmwareTypes.GetFirmwareFromID(id).DeviceType = "ColdFire";
             // These two entries name a class outside the CobOS namespace; if that class does not
             // resolve, they drive the device as the generic CobOS device.
             firmwareTypes.Add(new FirmwareType("X#", "XPort.NET", "XPort", GetFtType("XNet.Device")));

@@ -2769,64 +2769,6 @@ namespace Lormerio.Platforms
             return success;
         }
 
-        /// <summary>
-        /// This opens the port at 115200 with RTS/CTS, sends "!SL" and waits for 'G'; it returns on
-        /// 'G' or on cancel.
-        /// </summary>
-        private void processUSB(int port)
-        {
-            RS232 serial = new RS232();
-            serial.Timeout = 300;
-            while (true)
-            {
-                try
-                {
-                    serial.Open(port, 115200, 8, RS232.DataParity.Nonparity, RS232.DataStopBit.StopBit_1, RS232.RS232FlowControl.RTS_CTS, 1024);
-                    break;
-                }
-                catch
-                {
-                }
-                System.Threading.Thread.Sleep(1);
-                if (m_cancel)
-                {
-                    break;
-                }
-            }
-            serial.Rts = true;
-            serial.Dtr = true;
-            Console.WriteLine("Com Port {0} opened", port);
-            serial.Write("!SL\r\n");
-            Console.WriteLine("Wrote {0}", "!SL");
-            Console.WriteLine("Read:");
-            while (!m_cancel)
-            {
-                int length = 0;
-                while (length == 0 && !m_cancel)
-                {
-                    try
-                    {
-                        length = serial.Read(1);
-                    }
-                    catch 
-                    {
-                        System.Threading.Thread.Sleep(1);
-                    }
-                }
-                if (m_cancel)
-                {
-                    return;
-                }
-                byte value = serial.InputStream[0];
-                Console.WriteLine("Read Char:{0}:{1}", value, (char)value);
-                if (value == (byte)'G')
-                {
-                    Console.WriteLine("Found 'G'\n");
-                    return;
-                }
-            }
-        }
-
         private void dumpSerial(SerialStream serialStream)
         {
             Console.WriteLine("BaudRate:    {0}", serialStream.BaudRate);

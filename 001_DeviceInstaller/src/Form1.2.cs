@@ -452,14 +452,14 @@ namespace DeviceInstaller
                                         // example "_921600". That underscore is trimmed to give
                                         // "921600". The 921600 flag takes precedence over the
                                         // 230400 flag.
-                                        var maxBaudRate = BaudRate._115200.ToString();
+                                        var maxBaudRate = EvletixCommon.BaudRateToString(BaudRate.Baud115200);
                                         if (device.m_920BaudAvailable)
                                         {
-                                            maxBaudRate = BaudRate._921600.ToString();
+                                            maxBaudRate = EvletixCommon.BaudRateToString(BaudRate.Baud921600);
                                         }
                                         else if (device.m_230BaudAvailable)
                                         {
-                                            maxBaudRate = BaudRate._230400.ToString();
+                                            maxBaudRate = EvletixCommon.BaudRateToString(BaudRate.Baud230400);
                                         }
 
                                         maxBaudRate = maxBaudRate.TrimStart('_');

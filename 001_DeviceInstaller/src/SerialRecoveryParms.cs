@@ -1,5 +1,6 @@
 using Lormerio.Platforms;
 using Lormerio.IO;
+using Lormerio.Common;
 
 namespace DeviceInstaller
 {
@@ -12,7 +13,7 @@ namespace DeviceInstaller
 		//Private members
 		
 		private Lormerio.Platforms.LoadType m_loadType;
-		private Lormerio.IO.BaudRate m_baudRate;
+		private Lormerio.Common.BaudRate m_baudRate;
 		private Lormerio.Platforms.EraseType m_eraseType;
 		/// <summary>
 		/// The initializer is overwritten by the constructor, so the passed value always wins; no

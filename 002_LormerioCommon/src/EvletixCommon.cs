@@ -21,19 +21,19 @@ namespace Lormerio.Common
 	[ComVisible(false)]
 	public enum BaudRate
 	{
-		_300		= 300,
-		_600		= 600,
-		_1200		= 1200,
-		_2400		= 2400,
-		_4800		= 4800,
-		_9600		= 9600,
-		_19200		= 19200,
-		_38400		= 38400,
-		_57600		= 57600,
-		_115200		= 115200,
-		_230400		= 230400,
-		_460800		= 460800,
-        _921600     = 921600
+		Baud300		= 300,
+		Baud600		= 600,
+		Baud1200		= 1200,
+		Baud2400		= 2400,
+		Baud4800		= 4800,
+		Baud9600		= 9600,
+		Baud19200		= 19200,
+		Baud38400		= 38400,
+		Baud57600		= 57600,
+		Baud115200		= 115200,
+		Baud230400		= 230400,
+		Baud460800		= 460800,
+        Baud921600     = 921600
 	}
 	//*************************************************************
 	// End public enum
@@ -210,9 +210,8 @@ namespace Lormerio.Common
 		/// </summary>
 		public static string BaudRateToString( BaudRate baudRate )
 		{
-			// Enum names start with '_' because an identifier cannot start with a digit; _9600
-			// gives "9600".
-			return baudRate.ToString().TrimStart( new char[]{'_'} );
+			// Each member's value is its speed, so Baud9600 gives "9600".
+			return ((int)baudRate).ToString();
 		}//end function
 
 		/// <summary>

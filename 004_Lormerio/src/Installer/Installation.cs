@@ -1,4 +1,3 @@
-using Lormerio.Diagnostics;
 using Lormerio.Platforms;
 using System;
 using System.ComponentModel;

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Lormerio;
 using Lormerio.Common;
-using Lormerio.EasyLib;
 using Lormerio.Platforms;
 
 

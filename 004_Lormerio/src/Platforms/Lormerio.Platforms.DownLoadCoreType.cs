@@ -14,6 +14,7 @@ namespace Lormerio.Platforms
         /// <summary>
         /// Will force Device.DownloadImage to use the Firmware Download Technique.
         /// </summary>
-        Binary=2
+        Binary=2,
+        Type1=3
 	}
 }

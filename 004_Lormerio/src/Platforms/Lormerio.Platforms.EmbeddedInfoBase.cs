@@ -1,4 +1,5 @@
 using System;
+using Lormerio.Common;
 
 namespace Lormerio.Platforms
 {

@@ -21,6 +21,9 @@ namespace Lormerio.Platforms
         /// Not Normally Used -- will force the device.downloadImage
         /// routine to try to erase every block of partition.
         /// </summary>
-        All=3
+        All=3,
+        NoErase=4,
+        Erase3=5,
+        Erase4=6
 	}
 }

@@ -27,6 +27,9 @@ namespace Lormerio.Platforms
 		/// extended tap for its connection.. Goes up one device for
 		/// its connection.
 		/// </summary>
-		EX=3
+		EX=3,
+		Type1=4,
+		Type2=5,
+		Type4=6
 	}
 }

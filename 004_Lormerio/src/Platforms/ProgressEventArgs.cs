@@ -10,6 +10,8 @@ namespace Lormerio.Platforms
 	{
 		public int Step;
 		public int Max;
+		/// <summary>A handler sets this to stop the transfer that reports the progress.</summary>
+		public bool m_userCancelled;
 
 		public ProgressEventArgs(int step, int max)
 		{

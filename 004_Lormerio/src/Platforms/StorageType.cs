@@ -8,5 +8,7 @@ namespace Lormerio.Platforms
         /// </summary>
         SerialFlash = 1,
         ParallelFlash = 2,
+        DataFlash = 3,
+        FlashPlusSDR = 4,
     }
 }

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using Lormerio.Windows.Forms;
 using Lormerio;
 using Lormerio.Common;
-using Lormerio.EasyLib;
 
 namespace Lormerio.Platforms
 {
@@ -186,7 +185,8 @@ namespace Lormerio.Platforms
         {
             get
             {
-                if (m_currentTask != null && m_currentTask is TaskPing)
+                // TaskPing is left out of the build (it drives the old main form's toolbar), so it is matched by name.
+                if (m_currentTask != null && m_currentTask.GetType().Name == "TaskPing")
                     return true;
                 return false;
             }

@@ -11,6 +11,12 @@ using Lormerio.Windows.Forms;
 
 namespace Lormerio.Platforms
 {
+    /// <summary>
+    /// Represents a method that will start a recovery form.
+    /// </summary>
+    [System.Runtime.InteropServices.ComVisible(false)]
+    public delegate void RecoveryFormEventHandler(TaskRecover task);
+
     [System.Runtime.InteropServices.ComVisible(false)]
     public class TaskRecover : Task
     {
@@ -957,7 +963,7 @@ namespace Lormerio.Platforms
                             System.Threading.Thread.Sleep(500);
                         }
                         if (m_cancel) break;
-                        serialStream.Write(ConsoleSL(BaudRate.Baud921K));
+                        serialStream.Write(ConsoleSL(BaudRate.Baud921600));
 
                         for (int x = 0; x < 40; x++)
                         {
@@ -967,7 +973,7 @@ namespace Lormerio.Platforms
                             System.Threading.Thread.Sleep(500);
                         }
                         if (m_cancel) break;
-                        serialStream.BaudRate = BaudRate.Baud921K;
+                        serialStream.BaudRate = BaudRate.Baud921600;
                         for (int x = 0; x < 10; x++)
                         {
                             if (m_cancel) break;

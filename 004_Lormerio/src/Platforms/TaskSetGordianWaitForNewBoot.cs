@@ -36,7 +36,7 @@ namespace Lormerio.Platforms
         {
             DeviceFinder finder = m_device.m_finder;
             // Run delegates the wait to the device's finder.
-            finder.GordianWaitForNewBoot(m_device);
+            finder.WaitForNewBoot(m_device);
         }
     }
 }

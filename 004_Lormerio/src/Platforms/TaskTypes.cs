@@ -6,8 +6,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Lormerio;
 using Lormerio.Common;
-using Lormerio.Utilities;
-using Lormerio.EasyLib;
 
 namespace Lormerio.Platforms
 {

@@ -17,7 +17,7 @@ namespace Lormerio.Windows.Forms
 	/// <summary>
 	/// Represents a method that is called when a search is complete.
 	/// </summary>
-	public delegate void FindCompleteHandler(Lormerio.Platforms.DeviceFinder devFinder, DeviceFinder expFinder);
+	public delegate void FindCompleteHandler(Lormerio.Platforms.DeviceFinder devFinder, Lormerio.Platforms.DeviceFinder expFinder);
 	/// <summary>
 	/// Represents a method that starts a search.
 	/// </summary>

@@ -1,0 +1,11 @@
+using System.Runtime.InteropServices;
+
+namespace Lormerio.IO
+{
+	[ComVisible(false)]
+	public enum DataBits
+	{
+		Seven = 7,
+		Eight = 8
+	}
+}

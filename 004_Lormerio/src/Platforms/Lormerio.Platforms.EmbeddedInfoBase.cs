@@ -94,11 +94,11 @@ namespace Lormerio.Platforms
             firmwareTypes.Add(new FirmwareType("KR", "Keri Systems LAN-520", "LAN-520", GetFtType("CobOS.Device")));
             
             // XPress.AR, XPress I/O, EDS Support
-            firmwareTypes.Add(new FirmwareType("A1", "XPort AR", "XPort", GetFtType("CobOS.XPort.XPortARDevice")));
-            firmwareTypes.Add(new FirmwareType("A2", "EDS4100", "EDS", GetFtType("CobOS.XPort.XPortARDevice")));
-            firmwareTypes.Add(new FirmwareType("A3", "EDS32PR", "EDS", GetFtType("CobOS.XPort.XPortARDevice")));
-            firmwareTypes.Add(new FirmwareType("A4", "EDS16PR", "EDS", GetFtType("CobOS.XPort.XPortARDevice")));
-            firmwareTypes.Add(new FirmwareType("A5", "XPress I/O", "XPort", GetFtType("CobOS.XPort.XPortARDevice")));
+            firmwareTypes.Add(new FirmwareType("A1", "XPort AR", "XPort", GetFtType("Evolution.XPort.XPortARDevice")));
+            firmwareTypes.Add(new FirmwareType("A2", "EDS4100", "EDS", GetFtType("Evolution.XPort.XPortARDevice")));
+            firmwareTypes.Add(new FirmwareType("A3", "EDS32PR", "EDS", GetFtType("Evolution.XPort.XPortARDevice")));
+            firmwareTypes.Add(new FirmwareType("A4", "EDS16PR", "EDS", GetFtType("Evolution.XPort.XPortARDevice")));
+            firmwareTypes.Add(new FirmwareType("A5", "XPress I/O", "XPort", GetFtType("Evolution.XPort.XPortARDevice")));
 
             // IAP for Mitsubishi
             firmwareTypes.Add(new FirmwareType("N0", "Mitsubishi Projector", "Mitsubishi", GetFtType("CobOS.XPort.XPortExDevice")));

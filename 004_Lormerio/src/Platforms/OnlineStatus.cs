@@ -16,6 +16,9 @@ namespace Lormerio.Platforms
 		Offline, 
 		NoAccess, 
 		Busy, 
-		Unreachable
+		Unreachable,
+		Reachable,
+		Working,
+		Telnet
 	}
 }

@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Windows.Forms;
 using Lormerio.Platforms;
-using Lormerio.Windows.Forms.XToolResource;
+using static Lormerio.Windows.Forms.XToolResource;
 using System.Runtime.InteropServices;
 
 namespace Lormerio.Platforms.Gordian

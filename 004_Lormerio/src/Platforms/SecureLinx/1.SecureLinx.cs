@@ -3,8 +3,7 @@ using System.Windows.Forms;
 using System.Net.Sockets;
 using System.Net;
 using Lormerio.Platforms.Evolution.XPort;
-using Lormerio.Windows.Forms.XToolResource;
-using Resources;
+using static Lormerio.Windows.Forms.XToolResource;
 
 using Lormerio.Platforms;
 

@@ -3,7 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using Lormerio.Platforms.Evolution.XPort;
 using System.Windows.Forms;
-using Lormerio.Windows.Forms.XToolResource;
+using static Lormerio.Windows.Forms.XToolResource;
 using System.Runtime.InteropServices;
 
 namespace Lormerio.Platforms.ThreadX

@@ -19,7 +19,7 @@ namespace Lormerio.Platforms.CobOS.XPort
 		/// These hold the bytes on each side of the CPU mode byte, so a save writes them back
 		/// unchanged.
 		/// </summary>
-		private byte[] m_rec3_110_115;
+		private byte[] m_rec3_112_115;
 		private CPUPerformance m_cpuPerformance;
 		private byte[] m_rec3_117_125;
 
@@ -33,7 +33,7 @@ namespace Lormerio.Platforms.CobOS.XPort
 			m_cpuPerformance = CPUPerformance.Standard;
 			m_modified3 = false;
 
-			m_rec3_110_115 = new byte[6];
+			m_rec3_112_115 = new byte[4];
 			m_rec3_117_125 = new byte[9];
 			m_920BaudAvailable = true;
 		}
@@ -60,7 +60,7 @@ namespace Lormerio.Platforms.CobOS.XPort
 			base.LoadConfiguration3(stream);
 
 			BinaryReader br = new BinaryReader(stream);
-			br.Read(m_rec3_110_115, 0, 6);
+			br.Read(m_rec3_112_115, 0, 4);
 			// Only bit 7 holds the mode: 0x85 gives (0x85 >> 7) & 1 = 1, which is High. The low
 			// seven bits are not kept.
 			m_cpuPerformance = (CPUPerformance)((br.ReadByte() >> 7) & 1);
@@ -74,7 +74,7 @@ namespace Lormerio.Platforms.CobOS.XPort
 			// High (1) << 7 gives 0x80 and Standard gives 0x00, so the low seven bits are written
 			// as zero.
 			byte cpu = (byte) ((byte)m_cpuPerformance << 7);
-			bw.Write(m_rec3_110_115, 0, 6);
+			bw.Write(m_rec3_112_115, 0, 4);
 			bw.Write(cpu);
 			bw.Write(m_rec3_117_125, 0, 9);
 		}

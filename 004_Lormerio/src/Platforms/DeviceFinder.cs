@@ -390,6 +390,18 @@ namespace Lormerio.Platforms
 				{
 					AdapterInfo adapterInfo = adapterList.GetInterface(i);
 
+					// A set adapter address picks that adapter alone, whatever its kind.
+					if(XToolResource.AdapterAddress.Length > 0)
+					{
+						if(adapterInfo != null && adapterInfo.IPAddress == XToolResource.AdapterAddress)
+						{
+							NetworkInterface chosen = new NetworkInterface(adapterInfo);
+							chosen.Index = m_networkInterfaceList.Count;
+							m_networkInterfaceList.Add(chosen);
+						}
+						continue;
+					}
+
 					if(adapterInfo.HardwareAddress == null || adapterInfo.HardwareAddress.Length == 0)
 						continue;					
 
@@ -742,7 +754,7 @@ namespace Lormerio.Platforms
                         }
                         else
                         {
-                            target = System.Net.IPAddress.Broadcast;
+                            target = XToolResource.BroadcastAddress;
                         }
 
                         if (target == null)
@@ -1200,7 +1212,7 @@ namespace Lormerio.Platforms
                                                     Device rd = (Device)tmpDevices[j];
                                                     string s1 = rd.Address.ToString();
 
-                                                    if (client.ToString().StartsWith(s1))
+                                                    if (((IPEndPoint)client).Address.Equals(rd.Address))
                                                     {
                                                         locdev = rd;
                                                         break;

@@ -79,7 +79,7 @@ namespace Lormerio.Platforms
 				if (OnProgress != null)
 					OnProgress(this, new ProgressEventArgs(2, iBar));
 
-				EndPoint	ep = new IPEndPoint(IPAddress.Broadcast, 30718);
+				EndPoint	ep = new IPEndPoint(XToolResource.BroadcastAddress, 30718);
 				socket.SendTo(toSend, ep);
 
 				if (OnStatus != null)

@@ -201,7 +201,7 @@ namespace Lormerio.Platforms
 			// The reply socket is bound on port 43283 before the broadcast goes out, so an early
 			// reply is not lost.
 			Socket		socketReply = m_finder.CreateSocket(43283);
-			EndPoint	ep = new IPEndPoint(IPAddress.Broadcast, 43282);
+			EndPoint	ep = new IPEndPoint(XToolResource.BroadcastAddress, 43282);
 			socket.SendTo(bToSend, ep);
 
 			if (OnStatus != null)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Threading;
 using Lormerio.Common;
 
@@ -35,6 +36,13 @@ namespace Lormerio.Windows.Forms
 		/// <summary>Seconds to look for a rebooting device at its old address, then by broadcast.</summary>
 		public static int UnicastWaitTime = 10;
 		public static int BroadcastWaitTime = 10;
+		/// <summary>
+		/// The local address whose adapter the finder uses (its mask comes with it), loopback
+		/// included; "" lets the finder choose among the machine's adapters.
+		/// </summary>
+		public static string AdapterAddress = "";
+		/// <summary>Where searches and IP assignments are broadcast.</summary>
+		public static IPAddress BroadcastAddress = IPAddress.Broadcast;
 
 		public static Products Products
 		{

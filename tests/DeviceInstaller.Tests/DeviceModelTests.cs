@@ -1,0 +1,47 @@
+using System.Net;
+using DeviceStandIn;
+using Lormerio.Platforms;
+using Lormerio.Platforms.CobOS.XPort;
+using Xunit;
+
+namespace DeviceInstaller.Tests
+{
+    public class DeviceModelTests
+    {
+        [Theory]
+        [InlineData("127.0.0.21", "X5", typeof(XPortExDevice))]
+        [InlineData("127.0.0.22", "W1", typeof(WiPortDevice))]
+        public void ConfigurationReadsFromTheDeviceAndAChangeReadsBack(string address, string id, System.Type type)
+        {
+            var standIn = new StandIn();
+            standIn.Add(address, id, name: "Bench " + id);
+            standIn.Start();
+            try
+            {
+                DeviceFinder finder = LoopbackNet.Finder();
+                Device device = finder.FindDevice(IPAddress.Parse(address));
+                Assert.IsType(type, device);
+                device.GetConfiguration();
+                Assert.Equal(address, device.IPAddress.ToString());
+                Assert.Equal("255.255.255.0", device.Subnet.ToString());
+                Assert.Equal("127.0.0.1", device.Gateway.ToString());
+                Assert.Equal("Bench " + id, device.Name);
+                var cobos = (Lormerio.Platforms.CobOS.Device)device;
+                Assert.Equal(2, cobos.NumberOfPorts);
+
+                int localPort = cobos.Ports[0].LocalPort;
+                cobos.Ports[0].LocalPort = localPort + 1;
+                while (device.SetConfiguration() != 0) { }
+
+                System.Threading.Thread.Sleep(2500);
+                Device again = finder.FindDevice(IPAddress.Parse(address));
+                again.GetConfiguration();
+                Assert.Equal(localPort + 1, ((Lormerio.Platforms.CobOS.Device)again).Ports[0].LocalPort);
+            }
+            finally
+            {
+                standIn.Stop();
+            }
+        }
+    }
+}

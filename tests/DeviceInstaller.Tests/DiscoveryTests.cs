@@ -9,6 +9,12 @@ namespace DeviceInstaller.Tests
 {
     public class DiscoveryTests
     {
+        // Only this test's stand-ins count: another stand-in on this machine may answer a broadcast too.
+        static Device[] Ours(StandIn standIn, Device[] found)
+        {
+            return found.Where(d => standIn.Devices.Any(s => s.Address.Equals(d.Address))).ToArray();
+        }
+
         [Fact]
         public void SearchFindsEachStandInWithItsOwnDetails()
         {
@@ -18,14 +24,17 @@ namespace DeviceInstaller.Tests
             standIn.Start();
             try
             {
+                XToolResource.DocumentList = System.IO.Path.GetTempFileName();
+                System.IO.File.WriteAllText(XToolResource.DocumentList, "\"02-00-00-00-00-03\",\"Kept\",\"Lab\",\"Bench\"\n");
                 DeviceFinder finder = LoopbackNet.Finder();
                 XToolResource.ExcludedIds = "";
-                Device[] found = finder.FindLocalDevices();
+                Device[] found = Ours(standIn, finder.FindLocalDevices());
                 Assert.Equal(2, found.Length);
                 Device first = found.Single(d => d.Address.ToString() == "127.0.0.3");
                 Device second = found.Single(d => d.Address.ToString() == "127.0.0.33");
                 Assert.Equal(new[] { "X5", "02-00-00-00-00-03", "6.10", "First" },
                     new[] { first.FirmwareType.ID, first.HardwareAddress, first.FirmwareVersion, first.Name });
+                Assert.Equal(new[] { "Lab", "Bench" }, new[] { first.m_group, first.m_comment });
                 Assert.Equal(new[] { "W1", "02-00-00-00-00-33", "6.20", "Second" },
                     new[] { second.FirmwareType.ID, second.HardwareAddress, second.FirmwareVersion, second.Name });
 
@@ -34,6 +43,8 @@ namespace DeviceInstaller.Tests
             }
             finally
             {
+                System.IO.File.Delete(XToolResource.DocumentList);
+                XToolResource.DocumentList = "";
                 standIn.Stop();
             }
         }
@@ -50,9 +61,9 @@ namespace DeviceInstaller.Tests
             {
                 DeviceFinder finder = LoopbackNet.Finder();
                 XToolResource.ExcludedIds = "";
-                Assert.Equal(3, finder.FindLocalDevices().Length);
+                Assert.Equal(3, Ours(standIn, finder.FindLocalDevices()).Length);
                 XToolResource.ExcludedIds = "W1,_UNK";
-                Assert.Equal(new[] { "127.0.0.4" }, finder.FindLocalDevices().Select(d => d.Address.ToString()));
+                Assert.Equal(new[] { "127.0.0.4" }, Ours(standIn, finder.FindLocalDevices()).Select(d => d.Address.ToString()));
             }
             finally
             {

@@ -13,6 +13,7 @@ using Lormerio.Platforms;
 using Lormerio.Common;
 using Lormerio.Windows.Forms;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using Lormerio.Platforms.Evolution.XPort;
 using Lormerio.Platforms.SecureLinx;
 
@@ -28,7 +29,7 @@ namespace DeviceInstaller
         /// The finally block always stops the marquee, sends the panel back, and calls
         /// ProcessConfig(false), even on an early break or a thrown exception.
         /// </summary>
-        private async Task processNodeSelect(TreeNode node)
+        private async Task processNodeSelectAsync(TreeNode node)
         {
             XToolResource.WriteToLogFile("processNodeSelect", true);
 
@@ -90,7 +91,7 @@ namespace DeviceInstaller
                                 if (bytes[0] != 0)
                                     address = device.IPAddress.ToString();
                                 else
-                                    address = device.Address;
+                                    address = device.Address.ToString();
 
                                 // Only devices already seen as Online or Reachable get a
                                 // configuration request. Any other status goes straight to the

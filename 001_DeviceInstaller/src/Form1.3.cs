@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 
 using System.Net;
 using System.Net.Sockets;
@@ -67,7 +68,7 @@ namespace DeviceInstaller
         /// If the load still leaves the device offline or its config or status invalid, the user is
         /// offered a search by hardware address.
         /// </summary>
-        private async Task deviceTreeView_DeviceTreeDoubleClick(object sender, EventArgs e)
+        private async void deviceTreeView_DeviceTreeDoubleClick(object sender, EventArgs e)
         {
             Device device = null;
 

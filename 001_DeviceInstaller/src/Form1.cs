@@ -390,7 +390,7 @@ namespace DeviceInstaller
 								wc.Device = d;
 								// Keeps the web view bound to the original device object when
 								// assigning the fresh one did not take.
-								if (wc.Device != pingDevice)
+								if (wc.Device != d)
 								{
 									wc.Device = pingDevice;
 								}
@@ -456,7 +456,7 @@ namespace DeviceInstaller
 			}
 #pragma warning restore RECS0022
 			// clean up
-			Util.m_pingDevice = null;
+			m_pingDevice = null;
 			// Resets the count on the surviving device object so a later ping thread gets the full
 			// 25 tries.
 			pingDevice.m_pingCount = 0;

@@ -126,11 +126,11 @@ namespace DeviceInstaller
 			string folder = Path.GetDirectoryName(SettingsFile);
 			LogFile = GetSetting("LogFile", Path.Combine(folder, "DeviceInstaller.log"));
 			DocumentList = GetSetting("DocumentList", Path.Combine(folder, "DocumentList.txt"));
-			MaxLogFileSize = GetSetting("MaxLogFileSize", 1024);
+			MaxLogFileSize = GetSetting("MaxLogFileSize", 1048576);
 			LogUpgrade = GetSetting("LogUpgrade", false);
 			ShowDevicesImmediately = GetSetting("ShowDevicesImmediately", true);
 			LogSearch = GetSetting("LogSearch", false);
-			MarkAsUnreachable = GetSetting("MarkAsUnreachable", true);
+			MarkAsUnreachable = GetSetting("MarkAsUnreachable", false);
 			Persist = GetSetting("Persist", false);
 			AllowReset = GetSetting("AllowReset", true);
 			UseCategoryVersion = GetSetting("UseCategoryVersion", false);

@@ -7,7 +7,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Diagnostics;
 using SynapticEffect.Forms;
-using Lormerio.Utilities;
 using System.Linq;
 using Lormerio.Platforms;
 using Lormerio.Common;

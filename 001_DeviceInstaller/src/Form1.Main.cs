@@ -151,8 +151,9 @@ namespace DeviceInstaller
 				m_NetworkIfaceList.Add(GetSetting("NetworkAdapter", ""));
 			}
 
-			// The settings that point discovery at an adapter address/mask and a broadcast address
-			// (issue "Device search") are read here into XToolResource with GetSetting.
+			// The adapter address (its mask comes with it) and the broadcast address of searches.
+			XToolResource.AdapterAddress = GetSetting("AdapterAddress", "");
+			XToolResource.BroadcastAddress = IPAddress.Parse(GetSetting("BroadcastAddress", "255.255.255.255"));
 		}
 
 		private void SaveAppValues()

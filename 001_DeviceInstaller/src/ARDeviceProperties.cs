@@ -14,6 +14,9 @@ using Lormerio.Windows.Forms;
 
 namespace DeviceInstaller
 {
+    using PropertyGridEx = global::PropertyGridEx.PropertyGridEx;
+    using CustomProperty = global::PropertyGridEx.CustomProperty;
+
     #region ARDevicePropertyGridData
 
     /// <summary>

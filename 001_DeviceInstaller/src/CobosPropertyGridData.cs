@@ -7,6 +7,7 @@ using System.Text;
 using System.Windows.Forms;
 using Lormerio.Platforms.CobOS;
 using Lormerio.Windows.Forms;
+using Device = Lormerio.Platforms.CobOS.Device;
 
 namespace DeviceInstaller
 {
@@ -28,10 +29,9 @@ namespace DeviceInstaller
         {
             // The 0xFF marker with no data makes the grid show the "not supported" line and no
             // setup records.
+            _cobosData.Clear();
             if (_statusRecords)
             {
-                // Entries are added to the list, so calling this twice keeps earlier records and
-                // shows them again.
                 _cobosData.Add(new Tuple<byte, byte[]>(255, null));
                 return true;
             }
@@ -113,7 +113,8 @@ namespace DeviceInstaller
             List<string> errors = new List<string>();
             SetupRecords setupRecords = new SetupRecords();
 
-            foreach (var cobosRecord in cobosData)
+            // Decoded from copies, as decoding writes into the buffers that View Raw Data shows.
+            foreach (var cobosRecord in cobosData.ConvertAll(r => new Tuple<byte, byte[]>(r.Item1, (byte[])r.Item2?.Clone())))
             {
                 byte cmd = cobosRecord.Item1;
                 try
@@ -556,8 +557,8 @@ namespace DeviceInstaller
             // Recipient 1.
             s.Recipient1 = MyGetString(buf, 4, 49);
             s.Recipient2 = MyGetString(buf, 53, 49);
-            // Unit name reads the same range as Recipient 2.
-            s.UnitName = MyGetString(buf, 53, 49);
+            // Unit name follows the recipients, 24 bytes at 102.
+            s.UnitName = MyGetString(buf, 102, 24);
 
             AddToPropertyGrid(new CustomProperty("Mail Server IP Address", s.MailServerIpAddress, true, category, "", true), propertyGrid);
             AddToPropertyGrid(new CustomProperty("Recipient 1", s.Recipient1, true, category, "", true), propertyGrid);
@@ -805,13 +806,11 @@ namespace DeviceInstaller
         }
 
         /// <summary>
-        /// The loop runs from start up to length, not start + length, so length acts as an end
-        /// index. With start 0 and length 126 that is the whole record; with start &gt;= length
-        /// nothing is changed.
+        /// Sets every 0xFF in the length bytes from start to 0.
         /// </summary>
         private void Convert255To0(byte[] buf, int start, int length)
         {
-            for (int i = start; i < length; i++)
+            for (int i = start; i < start + length; i++)
             {
                 if (buf[i] == 0xff)
                     buf[i] = 0;
@@ -846,7 +845,7 @@ namespace DeviceInstaller
             // and channel 2 at 64 to 111.
             int cpStart = 16;
 
-            foreach (var cp in s.ChannelParameters)
+            foreach (ChannelParameters cp in s.ChannelParameters)
             {
                 ProcessChannelParameters(cp, buf, cpStart);
                 cpStart += 48;
@@ -856,7 +855,6 @@ namespace DeviceInstaller
             // 0xFF bytes to 0 in the first 6 bytes before the DHCP name is read.
             s.TokenRingAdministeredAddress = MyGetString(buf, 112, 6);
 
-            // With start 112 and length 8 this loop never runs, since it stops at index 8.
             Convert255To0(buf, 112, 8);
             s.DhcpNameFirst8Bytes = MyGetString(buf, 112, 8);
 

@@ -10,6 +10,9 @@ using Lormerio.Products;
 
 namespace DeviceInstaller
 {
+	using PropertyGridEx = global::PropertyGridEx.PropertyGridEx;
+	using CustomProperty = global::PropertyGridEx.CustomProperty;
+
 	/// <summary>
 	/// Lists a device's configuration or status records in a PropertyGridEx, with a LoadingCircle
 	/// shown over the grid while data loads.
@@ -160,9 +163,8 @@ namespace DeviceInstaller
 		{
 			bool bResult = false;
 			
-			Task<bool> backgroundTask = new Task<bool>(()=> PopulatePropertyGrid());
-			backgroundTask.Start();
-			bResult = await backgroundTask;
+			// Runs on the calling (UI) thread, as filling the grid touches the control.
+			bResult = PopulatePropertyGrid();
 			
 			return bResult;
 		}

@@ -7,12 +7,12 @@ using System.Text;
 using System.Windows.Forms;
 using System.Diagnostics;
 using SynapticEffect.Forms;
-using Lormerio.Utilities;
 using System.Linq;
 using Lormerio.Platforms;
 using Lormerio.Common;
 using Lormerio.Windows.Forms;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using Lormerio.Platforms.Evolution.XPort;
 using Lormerio.Platforms.SecureLinx;
 
@@ -28,7 +28,7 @@ namespace DeviceInstaller
         /// The finally block always stops the marquee, sends the panel back, and calls
         /// ProcessConfig(false), even on an early break or a thrown exception.
         /// </summary>
-        private async Task processNodeSelect(TreeNode node)
+        private async Task processNodeSelectAsync(TreeNode node)
         {
             XToolResource.WriteToLogFile("processNodeSelect", true);
 
@@ -90,7 +90,7 @@ namespace DeviceInstaller
                                 if (bytes[0] != 0)
                                     address = device.IPAddress.ToString();
                                 else
-                                    address = device.Address;
+                                    address = device.Address.ToString();
 
                                 // Only devices already seen as Online or Reachable get a
                                 // configuration request. Any other status goes straight to the
@@ -452,14 +452,14 @@ namespace DeviceInstaller
                                         // example "_921600". That underscore is trimmed to give
                                         // "921600". The 921600 flag takes precedence over the
                                         // 230400 flag.
-                                        var maxBaudRate = BaudRate._115200.ToString();
+                                        var maxBaudRate = EvletixCommon.BaudRateToString(BaudRate.Baud115200);
                                         if (device.m_920BaudAvailable)
                                         {
-                                            maxBaudRate = BaudRate._921600.ToString();
+                                            maxBaudRate = EvletixCommon.BaudRateToString(BaudRate.Baud921600);
                                         }
                                         else if (device.m_230BaudAvailable)
                                         {
-                                            maxBaudRate = BaudRate._230400.ToString();
+                                            maxBaudRate = EvletixCommon.BaudRateToString(BaudRate.Baud230400);
                                         }
 
                                         maxBaudRate = maxBaudRate.TrimStart('_');

@@ -605,9 +605,6 @@ namespace DeviceInstaller
             s.InitialSingleCharacter = "";
             s.DhcpName = "";
 
-            // Byte 32 is overwritten with 45 before it is tested, so the length shown is always 45
-            // and the OEM strings are always parsed.
-            buf[32] = 45;
             if (buf[32] == 0)
             {
                 s.LengthOfConfigParams = "No Parameters";

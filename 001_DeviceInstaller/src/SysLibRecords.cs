@@ -6,13 +6,12 @@ using System.Xml.Serialization;
 
 namespace Lormerio.Platforms.Evolution.SysLib
 {
-	// The config and status XML of an XPortAR device, as XmlSerializer reads it:
-	// <configrecord><configgroup name="" instance=""><configitem name="" instance=""><value name="">text</value>...
-	// and the same with statusrecord/statusgroup/statusitem.
+	// The config and status XML of an XPortAR device, as XmlSerializer reads it: <configrecord><configgroups>
+	// <configgroup name="" instance=""><configitems><configitem name="" instance=""><values><value name="">text</value>
+	// ... and the same with statusrecord, statusgroups, statusgroup, statusitems, statusitem.
 
 	public class configrecord
 	{
-		[XmlElement("configgroup")]
 		public List<configgroup> configgroups;
 	}
 
@@ -20,7 +19,6 @@ namespace Lormerio.Platforms.Evolution.SysLib
 	{
 		[XmlAttribute] public string name;
 		[XmlAttribute] public string instance;
-		[XmlElement("configitem")]
 		public List<configitem> configitems;
 	}
 
@@ -28,13 +26,12 @@ namespace Lormerio.Platforms.Evolution.SysLib
 	{
 		[XmlAttribute] public string name;
 		[XmlAttribute] public string instance;
-		[XmlElement("value")]
+		[XmlArrayItem("value")]
 		public itemValues values;
 	}
 
 	public class statusrecord
 	{
-		[XmlElement("statusgroup")]
 		public List<statusgroup> statusgroups;
 	}
 
@@ -42,7 +39,6 @@ namespace Lormerio.Platforms.Evolution.SysLib
 	{
 		[XmlAttribute] public string name;
 		[XmlAttribute] public string instance;
-		[XmlElement("statusitem")]
 		public List<statusitem> statusitems;
 	}
 
@@ -50,7 +46,7 @@ namespace Lormerio.Platforms.Evolution.SysLib
 	{
 		[XmlAttribute] public string name;
 		[XmlAttribute] public string instance;
-		[XmlElement("value")]
+		[XmlArrayItem("value")]
 		public itemValues values;
 	}
 

@@ -16,6 +16,9 @@ namespace PropertyGridEx
 		private Label m_docCommentTitle;
 		private Label m_docCommentDescription;
 		private ToolStrip m_toolStrip;
+		// Buttons the program puts on the toolbar; Mono's grid clears its toolbar when the selected
+		// object changes, so they are put back then.
+		private readonly List<ToolStripItem> m_addedItems = new List<ToolStripItem>();
 
 		public PropertyGridEx()
 		{
@@ -36,6 +39,21 @@ namespace PropertyGridEx
 				m_toolStrip = new ToolStrip();
 				Controls.Add(m_toolStrip);
 			}
+			int own = m_toolStrip.Items.Count;
+			m_toolStrip.ItemAdded += (sender, e) =>
+			{
+				if (own == 0 && !m_addedItems.Contains(e.Item))
+					m_addedItems.Add(e.Item);
+			};
+			own = 0;
+		}
+
+		protected override void OnSelectedObjectsChanged(EventArgs e)
+		{
+			base.OnSelectedObjectsChanged(e);
+			foreach (ToolStripItem item in m_addedItems)
+				if (!m_toolStrip.Items.Contains(item))
+					m_toolStrip.Items.Add(item);
 		}
 
 		private static void FindLabels(object owner, List<Label> labels)

@@ -39,6 +39,13 @@ namespace PropertyGridEx
 				m_toolStrip = new ToolStrip();
 				Controls.Add(m_toolStrip);
 			}
+			// Callers lay the toolbar out by hand (Dock None) as on .NET; Mono's grid view would then
+			// cover it, so it stays docked at the top.
+			m_toolStrip.DockChanged += (sender, e) =>
+			{
+				if (m_toolStrip.Dock == DockStyle.None)
+					m_toolStrip.Dock = DockStyle.Top;
+			};
 			int own = m_toolStrip.Items.Count;
 			m_toolStrip.ItemAdded += (sender, e) =>
 			{

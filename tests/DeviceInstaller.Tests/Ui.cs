@@ -1,0 +1,54 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Resources;
+using System.Threading;
+using System.Windows.Forms;
+using Lormerio.Common;
+
+namespace DeviceInstaller.Tests
+{
+    /// <summary>
+    /// Runs the program's windows inside a test: its string table, a message loop pumped by hand, and
+    /// a settings folder of the test's own that points the program at loopback.
+    /// </summary>
+    static class Ui
+    {
+        public static void Start()
+        {
+            EvletixResource.ResourceManager = new ResourceManager("DeviceInstaller.Strings", typeof(Form1).Assembly);
+            if (!(SynchronizationContext.Current is WindowsFormsSynchronizationContext))
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+        }
+
+        /// <summary>Writes the program's settings file under a new XDG_CONFIG_HOME.</summary>
+        public static void Settings(string extra = "")
+        {
+            string home = Path.Combine(Path.GetTempPath(), "di-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(home, "DeviceInstaller"));
+            File.WriteAllText(Path.Combine(home, "DeviceInstaller", "DeviceInstaller.ini"),
+                "AdapterAddress=127.0.0.1\nBroadcastAddress=127.255.255.255\nPromptNoComports=False\nPromptFirewall=False\nPromptPIB=False\n" + extra);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+        }
+
+        /// <summary>Pumps messages until the condition holds; false after the time is up.</summary>
+        public static bool Until(Func<bool> condition, int seconds = 20)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.Elapsed.TotalSeconds < seconds)
+            {
+                Application.DoEvents();
+                if (condition())
+                    return true;
+                Thread.Sleep(20);
+            }
+            return condition();
+        }
+
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+        }
+    }
+}

@@ -1,0 +1,80 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using DeviceStandIn;
+using Lormerio.Platforms;
+using Xunit;
+
+namespace DeviceInstaller.Tests
+{
+    public class RecordsTests
+    {
+        static PropertyGridEx.PropertyGridEx Load(ConfigRecords records)
+        {
+            Task<bool> load = records.SetupPropertyGridAsync();
+            Assert.True(Ui.Until(() => load.IsCompleted));
+            Assert.True(load.Result);
+            return Ui.Field<PropertyGridEx.PropertyGridEx>(records, "propertyGridConfig");
+        }
+
+        static Device Find(string address)
+        {
+            return LoopbackNet.Finder().FindDevice(IPAddress.Parse(address));
+        }
+
+        [Fact]
+        public void CobosSetupRecordsAreDecodedAndReloadListsThemOnce()
+        {
+            var standIn = new StandIn();
+            standIn.Add("127.0.0.72", "X5", name: "Bench Unit");
+            standIn.Start();
+            Ui.Start();
+            try
+            {
+                var records = new ConfigRecords(Find("127.0.0.72"), false);
+                PropertyGridEx.PropertyGridEx grid = Load(records);
+                string[] categories = grid.Item.Select(p => p.Category).Distinct().ToArray();
+                Assert.Contains(categories, c => c.Contains("Setup Record 0"));
+                Assert.Contains(categories, c => c.Contains("Setup Record 5"));
+                Assert.Contains(grid.Item, p => p.Name == "Unit Name" && "Bench Unit".Equals(p.Value));
+                int rows = grid.Item.Count;
+
+                ToolStripItem reload = Ui.Field<ToolStripItem>(records, "toolStripButtonRefresh");
+                typeof(ConfigRecords).GetMethod("propertyGridConfig_ToolStrip_ItemClicked", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(records, new object[] { grid.ToolStrip, new ToolStripItemClickedEventArgs(reload) });
+                Assert.True(Ui.Until(() => grid.Item.Count == rows && grid.Item.Count(p => p.Name == "Unit Name") == 1, 10));
+            }
+            finally
+            {
+                standIn.Stop();
+            }
+        }
+
+        [Fact]
+        public void ArDeviceShowsConfigAndStatusGroupsAndOtherTypesTheNotice()
+        {
+            var standIn = new StandIn();
+            standIn.Add("127.0.0.73", "A1");
+            standIn.Add("127.0.0.74", "X5", gordian: true);
+            standIn.Start();
+            Ui.Start();
+            try
+            {
+                Device ar = Find("127.0.0.73");
+                Assert.Contains(Load(new ConfigRecords(ar, false)).Item, p => p.Category.Contains("Interface"));
+                Assert.NotEmpty(Load(new ConfigRecords(ar, true)).Item.Where(p => !p.Category.Contains("READONLY")));
+
+                Device gordian = Find("127.0.0.74");
+                Assert.IsType<Lormerio.Platforms.Gordian.Device>(gordian);
+                Assert.Contains(Load(new ConfigRecords(gordian, false)).Item, p => p.Name.Contains("does not support setup records"));
+            }
+            finally
+            {
+                standIn.Stop();
+            }
+        }
+    }
+}

@@ -259,7 +259,8 @@ namespace DeviceInstaller
 		private void TaskManager_Complete(object sender, TaskEventArgs e)
 		{
 			TaskSearch search = e.Task as TaskSearch;
-			if (search != null)
+			// A search that ends after the window closed has nowhere to show.
+			if (search != null && IsHandleCreated)
 			{
 				BeginInvoke(new MethodInvoker(delegate
 				{
@@ -283,6 +284,10 @@ namespace DeviceInstaller
 
 		private void OnStatus(object sender, StatusEventArgs e)
 		{
+			if (!IsHandleCreated)
+			{
+				return;
+			}
 			if (InvokeRequired)
 			{
 				BeginInvoke(new StatusEventHandler(OnStatus), sender, e);

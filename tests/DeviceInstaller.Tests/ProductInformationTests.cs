@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Lormerio.Windows.Forms;
 using Xunit;
@@ -9,24 +8,6 @@ namespace DeviceInstaller.Tests
 {
     public class ProductInformationTests
     {
-        // Closes the first open window of the given kind from inside its modal loop, after reading it.
-        static Timer CloseWhenOpen(Func<Form, bool> kind, Action<Form> read)
-        {
-            var timer = new Timer { Interval = 200 };
-            timer.Tick += delegate
-            {
-                Form open = Application.OpenForms.Cast<Form>().FirstOrDefault(kind);
-                if (open != null)
-                {
-                    timer.Stop();
-                    read(open);
-                    open.Close();
-                }
-            };
-            timer.Start();
-            return timer;
-        }
-
         [Fact]
         public void MenuItemListsTheProductTableOnlyWhenBrowsingIsAllowed()
         {
@@ -39,10 +20,12 @@ namespace DeviceInstaller.Tests
                 ToolStripMenuItem item = Ui.Field<ToolStripMenuItem>(form, "productInformationBaseToolStripMenuItem");
                 Assert.True(Ui.Until(() => item.Available, 5));
                 string[] ids = null;
-                CloseWhenOpen(f => f is FormProductInformation,
-                    f => ids = f.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
-                typeof(Form1).GetMethod("ProductInformation_Click", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(form, new object[] { item, EventArgs.Empty });
+                Ui.WhenOpen(f => f is FormProductInformation, f =>
+                {
+                    ids = f.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+                    f.Close();
+                });
+                Ui.Call(form, "ProductInformation_Click", item, EventArgs.Empty);
                 Assert.Equal(XToolResource.Products.FirmwareTypes.Count, ids.Length);
                 Assert.Contains("X5", ids);
                 Assert.Contains("A1", ids);
@@ -83,7 +66,7 @@ namespace DeviceInstaller.Tests
             Assert.True(old < DateTime.Now.AddDays(-30));
 
             bool asked = false;
-            CloseWhenOpen(f => !(f is Form1), f => asked = true);
+            Ui.WhenOpen(f => !(f is Form1), f => { asked = true; f.Close(); });
             Products.CheckPrompt(ref prompt, ref old, 30);
             Assert.True(asked);
             Assert.True(old > DateTime.Now.AddMinutes(-1));

@@ -46,6 +46,32 @@ namespace DeviceInstaller.Tests
             return condition();
         }
 
+        /// <summary>
+        /// Once a window of the given kind is open (a modal one included), does the action with it once.
+        /// </summary>
+        public static void WhenOpen(Func<Form, bool> kind, Action<Form> action)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += delegate
+            {
+                foreach (Form open in Application.OpenForms)
+                {
+                    if (kind(open))
+                    {
+                        timer.Stop();
+                        action(open);
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+        }
+
+        public static object Call(object owner, string method, params object[] args)
+        {
+            return owner.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(owner, args);
+        }
+
         public static T Field<T>(object owner, string name)
         {
             return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);

@@ -186,7 +186,11 @@ namespace DeviceStandIn
 		{
 			PollFd p = new PollFd { fd = m_master, events = 1 };
 			byte[] b = new byte[1];
-			if (poll(ref p, 1, timeoutMs) <= 0 || (p.revents & 1) == 0 || (long)read(m_master, b, (IntPtr)1) != 1)
+			int r, start = Environment.TickCount;
+			do
+				r = poll(ref p, 1, Math.Max(0, timeoutMs - (Environment.TickCount - start)));
+			while (r < 0 && Marshal.GetLastWin32Error() == 4);	// EINTR (the runtime's own signals): poll again for the time left
+			if (r <= 0 || (p.revents & 1) == 0 || (long)read(m_master, b, (IntPtr)1) != 1)
 				return -1;
 			return b[0];
 		}
@@ -215,7 +219,7 @@ namespace DeviceStandIn
 		[DllImport("libc")] private static extern int unlink(string path);
 		[DllImport("libc")] private static extern IntPtr read(int fd, byte[] buf, IntPtr count);
 		[DllImport("libc")] private static extern IntPtr write(int fd, byte[] buf, IntPtr count);
-		[DllImport("libc")] private static extern int poll(ref PollFd fds, uint nfds, int timeout);
+		[DllImport("libc", SetLastError = true)] private static extern int poll(ref PollFd fds, uint nfds, int timeout);
 		[DllImport("libc")] private static extern int tcgetattr(int fd, byte[] termios);
 		[DllImport("libc")] private static extern int tcsetattr(int fd, int actions, byte[] termios);
 		[DllImport("libc")] private static extern void cfmakeraw(byte[] termios);

@@ -126,6 +126,26 @@ namespace Lormerio.IO
 			set { FlowControl = value; }
 		}
 
+		public Parity Parity
+		{
+			get { return Parity.None; }
+		}
+
+		public StopBits StopBits
+		{
+			get { return StopBits.One; }
+		}
+
+		public SerialProtocol SerialProtocol
+		{
+			get { return SerialProtocol.Serial; }
+		}
+
+		public bool WriteBlocking
+		{
+			get { return true; }
+		}
+
 		public override bool CanTimeout
 		{
 			get { return true; }
@@ -184,7 +204,11 @@ namespace Lormerio.IO
 			if (s_windows)
 				return m_port.Read(buffer, offset, count);
 			PollFd p = new PollFd { fd = m_fd, events = 1 };
-			if (poll(ref p, 1, m_port.ReadTimeout) == 0)
+			int r, t = m_port.ReadTimeout, start = Environment.TickCount;
+			do
+				r = poll(ref p, 1, t < 0 ? -1 : Math.Max(0, t - (Environment.TickCount - start)));
+			while (r < 0 && Marshal.GetLastWin32Error() == 4);	// EINTR (the runtime's own signals): poll again for the time left
+			if (r == 0)
 				throw new TimeoutException();
 			byte[] b = new byte[count];
 			int n = (int)read(m_fd, b, (IntPtr)count);
@@ -206,6 +230,8 @@ namespace Lormerio.IO
 			for (int done = 0; done < count; )
 			{
 				int n = (int)write(m_fd, b, (IntPtr)(count - done));
+				if (n < 0 && Marshal.GetLastWin32Error() == 4)
+					continue;
 				if (n < 0)
 					throw new IOException("Write failed on " + m_port.PortName);
 				done += n;
@@ -282,7 +308,7 @@ namespace Lormerio.IO
 		[DllImport("libc")] private static extern int close(int fd);
 		[DllImport("libc", SetLastError = true)] private static extern IntPtr read(int fd, byte[] buf, IntPtr count);
 		[DllImport("libc", SetLastError = true)] private static extern IntPtr write(int fd, byte[] buf, IntPtr count);
-		[DllImport("libc")] private static extern int poll(ref PollFd fds, uint nfds, int timeout);
+		[DllImport("libc", SetLastError = true)] private static extern int poll(ref PollFd fds, uint nfds, int timeout);
 		[DllImport("libc")] private static extern int tcgetattr(int fd, byte[] termios);
 		[DllImport("libc")] private static extern int tcsetattr(int fd, int actions, byte[] termios);
 		[DllImport("libc")] private static extern void cfmakeraw(byte[] termios);

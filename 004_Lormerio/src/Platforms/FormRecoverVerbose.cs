@@ -161,6 +161,7 @@ namespace Lormerio.Platforms {
 		}
 
 		private void task_OnStatus(object sender, StatusEventArgs e) {
+			if (InvokeRequired) { BeginInvoke(new StatusEventHandler(task_OnStatus), sender, e); return; }
 			try {
 				this.tsStatusText.Text = e.Status;
 				if (e.ShowProgress)	this.tsProgress.Visible = true;
@@ -173,6 +174,7 @@ namespace Lormerio.Platforms {
 		/// stops the marquee animation.
 		/// </summary>
 		public void updateProgress( int step, int max, bool visible, ProgressBarStyle style ) {
+			if (InvokeRequired) { BeginInvoke(new Action<int, int, bool, ProgressBarStyle>(updateProgress), step, max, visible, style); return; }
 			this.tsProgress.ProgressBar.Style = style;
 			if (style == ProgressBarStyle.Marquee) {
 				this.tsProgress.ProgressBar.MarqueeAnimationSpeed = 100;
@@ -192,6 +194,7 @@ namespace Lormerio.Platforms {
 		}
 
 		public void OnProgress( object obj, ProgressEventArgs e ) {
+			if (InvokeRequired) { BeginInvoke(new ProgressEventHandler(OnProgress), obj, e); return; }
 			try {
 
 				// Step and Max both -1 mean no known total: marquee, with the current Maximum and
@@ -349,6 +352,7 @@ namespace Lormerio.Platforms {
 		}
 
 		public void Done(bool status) {
+			if (InvokeRequired) { Invoke(new Action<bool>(Done), status); return; }
 			richTextBox1.SelectionColor = System.Drawing.Color.Green;
 			string doneText = "Serial Recovery Complete!";
 			WriteString( doneText, false );

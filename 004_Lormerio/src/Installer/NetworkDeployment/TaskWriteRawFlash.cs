@@ -81,7 +81,7 @@ namespace Lormerio.Installer.NetworkDeployment
 					{
 						EndPoint remoteEP2 = remoteEP;
 						int nResponse = sock.ReceiveFrom(recvBytes, ref remoteEP2);
-						if ((remoteEP2 == remoteEP) && (nResponse == 8) && (recvBytes[1] == 2) && 
+						if ((remoteEP2.Equals(remoteEP)) && (nResponse == 8) && (recvBytes[1] == 2) && 
 							(recvBytes[4] == sendBytes[4]) && (recvBytes[5] == sendBytes[5]))
 						{
 							nSector++;

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Runtime.InteropServices;
-using Lormerio.EVLETIX;
-using Lormerio.Utilities;
 using Microsoft.Win32;
 
 namespace Lormerio.Platforms.CobOS.FileSystem {

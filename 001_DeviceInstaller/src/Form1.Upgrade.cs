@@ -18,6 +18,7 @@ namespace DeviceInstaller
             FormInstallWizard form = new FormInstallWizard(device);
             form.ShowDialog(this);
             form.Dispose();
+            OnStatus(this, null);
             UpdateDevice(device, false);
         }
     }

@@ -118,7 +118,7 @@ namespace DeviceInstaller
 			listBoxSections.Items.Clear();
 			foreach (InstallationItem item in installation.Items)
 				listBoxSections.Items.Add(item);
-			labelStatus.Text = installation.Items.Count + " section(s) for " + installation.ToString();
+			labelStatus.Text = installation.Items.Count + " section(s)";
 			buttonUpgrade.Enabled = installation.Items.Count > 0;
 			return true;
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Resources;
 using System.Threading;
@@ -10,7 +11,8 @@ using Lormerio.Common;
 namespace DeviceInstaller.Tests
 {
     /// <summary>
-    /// Runs the program's windows inside a test: its string table, a message loop pumped by hand, and
+    /// Runs the program's windows inside a test as Program.Main sets them up (string table, FormDiag),
+    /// with a message loop pumped by hand and
     /// a settings folder of the test's own that points the program at loopback.
     /// </summary>
     static class Ui
@@ -18,6 +20,8 @@ namespace DeviceInstaller.Tests
         public static void Start()
         {
             EvletixResource.ResourceManager = new ResourceManager("DeviceInstaller.Strings", typeof(Form1).Assembly);
+            if (Lormerio.Windows.Forms.Mediator.GetForm("FormDiag") == null)
+                Lormerio.Windows.Forms.Mediator.Add("FormDiag", new Lormerio.Platforms.FormDiag());
             if (!(SynchronizationContext.Current is WindowsFormsSynchronizationContext))
                 SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
         }
@@ -54,7 +58,7 @@ namespace DeviceInstaller.Tests
             var timer = new System.Windows.Forms.Timer { Interval = 200 };
             timer.Tick += delegate
             {
-                foreach (Form open in Application.OpenForms)
+                foreach (Form open in Application.OpenForms.Cast<Form>().ToArray())
                 {
                     if (kind(open))
                     {

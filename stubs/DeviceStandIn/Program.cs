@@ -5,6 +5,7 @@
 //   NAME     device name (default "StandIn ADDR"); MAC "XX-XX-XX-XX-XX-XX" (default 02-00-00-a1-a2-a3);
 //   VERSION  "M.NN" (default 6.10). Empty fields take the default.
 //   e.g. mono DeviceStandIn.exe 127.0.0.2=X5 127.0.0.3=W1:MyName 127.0.0.4=G1/g 127.0.0.5=A1::02-00-00-00-00-55:1.02
+//   COMn     also answers firmware recovery for an XPort on serial port n (SerialRecoveryStandIn).
 // Runs until killed (Ctrl-C).
 using System;
 using System.Threading;
@@ -23,6 +24,13 @@ namespace DeviceStandIn
 			StandIn standIn = new StandIn();
 			foreach (string arg in args)
 			{
+				if (arg.StartsWith("COM"))
+				{
+					SerialRecoveryStandIn serial = new SerialRecoveryStandIn(int.Parse(arg.Substring(3)));
+					serial.Start();
+					Console.WriteLine("{0} on {1}", arg, serial.PortPath);
+					continue;
+				}
 				int eq = arg.IndexOf('=');
 				string[] f = arg.Substring(eq + 1).Split(':');
 				string id = f[0];

@@ -28,6 +28,11 @@ namespace Lormerio.Platforms
 	[ComVisible(false)]
 	public delegate void ProgressEventHandler(object sender, ProgressEventArgs e);
 	/// <summary>
+	/// Represents a method that will start a recovery form.
+	/// </summary>
+	[ComVisible(false)]
+	public delegate void RecoveryFormEventHandler(TaskRecover task);
+	/// <summary>
 	/// Represents a method that will handle an event for when a task has been completed successfully or has failed, by the device..
 	/// </summary>
 	[ComVisible(false)]

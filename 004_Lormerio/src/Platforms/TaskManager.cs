@@ -185,8 +185,7 @@ namespace Lormerio.Platforms
         {
             get
             {
-                // TaskPing is left out of the build (it drives the old main form's toolbar), so it is matched by name.
-                if (m_currentTask != null && m_currentTask.GetType().Name == "TaskPing")
+                if (m_currentTask != null && m_currentTask is TaskPing)
                     return true;
                 return false;
             }

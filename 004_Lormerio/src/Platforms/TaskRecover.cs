@@ -11,12 +11,6 @@ using Lormerio.Windows.Forms;
 
 namespace Lormerio.Platforms
 {
-    /// <summary>
-    /// Represents a method that will start a recovery form.
-    /// </summary>
-    [System.Runtime.InteropServices.ComVisible(false)]
-    public delegate void RecoveryFormEventHandler(TaskRecover task);
-
     [System.Runtime.InteropServices.ComVisible(false)]
     public class TaskRecover : Task
     {

@@ -43,5 +43,35 @@ namespace DeviceInstaller.Tests
                 standIn.Stop();
             }
         }
+    
+        [Fact]
+        public void ADeviceThatStoppedShowsOfflineAfterRefresh()
+        {
+            var standIn = new StandIn();
+            standIn.Add("127.0.0.79", "X5", "02-00-00-00-00-79", name: "Gone");
+            standIn.Start();
+            Ui.Start();
+            Ui.Settings();
+            var form = new Form1();
+            try
+            {
+                form.Show();
+                TreeView tree = Ui.Field<DeviceTreeView>(form, "deviceTreeView").DeviceTree;
+                DeviceTreeNode node = null;
+                Assert.True(Ui.Until(() => (node = DeviceTreeView.DeviceNodes(tree.Nodes).FirstOrDefault(n => n.Device.Name == "Gone")) != null));
+                tree.SelectedNode = node;
+                Assert.True(Ui.Until(() => !Ui.Field<bool>(form, "m_busy"), 10));
+                standIn.Stop();
+
+                Ui.WhenOpen(f => !(f is Form1), f => f.Close());
+                Ui.Call(form, "deviceTreeView_RefreshDevice", form, System.EventArgs.Empty);
+                Assert.True(Ui.Until(() => node.Device.OnlineStatus == Lormerio.Platforms.OnlineStatus.Offline, 60));
+            }
+            finally
+            {
+                form.Close();
+                standIn.Stop();
+            }
+        }
     }
 }

@@ -81,6 +81,7 @@ namespace DeviceInstaller
 			m_cancelAllPings = true;
 			// The task manager's thread is a foreground thread; stopping it lets the program end.
 			m_taskManager.Enabled = false;
+			Mediator.Remove("FormMain");
 		}
 
 		#region Settings

@@ -30,19 +30,19 @@ namespace DeviceInstaller.Tests
                 Assert.True(Ui.Until(() => Node(form, "127.0.0.76") != null));
                 TreeView tree = Ui.Field<DeviceTreeView>(form, "deviceTreeView").DeviceTree;
                 tree.SelectedNode = Node(form, "127.0.0.76");
-                Ui.Until(() => false, 2);
+                Ui.Settle(form);
 
-                Ui.WhenOpen(f => f is FormAssignIP, f =>
+                using (Ui.WhenOpen(f => f is FormAssignIP, f =>
                 {
                     Ui.Field<TextBox>(f, "textAddress").Text = "127.0.0.77";
                     Ui.Call(f, "OK_Click", f, EventArgs.Empty);
-                });
-                Ui.Call(form, "AssignIP_Click", form, EventArgs.Empty);
+                }))
+                    Ui.Call(form, "AssignIP_Click", form, EventArgs.Empty);
                 Assert.True(Ui.Until(() => Node(form, "127.0.0.77") != null, 40));
                 Assert.Equal("127.0.0.77", unit.Address.ToString());
 
                 tree.SelectedNode = Node(form, "127.0.0.77");
-                Ui.Until(() => false, 2);
+                Ui.Settle(form);
                 Device device = Node(form, "127.0.0.77").Device;
                 int resets = unit.Resets;
                 Ui.Call(form, "Reset_Click", form, EventArgs.Empty);
@@ -50,6 +50,7 @@ namespace DeviceInstaller.Tests
             }
             finally
             {
+                Ui.Settle(form);
                 form.Close();
                 standIn.Stop();
             }
@@ -64,8 +65,8 @@ namespace DeviceInstaller.Tests
             Ui.Field<TextBox>(dialog, "textHardware").Text = "02-00-00-00-00-78";
             Ui.Field<TextBox>(dialog, "textAddress").Text = "127.0.0";
             bool warned = false;
-            Ui.WhenOpen(f => f != dialog && !(f is Form1), f => { warned = true; f.Close(); });
-            Ui.Call(dialog, "OK_Click", dialog, EventArgs.Empty);
+            using (Ui.WhenOpen(f => f != dialog && !(f is Form1), f => { warned = true; f.Close(); }))
+                Ui.Call(dialog, "OK_Click", dialog, EventArgs.Empty);
             Assert.True(warned);
             Assert.NotEqual(DialogResult.OK, dialog.DialogResult);
             dialog.Close();

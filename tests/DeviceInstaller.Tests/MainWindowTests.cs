@@ -39,6 +39,7 @@ namespace DeviceInstaller.Tests
             }
             finally
             {
+                Ui.Settle(form);
                 form.Close();
                 standIn.Stop();
             }
@@ -60,15 +61,18 @@ namespace DeviceInstaller.Tests
                 DeviceTreeNode node = null;
                 Assert.True(Ui.Until(() => (node = DeviceTreeView.DeviceNodes(tree.Nodes).FirstOrDefault(n => n.Device.Name == "Gone")) != null));
                 tree.SelectedNode = node;
-                Assert.True(Ui.Until(() => !Ui.Field<bool>(form, "m_busy"), 10));
+                Ui.Settle(form);
                 standIn.Stop();
 
-                Ui.WhenOpen(f => !(f is Form1), f => f.Close());
-                Ui.Call(form, "deviceTreeView_RefreshDevice", form, System.EventArgs.Empty);
-                Assert.True(Ui.Until(() => node.Device.OnlineStatus == Lormerio.Platforms.OnlineStatus.Offline, 60));
+                using (Ui.WhenOpen(f => !(f is Form1), f => f.Close()))
+                {
+                    Ui.Call(form, "deviceTreeView_RefreshDevice", form, System.EventArgs.Empty);
+                    Assert.True(Ui.Until(() => node.Device.OnlineStatus == Lormerio.Platforms.OnlineStatus.Offline, 60));
+                }
             }
             finally
             {
+                Ui.Settle(form);
                 form.Close();
                 standIn.Stop();
             }

@@ -20,18 +20,19 @@ namespace DeviceInstaller.Tests
                 ToolStripMenuItem item = Ui.Field<ToolStripMenuItem>(form, "productInformationBaseToolStripMenuItem");
                 Assert.True(Ui.Until(() => item.Available, 5));
                 string[] ids = null;
-                Ui.WhenOpen(f => f is FormProductInformation, f =>
+                using (Ui.WhenOpen(f => f is FormProductInformation, f =>
                 {
                     ids = f.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
                     f.Close();
-                });
-                Ui.Call(form, "ProductInformation_Click", item, EventArgs.Empty);
+                }))
+                    Ui.Call(form, "ProductInformation_Click", item, EventArgs.Empty);
                 Assert.Equal(XToolResource.Products.FirmwareTypes.Count, ids.Length);
                 Assert.Contains("X5", ids);
                 Assert.Contains("A1", ids);
             }
             finally
             {
+                Ui.Settle(form);
                 form.Close();
             }
 
@@ -46,6 +47,7 @@ namespace DeviceInstaller.Tests
             finally
             {
                 XToolResource.PibInformation.AllowDiBrowse = true;
+                Ui.Settle(form);
                 form.Close();
             }
         }
@@ -66,8 +68,8 @@ namespace DeviceInstaller.Tests
             Assert.True(old < DateTime.Now.AddDays(-30));
 
             bool asked = false;
-            Ui.WhenOpen(f => !(f is Form1), f => { asked = true; f.Close(); });
-            Products.CheckPrompt(ref prompt, ref old, 30);
+            using (Ui.WhenOpen(f => !(f is Form1), f => { asked = true; f.Close(); }))
+                Products.CheckPrompt(ref prompt, ref old, 30);
             Assert.True(asked);
             Assert.True(old > DateTime.Now.AddMinutes(-1));
         }

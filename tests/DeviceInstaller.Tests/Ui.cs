@@ -51,9 +51,10 @@ namespace DeviceInstaller.Tests
         }
 
         /// <summary>
-        /// Once a window of the given kind is open (a modal one included), does the action with it once.
+        /// Once a window of the given kind is open (a modal one included), does the action with it once;
+        /// disposing the returned timer stops the watch.
         /// </summary>
-        public static void WhenOpen(Func<Form, bool> kind, Action<Form> action)
+        public static IDisposable WhenOpen(Func<Form, bool> kind, Action<Form> action)
         {
             var timer = new System.Windows.Forms.Timer { Interval = 200 };
             timer.Tick += delegate
@@ -69,6 +70,17 @@ namespace DeviceInstaller.Tests
                 }
             };
             timer.Start();
+            return timer;
+        }
+
+        /// <summary>
+        /// Lets the main window finish loading the selected node: the details' loading circle stops
+        /// and the window is no longer busy. Left running, that work would end in a later test.
+        /// </summary>
+        public static void Settle(Form1 form)
+        {
+            Until(() => false, 1);
+            Until(() => !Field<MRG.Controls.UI.LoadingCircle>(form, "loadingCircle2").Active && !Field<bool>(form, "m_busy"), 40);
         }
 
         public static object Call(object owner, string method, params object[] args)

@@ -74,8 +74,8 @@ namespace DeviceInstaller.Tests
             var wizard = new FormInstallWizard(new Lormerio.Platforms.CobOS.Device());
             wizard.Show();
             string shown = null;
-            Ui.WhenOpen(f => f != wizard && !(f is Form1), f => { shown = f.Text; f.Close(); });
-            Assert.False(wizard.LoadFile(text));
+            using (Ui.WhenOpen(f => f != wizard && !(f is Form1), f => { shown = f.Text; f.Close(); }))
+                Assert.False(wizard.LoadFile(text));
             Assert.NotNull(shown);
             Assert.Contains("exceeds the remaining length", Ui.Field<Label>(wizard, "labelStatus").Text);
             wizard.Close();

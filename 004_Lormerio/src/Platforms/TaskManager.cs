@@ -112,7 +112,8 @@ namespace Lormerio.Platforms
         public TaskManager()
         {
 			m_delay = new ArrayList();
-			m_queue = new Queue();
+			// The worker thread takes tasks while callers add them.
+			m_queue = Queue.Synchronized(new Queue());
 			Enabled = true;
 			m_currentTask = null;
 		}
@@ -219,6 +220,8 @@ namespace Lormerio.Platforms
 		{
             // Uses reference equality, not Equals, so a second instance of the same task type can
             // still be queued.
+            lock (m_queue.SyncRoot)
+            {
             IEnumerator ie = m_queue.GetEnumerator();
 			
             while( ie.MoveNext() )
@@ -227,6 +230,7 @@ namespace Lormerio.Platforms
               {
                 return false;
               }
+            }
             }
 
             if (Post != null)

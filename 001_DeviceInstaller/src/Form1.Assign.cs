@@ -81,6 +81,10 @@ namespace DeviceInstaller
 
 		private void TaskManager_Progress(object sender, ProgressEventArgs e)
 		{
+			if (!IsHandleCreated)
+			{
+				return;
+			}
 			if (InvokeRequired)
 			{
 				BeginInvoke(new ProgressEventHandler(TaskManager_Progress), sender, e);
@@ -99,6 +103,11 @@ namespace DeviceInstaller
 		/// </summary>
 		private void DeviceTask_Complete(object sender, TaskEventArgs e)
 		{
+			// A task that ends after the window closed has nowhere to show.
+			if (!IsHandleCreated)
+			{
+				return;
+			}
 			if (e.Task.Exception != null)
 			{
 				Util.ShowError(e.Task.Exception);

@@ -1,13 +1,10 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using DeviceStandIn;
 using Lormerio.Platforms;
-using Lormerio.Windows.Forms;
 using Xunit;
 
 namespace DeviceInstaller.Tests
@@ -19,39 +16,36 @@ namespace DeviceInstaller.Tests
             return control.Text + "\n" + control.Controls.Cast<Control>().Aggregate("", (t, c) => t + Text(c));
         }
 
-        // Recovers the X5 stand-in on COM41 from the dialog; returns the result box's text and the log.
-        static string[] Recover(SerialRecoveryStandIn device, string firmware)
+        // Recovers the X5 stand-in on COM41 with the main window's Recover command, its loop running;
+        // returns the result box's text and the log.
+        static string[] Recover(Form1 form, string firmware)
         {
-            Ui.Start();
-            var dialog = new FormRecover(XToolResource.Products.FirmwareTypes, true);
-            Assert.True(dialog.hasSerialPorts);
-            var types = Ui.Field<ComboBox>(dialog, "cbDeviceType");
-            types.SelectedItem = types.Items.Cast<object>().Single(t => t.ToString().Contains("(X5)"));
-            Ui.Field<ComboBox>(dialog, "cbPort").SelectedItem = "COM41";
-            Ui.Field<ComboBox>(dialog, "cbEraseType").SelectedItem = EraseType.Erase3;
-            Ui.Field<TextBox>(dialog, "tbFirmware").Text = firmware;
-            Ui.Call(dialog, "Recover_Click", dialog, EventArgs.Empty);
-
+            // The result box first, then the log window, once the box is gone. The log window is
+            // modal on this thread, so timers, which its loop runs too, close both.
             string box = null, log = null;
-            Stopwatch watch = Stopwatch.StartNew();
-            while (log == null && watch.Elapsed.TotalSeconds < 90)
+            using (Ui.WhenOpen(f => !(f is Form1) && !(f is FormRecover) && !(f is FormRecoverVerbose), result =>
+                result.Invoke((MethodInvoker)delegate { box = result.Text + ": " + result.Controls.Cast<Control>().Aggregate("", (t, c) => t + c.Text); result.Close(); })))
+            using (Ui.WhenOpen(f => f is FormRecoverVerbose && box != null, verbose => { log = Text(verbose); verbose.Close(); }))
+            using (Ui.WhenOpen(f => f is FormRecover, dialog =>
             {
-                Thread.Sleep(300);
-                // The result box first; the log window in a later pass, once the box is gone.
-                Form[] open = Application.OpenForms.Cast<Form>().ToArray();
-                Form result = open.FirstOrDefault(f => !(f is FormRecover) && !(f is FormRecoverVerbose));
-                Form verbose = open.OfType<FormRecoverVerbose>().FirstOrDefault();
-                if (result != null)
-                    result.Invoke((MethodInvoker)delegate { box += result.Text + ": " + result.Controls.Cast<Control>().Aggregate("", (t, c) => t + c.Text) + "\n"; result.Close(); });
-                else if (box != null && verbose != null)
-                    verbose.Invoke((MethodInvoker)delegate { log = Text(verbose); verbose.Close(); });
+                var types = Ui.Field<ComboBox>(dialog, "cbDeviceType");
+                types.SelectedItem = types.Items.Cast<object>().Single(t => t.ToString().Contains("(X5)"));
+                Ui.Field<ComboBox>(dialog, "cbPort").SelectedItem = "COM41";
+                Ui.Field<ComboBox>(dialog, "cbEraseType").SelectedItem = EraseType.Erase3;
+                Ui.Field<TextBox>(dialog, "tbFirmware").Text = firmware;
+                Ui.Call(dialog, "Recover_Click", dialog, EventArgs.Empty);
+            }))
+            {
+                Ui.Call(form, "Recover_Click", form, EventArgs.Empty);
+                Ui.Run(() => log != null, 90);
             }
-            dialog.Dispose();
+            // The main window is usable again.
+            Assert.True(Ui.Until(() => form.Enabled && Ui.Field<MenuStrip>(form, "menuStrip1").Enabled && !Application.OpenForms.OfType<FormRecoverVerbose>().Any()));
             return new[] { box, log };
         }
 
         [Fact]
-        public void RecoveryFromTheDialogLeavesTheDeviceHoldingTheFirmwareAndAMissingFileFails()
+        public void RecoveryFromTheMainWindowLeavesTheDeviceHoldingTheFirmwareAndAMissingFileFails()
         {
             // The program's own domain names its folder with a closing separator, which TaskRecover
             // puts before the loader file names; the test runner's domain leaves it off.
@@ -67,14 +61,27 @@ namespace DeviceInstaller.Tests
             {
                 device.ImageLength = firmware.Length;
                 device.Start();
-                string[] result = Recover(device, path);
-                Assert.Contains("Successful", result[1]);
-                Assert.Equal(firmware, device.Image);
-                Assert.Contains("dlbinpf", device.Commands);
+                Ui.Start();
+                Ui.Settings("Persist=True\n");
+                var form = new Form1();
+                try
+                {
+                    form.Show();
+                    Ui.Settle(form);
+                    string[] result = Recover(form, path);
+                    Assert.Contains("Successful", result[1]);
+                    Assert.Equal(firmware, device.Image);
+                    Assert.Contains("dlbinpf", device.Commands);
 
-                result = Recover(device, path + ".missing");
-                Assert.Contains("Could not find file", result[0] + result[1]);
-                Assert.Contains("Failed", result[1]);
+                    result = Recover(form, path + ".missing");
+                    Assert.Contains("Could not find file", result[0] + result[1]);
+                    Assert.Contains("Failed", result[1]);
+                }
+                finally
+                {
+                    Ui.Settle(form);
+                    form.Close();
+                }
             }
             File.Delete(path);
         }

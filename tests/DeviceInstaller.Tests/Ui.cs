@@ -51,6 +51,27 @@ namespace DeviceInstaller.Tests
         }
 
         /// <summary>
+        /// Runs the thread's message loop as Application.Run does, waiting in it for each message,
+        /// until the condition holds; false after the time is up.
+        /// </summary>
+        public static bool Run(Func<bool> condition, int seconds = 20)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            var context = new ApplicationContext();
+            using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+            {
+                timer.Tick += delegate
+                {
+                    if (condition() || watch.Elapsed.TotalSeconds >= seconds)
+                        context.ExitThread();
+                };
+                timer.Start();
+                Application.Run(context);
+            }
+            return condition();
+        }
+
+        /// <summary>
         /// Once a window of the given kind is open (a modal one included), does the action with it once;
         /// disposing the returned timer stops the watch.
         /// </summary>

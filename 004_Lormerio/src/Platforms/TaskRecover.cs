@@ -162,7 +162,10 @@ namespace Lormerio.Platforms
             m_frmPersist.RecoveryCancel += new RecoveryCancelEventHandler(m_frmPersist_RecoveryCancel);
             m_autoEvent.Set();
             m_frmPersist.WriteTimestamp = m_timestamp;
-            m_frmPersist.ShowDialog((IWin32Window)Mediator.GetForm("FormMain"));
+            // Shown from the main form's thread: Mono's X11 driver shares one display connection
+            // between threads, and a window made on this thread never gets its events.
+            Form main = Mediator.GetForm("FormMain");
+            main.BeginInvoke(new MethodInvoker(delegate { m_frmPersist.ShowDialog(main); }));
         }
 
         void m_frmPersist_RecoveryCancel()

@@ -82,6 +82,8 @@ namespace DeviceInstaller
 			// The task manager's thread is a foreground thread; stopping it lets the program end.
 			m_taskManager.Enabled = false;
 			Mediator.Remove("FormMain");
+			// Keeps what the window changed (prompt choices, the adapter) for the next start.
+			SaveAppValues();
 		}
 
 		#region Settings

@@ -235,6 +235,9 @@ namespace DeviceInstaller
 			this.tabDetails.Text = "Device Details";
 			this.listViewDetails.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.listViewDetails.Name = "listViewDetails";
+			this.listViewDetails.LabelEdit = true;
+			this.listViewDetails.BeforeLabelEdit += new System.Windows.Forms.NodeLabelEditEventHandler(this.listViewDetails_BeforeLabelEdit);
+			this.listViewDetails.AfterLabelEdit += new System.Windows.Forms.NodeLabelEditEventHandler(this.listViewDetails_AfterLabelEdit);
 			this.productImage.Dock = System.Windows.Forms.DockStyle.Right;
 			this.productImage.Name = "productImage";
 			this.productImage.Size = new System.Drawing.Size(120, 120);

@@ -395,6 +395,43 @@ namespace DeviceInstaller
 		#region Device nodes
 
 		/// <summary>
+		/// Only the detail rows tagged with the field they show (Name, Group, Comments) can be edited.
+		/// </summary>
+		private void listViewDetails_BeforeLabelEdit(object sender, NodeLabelEditEventArgs e)
+		{
+			e.CancelEdit = e.Node.Tag == null;
+		}
+
+		/// <summary>
+		/// Sets the selected device's field from the edited row; the finder that found it keeps the
+		/// field in the document list and, for the name, writes it into the device.
+		/// </summary>
+		private void listViewDetails_AfterLabelEdit(object sender, NodeLabelEditEventArgs e)
+		{
+			DeviceTreeNode node = deviceTreeView.DeviceTree.SelectedNode as DeviceTreeNode;
+			if (e.Label == null || node == null || node.Device == null)
+			{
+				return;
+			}
+			Device device = node.Device;
+			string field = (string)e.Node.Tag;
+			if (field == "Name")
+			{
+				device.m_name = e.Label;
+			}
+			else if (field == "Group")
+			{
+				device.m_group = e.Label;
+			}
+			else
+			{
+				device.m_comment = e.Label;
+			}
+			device.Finder.UpdateEvletixDocumentList(device, field);
+			UpdateDevice(device, false);
+		}
+
+		/// <summary>
 		/// Looks for the device at its address, then by its MAC in case it moved; null if neither
 		/// answers. Runs off the UI thread.
 		/// </summary>

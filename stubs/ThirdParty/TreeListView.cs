@@ -2,12 +2,42 @@
 // a value column), built on TreeView: each node shows "name: value". Holds only the members
 // DeviceInstaller calls.
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace SynapticEffect.Forms
 {
+	/// <summary>
+	/// With LabelEdit on, a node's value column is edited in place: the edit box starts with the
+	/// value, and the new value comes to AfterLabelEdit handlers as the label and then stands in
+	/// SubItems[0] (the name column is kept).
+	/// </summary>
 	public class TreeListView : TreeView
 	{
+		protected override void OnBeforeLabelEdit(NodeLabelEditEventArgs e)
+		{
+			base.OnBeforeLabelEdit(e);
+			TreeListNode node = e.Node as TreeListNode;
+			if (e.CancelEdit || node == null || node.SubItems.Count == 0)
+				return;
+			// The tree's edit box is its TextBox child, filled with the whole node text.
+			foreach (TextBox box in Controls.OfType<TextBox>())
+			{
+				box.Text = node.SubItems[0].Text;
+				box.SelectAll();
+			}
+		}
+
+		protected override void OnAfterLabelEdit(NodeLabelEditEventArgs e)
+		{
+			base.OnAfterLabelEdit(e);
+			TreeListNode node = e.Node as TreeListNode;
+			if (node == null || node.SubItems.Count == 0)
+				return;
+			if (!e.CancelEdit && e.Label != null)
+				node.SubItems[0].Text = e.Label;
+			e.CancelEdit = true;
+		}
 	}
 
 	public class TreeListNode : TreeNode

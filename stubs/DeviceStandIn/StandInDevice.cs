@@ -27,6 +27,8 @@ namespace DeviceStandIn
 		public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
 		/// <summary>The body of the last POST /config.xml; GET /config.xml returns it once set.</summary>
 		public string ConfigXml;
+		/// <summary>Raw flash pages received over UDP 30718 (an XNet upgrade), page n at n * 264; lock it to read.</summary>
+		public readonly MemoryStream Flash = new MemoryStream();
 		public int Resets;
 
 		internal readonly List<Socket> Sockets = new List<Socket>();
@@ -175,6 +177,18 @@ namespace DeviceStandIn
 
 		internal void HandleCobos(byte[] r, IPEndPoint from)
 		{
+			// A raw flash page: 90 02 01 00, the page number little-endian, 00 00, then 264 bytes;
+			// kept and acknowledged with the header's page number.
+			if (!Gordian && r.Length == 8 + 264 && r[0] == 0x90 && r[1] == 2 && r[2] == 1 && DateTime.Now >= m_quietUntil)
+			{
+				lock (Flash)
+				{
+					Flash.Position = (r[4] | r[5] << 8) * 264;
+					Flash.Write(r, 8, 264);
+				}
+				m_udp.SendTo(new byte[] { 0x90, 2, 1, 0, r[4], r[5], 0, 0 }, from);
+				return;
+			}
 			if (Gordian || r.Length < 4 || r[0] != 0 || r[2] != 0 || DateTime.Now < m_quietUntil)
 				return;
 			byte cmd = r[3];
@@ -225,6 +239,12 @@ namespace DeviceStandIn
 			}
 			else if (cmd == 0xF3)
 			{
+				Reboot();
+			}
+			else if (cmd == 3)
+			{
+				// The end of a raw flash write restarts the device.
+				Console.WriteLine("{0}: flash written, {1} bytes", Address, Flash.Length);
 				Reboot();
 			}
 			else if (cmd == 0xFC && r.Length >= 20 && Encoding.ASCII.GetString(r, 4, 8) == "IP-SETUP" && r[14] == MacBytes[4] && r[15] == MacBytes[5])

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Windows.Forms;
 using DeviceStandIn;
@@ -29,35 +30,48 @@ namespace DeviceInstaller.Tests
             }
         }
 
-        static string Save(SectionType type, string path, byte[] data, string dir)
+        static string Save(params InstallationItem[] items)
         {
             var installation = new Installation();
-            installation.Items.Add(path == null ? new InstallationItem(type, 0, data) : new InstallationItem(type, 0, path, data, null, dir));
+            foreach (InstallationItem item in items)
+                installation.Items.Add(item);
             string file = Path.GetTempFileName();
             installation.Save(file);
             return file;
         }
 
         [Fact]
-        public void CobosTakesItsFirmwareByTftpAndXPortArByFtpAndIsFoundAgain()
+        public void CobosTakesItsFirmwareByTftpXPortArByFtpAndXNetByRawFlashPagesAndIsFoundAgain()
         {
             byte[] firmware = new byte[3000];
             new Random(10).NextBytes(firmware);
             var standIn = new StandIn();
             StandInDevice cobos = standIn.Add("127.0.0.81", "U3", "02-00-00-00-00-81");
             StandInDevice ar = standIn.Add("127.0.0.82", "A1", "02-00-00-00-00-82");
+            StandInDevice[] xnet = { standIn.Add("127.0.0.83", "X#", "02-00-00-00-00-83"), standIn.Add("127.0.0.84", "T#", "02-00-00-00-00-84") };
             standIn.Start();
             Ui.Start();
             try
             {
                 DeviceFinder finder = LoopbackNet.Finder();
-                string status = Upgrade(finder.FindDevice(IPAddress.Parse("127.0.0.81")), Save(SectionType.FlashPartition, null, firmware, null));
+                string status = Upgrade(finder.FindDevice(IPAddress.Parse("127.0.0.81")), Save(new InstallationItem(SectionType.FlashPartition, 0, firmware)));
                 Assert.Contains("found again", status);
                 Assert.Equal(firmware, cobos.GetFile("U3"));
 
-                status = Upgrade(finder.FindDevice(IPAddress.Parse("127.0.0.82")), Save(SectionType.UpgradeFirmwareViaFTP, "fw.rom", firmware, "/"));
+                status = Upgrade(finder.FindDevice(IPAddress.Parse("127.0.0.82")), Save(new InstallationItem(SectionType.UpgradeFirmwareViaFTP, 0, "fw.rom", firmware, null, "/")));
                 Assert.Contains("found again", status);
                 Assert.Equal(firmware, ar.GetFile("/fw.rom"));
+
+                // One image of both partitions: entry 0 from sector 6, entry 1 from sector 0x136.
+                string partitions = Save(new InstallationItem(SectionType.FlashPartition, 0, firmware), new InstallationItem(SectionType.FlashPartition, 1, firmware));
+                foreach (StandInDevice device in xnet)
+                {
+                    status = Upgrade(finder.FindDevice(device.Address), partitions);
+                    Assert.Contains("found again", status);
+                    byte[] flash = device.Flash.ToArray();
+                    Assert.Equal(firmware, flash.Skip(6 * 264).Take(firmware.Length));
+                    Assert.Equal(firmware, flash.Skip(0x136 * 264).Take(firmware.Length));
+                }
             }
             finally
             {

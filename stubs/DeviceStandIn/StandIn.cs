@@ -1,8 +1,9 @@
 // DeviceStandIn: a stand-in for serial-to-Ethernet device servers, not a device. It plays one or more devices on
 // loopback addresses 127.0.0.2 and up, for the program's runs and tests: discovery and setup records on UDP 30718,
-// Gordian discovery and assignment on UDP 43282, TFTP on UDP 69, FTP on TCP 21, HTTP on TCP 80 and telnet on TCP 9999
-// of each device's address. Broadcasts arrive through sockets bound to 127.255.255.255; every reply goes unicast to
-// the request's source, from the device's own address. Nothing leaves this machine.
+// Gordian discovery and assignment on UDP 43282, TFTP on UDP 69 (also a Gordian upgrade loader's read), FTP on
+// TCP 21, HTTP on TCP 80 and telnet on TCP 9999 of each device's address. Broadcasts arrive through sockets bound
+// to 127.255.255.255; every reply goes unicast to the request's source, from the device's own address. Nothing
+// leaves this machine.
 using System;
 using System.Collections.Generic;
 using System.Net;

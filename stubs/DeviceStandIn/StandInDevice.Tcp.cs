@@ -140,7 +140,8 @@ namespace DeviceStandIn
 				if ((got = stream.Read(body, n, length - n)) == 0)
 					break;
 			}
-			string method = request[0], path = request[1].Split('?')[0];
+			string[] uri = request[1].Split('?');
+			string method = request[0], path = uri[0];
 			bool xml = ID[0] == 'A' && ID[1] >= '1' && ID[1] <= '5';
 			string status = "200 OK", type = "text/html", text = "";
 			if (method == "GET" && path == "/")
@@ -162,6 +163,10 @@ namespace DeviceStandIn
 					XmlGroup("Interface", "eth0", XmlItem("IP Address", Address.ToString()) + XmlItem("Link", "Up")) +
 					XmlGroup("Line", "1", XmlItem("State", "Idle")));
 			}
+			else if (method == "GET" && Gordian && path == "/nonce.auth")
+				text = "Nonce=" + BitConverter.ToString(m_nonce).Replace("-", "").ToLowerInvariant();
+			else if (method == "GET" && Gordian && (path == "/now.oid" || path == "/cmd_done.html"))
+				SetOid(uri.Length > 1 ? uri[1] : "");
 			else if ((method == "POST" || method == "PUT") && path == "/config.xml")
 				ConfigXml = Encoding.UTF8.GetString(body);
 			else if (method == "POST" || method == "PUT")

@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 
 namespace DeviceStandIn
 {
@@ -39,6 +40,12 @@ namespace DeviceStandIn
 		private DateTime m_quietUntil;
 		private readonly Dictionary<string, MemoryStream> m_tftpData = new Dictionary<string, MemoryStream>();
 		private readonly Dictionary<string, string> m_tftpName = new Dictionary<string, string>();
+		// A Gordian upgrade: the file its loader reads and the TFTP server it reads it from (as the OIDs set them),
+		// whether the loader still asks, and the source of the read's data.
+		private string m_loaderFile;
+		private IPAddress m_loaderServer;
+		private volatile bool m_loading;
+		private string m_loaderKey;
 
 		public StandInDevice(IPAddress address, string id, string mac, string version, string name, bool gordian)
 		{
@@ -310,21 +317,74 @@ namespace DeviceStandIn
 				m_tftpData[key] = new MemoryStream();
 				m_tftp.SendTo(new byte[] { 0, 4, 0, 0 }, from);
 			}
-			else if (r.Length >= 4 && r[1] == 3 && m_tftpData.ContainsKey(key))
+			else if (r.Length >= 4 && r[1] == 3)
 			{
-				MemoryStream data = m_tftpData[key];
+				if (m_loading && !m_tftpData.ContainsKey(key))
+				{
+					// The first block of the Gordian loader's read.
+					m_loading = false;
+					m_loaderKey = key;
+					m_tftpName[key] = m_loaderFile;
+					m_tftpData[key] = new MemoryStream();
+				}
+				MemoryStream data;
 				int block = r[2] << 8 | r[3];
-				if (block == (ushort)(data.Length / 512 + 1))
+				if (m_tftpData.TryGetValue(key, out data) && block == (ushort)(data.Length / 512 + 1))
 				{
 					data.Write(r, 4, r.Length - 4);
 					if (r.Length - 4 < 512)
 					{
 						Store(m_tftpName[key], data.ToArray(), "TFTP");
 						m_tftpData.Remove(key);
+						if (key == m_loaderKey)
+						{
+							m_loaderKey = null;
+							Reboot();
+						}
 					}
 				}
 				m_tftp.SendTo(new byte[] { 0, 4, r[2], r[3] }, from);
 			}
+		}
+
+		// The OIDs of a Gordian upgrade: TN4.7 the file name, TN4.4 the TFTP server; C2.12=on restarts into the loader.
+		private void SetOid(string oid)
+		{
+			string[] nv = oid.Split(new char[] { '=' }, 2);
+			string value = nv.Length > 1 ? Uri.UnescapeDataString(nv[1]) : "";
+			if (nv[0] == "OidTN4.7")
+				m_loaderFile = value;
+			else if (nv[0] == "OidTN4.4")
+				m_loaderServer = IPAddress.Parse(value);
+			else if (nv[0] == "OidC2.12" && value == "on")
+			{
+				Reboot();
+				m_loading = true;
+				Thread loader = new Thread(Loader);
+				loader.IsBackground = true;
+				loader.Start();
+			}
+		}
+
+		// The loader, once restarted, sends its read request every second for a minute until the first block comes.
+		private void Loader()
+		{
+			byte[] request = Encoding.ASCII.GetBytes("\0\u0001" + m_loaderFile + "\0octet\0");
+			try
+			{
+				Thread.Sleep(RebootTime);
+				for (int i = 0; i < 60 && m_loading; i++)
+				{
+					m_tftp.SendTo(request, new IPEndPoint(m_loaderServer, TftpPort));
+					Console.WriteLine("{0}: loader asks {1} for {2}", Address, m_loaderServer, m_loaderFile);
+					Thread.Sleep(1000);
+				}
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine("{0}: loader: {1}", Address, e.Message);
+			}
+			m_loading = false;
 		}
 
 		private void Reboot()

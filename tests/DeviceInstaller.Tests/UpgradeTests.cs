@@ -41,7 +41,7 @@ namespace DeviceInstaller.Tests
         }
 
         [Fact]
-        public void CobosTakesItsFirmwareByTftpXPortArByFtpAndXNetByRawFlashPagesAndIsFoundAgain()
+        public void CobosTakesItsFirmwareByTftpXPortArByFtpXNetByRawFlashPagesGordianByItsLoadersTftpReadAndIsFoundAgain()
         {
             byte[] firmware = new byte[3000];
             new Random(10).NextBytes(firmware);
@@ -49,6 +49,7 @@ namespace DeviceInstaller.Tests
             StandInDevice cobos = standIn.Add("127.0.0.81", "U3", "02-00-00-00-00-81");
             StandInDevice ar = standIn.Add("127.0.0.82", "A1", "02-00-00-00-00-82");
             StandInDevice[] xnet = { standIn.Add("127.0.0.83", "X#", "02-00-00-00-00-83"), standIn.Add("127.0.0.84", "T#", "02-00-00-00-00-84") };
+            StandInDevice gordian = standIn.Add("127.0.0.85", "S1", "02-00-00-00-00-85", gordian: true);
             standIn.Start();
             Ui.Start();
             try
@@ -72,6 +73,13 @@ namespace DeviceInstaller.Tests
                     Assert.Equal(firmware, flash.Skip(6 * 264).Take(firmware.Length));
                     Assert.Equal(firmware, flash.Skip(0x136 * 264).Take(firmware.Length));
                 }
+
+                // The loader reads the image named in the authentication from the program's TFTP server.
+                status = Upgrade(finder.FindDevice(gordian.Address), Save(new InstallationItem(SectionType.GordianAuthenticate, 0, "fw.bin", null, null, null),
+                    new InstallationItem(SectionType.GordianWaitForReboot, 0, null), new InstallationItem(SectionType.GordianUpgradeFirmware, 0, firmware),
+                    new InstallationItem(SectionType.WaitForNewBoot, 0, null)));
+                Assert.Contains("found again at 127.0.0.85", status);
+                Assert.Equal(firmware, gordian.GetFile("fw.bin"));
             }
             finally
             {

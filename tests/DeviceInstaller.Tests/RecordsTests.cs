@@ -45,7 +45,10 @@ namespace DeviceInstaller.Tests
                 ToolStripItem reload = Ui.Field<ToolStripItem>(records, "toolStripButtonRefresh");
                 typeof(ConfigRecords).GetMethod("propertyGridConfig_ToolStrip_ItemClicked", BindingFlags.Instance | BindingFlags.NonPublic)
                     .Invoke(records, new object[] { grid.ToolStrip, new ToolStripItemClickedEventArgs(reload) });
-                Assert.True(Ui.Until(() => grid.Item.Count == rows && grid.Item.Count(p => p.Name == "Unit Name") == 1, 10));
+                // The reload is done when its busy circle stops; the stand-in must outlive it.
+                var busy = Ui.Field<MRG.Controls.UI.LoadingCircle>(records, "loadingCircle");
+                Assert.True(Ui.Until(() => !busy.Active, 10));
+                Assert.True(grid.Item.Count == rows && grid.Item.Count(p => p.Name == "Unit Name") == 1);
             }
             finally
             {

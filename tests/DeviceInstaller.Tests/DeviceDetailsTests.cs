@@ -32,10 +32,7 @@ namespace DeviceInstaller.Tests
             try
             {
                 form.Show();
-                TreeView tree = Ui.Field<DeviceTreeView>(form, "deviceTreeView").DeviceTree;
-                DeviceTreeNode node = null;
-                Assert.True(Ui.Until(() => (node = DeviceTreeView.DeviceNodes(tree.Nodes).FirstOrDefault(n => n.Device.Name == "Before")) != null));
-                tree.SelectedNode = node;
+                DeviceTreeNode node = Ui.SelectDevice(form, "Before");
                 TreeListView details = Ui.Field<TreeListView>(form, "listViewDetails");
                 TreeListNode[] rows = null;
                 Assert.True(Ui.Until(() => (rows = details.Nodes.Cast<TreeListNode>().ToArray()).Any(n => "Group".Equals(n.Tag))));

@@ -57,10 +57,7 @@ namespace DeviceInstaller.Tests
             try
             {
                 form.Show();
-                TreeView tree = Ui.Field<DeviceTreeView>(form, "deviceTreeView").DeviceTree;
-                DeviceTreeNode node = null;
-                Assert.True(Ui.Until(() => (node = DeviceTreeView.DeviceNodes(tree.Nodes).FirstOrDefault(n => n.Device.Name == "Gone")) != null));
-                tree.SelectedNode = node;
+                DeviceTreeNode node = Ui.SelectDevice(form, "Gone");
                 Ui.Settle(form);
                 standIn.Stop();
 

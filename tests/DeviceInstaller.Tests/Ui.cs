@@ -104,6 +104,16 @@ namespace DeviceInstaller.Tests
             Until(() => !Field<MRG.Controls.UI.LoadingCircle>(form, "loadingCircle2").Active && !Field<bool>(form, "m_busy"), 40);
         }
 
+        /// <summary>Waits for the named device in the main window's tree and selects it, as a click does.</summary>
+        public static DeviceTreeNode SelectDevice(Form1 form, string name)
+        {
+            TreeView tree = Field<DeviceTreeView>(form, "deviceTreeView").DeviceTree;
+            DeviceTreeNode node = null;
+            Xunit.Assert.True(Until(() => (node = DeviceTreeView.DeviceNodes(tree.Nodes).FirstOrDefault(n => n.Device.Name == name)) != null));
+            tree.SelectedNode = node;
+            return node;
+        }
+
         public static object Call(object owner, string method, params object[] args)
         {
             return owner.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(owner, args);

@@ -235,14 +235,16 @@ namespace Lormerio.Common
 			{
 				// If the key is missing, OpenSubKey returns null and the next call throws; the
 				// catch below then leaves the dictionary empty.
-				RegistryKey mainKey = Registry.LocalMachine.OpenSubKey( registryKey );
-				string[] names = mainKey.GetValueNames();
-
-				for (int i = 0; i < names.Length; i++)
+				using (RegistryKey mainKey = Registry.LocalMachine.OpenSubKey( registryKey ))
 				{
-					// Add throws on a port name already present, and the catch ends the loop
-					// there, so the dictionary keeps only the entries added before the repeat.
-					comDictionary.Add( (string)mainKey.GetValue( names[i] ), names[i] );
+					string[] names = mainKey.GetValueNames();
+
+					for (int i = 0; i < names.Length; i++)
+					{
+						// Add throws on a port name already present, and the catch ends the loop
+						// there, so the dictionary keeps only the entries added before the repeat.
+						comDictionary.Add( (string)mainKey.GetValue( names[i] ), names[i] );
+					}
 				}
 			}
 			catch
@@ -258,7 +260,10 @@ namespace Lormerio.Common
 			{
 				// These are the device names, not the port names; GetComNames returns the port
 				// names.
-				return Registry.LocalMachine.OpenSubKey("HARDWARE\\DEVICEMAP\\SERIALCOMM").GetValueNames();
+				using (RegistryKey mainKey = Registry.LocalMachine.OpenSubKey("HARDWARE\\DEVICEMAP\\SERIALCOMM"))
+				{
+					return mainKey.GetValueNames();
+				}
 			}
 			catch
 			{
@@ -274,18 +279,20 @@ namespace Lormerio.Common
 		{
 			try
 			{
-				RegistryKey mainKey = Registry.LocalMachine.OpenSubKey("HARDWARE\\DEVICEMAP\\SERIALCOMM");
-				string[] names = mainKey.GetValueNames();
-				string[] result = new string[names.Length];
-
-				for (int i = 0; i < names.Length; i++)
+				using (RegistryKey mainKey = Registry.LocalMachine.OpenSubKey("HARDWARE\\DEVICEMAP\\SERIALCOMM"))
 				{
-					// result[i] matches names[i] by index, so the two methods give arrays in the
-					// same order.
-					result[i] = (string) mainKey.GetValue( names[i] );
-				}
+					string[] names = mainKey.GetValueNames();
+					string[] result = new string[names.Length];
 
-				return result;
+					for (int i = 0; i < names.Length; i++)
+					{
+						// result[i] matches names[i] by index, so the two methods give arrays in the
+						// same order.
+						result[i] = (string) mainKey.GetValue( names[i] );
+					}
+
+					return result;
+				}
 			}
 			catch
 			{
@@ -384,11 +391,11 @@ namespace Lormerio.Common
 				{
 					// With no prefix the key is used as it is; otherwise the key is prefix + "." +
 					// key.
-					tmpStr = m_resourceManager.GetString( keyStr );
+					tmpStr = m_resourceManager.GetString( keyStr, m_cultureInfo );
 				}
 				else
 				{
-					tmpStr = m_resourceManager.GetString( preStr + "." + keyStr );
+					tmpStr = m_resourceManager.GetString( preStr + "." + keyStr, m_cultureInfo );
 				}
 
 				int startIndex = 0;

@@ -1,5 +1,8 @@
 using System;
+using System.Globalization;
+using System.IO;
 using System.Net;
+using System.Resources;
 using Lormerio.Common;
 using Lormerio.Net;
 using Lormerio.Platforms;
@@ -25,6 +28,28 @@ namespace DeviceInstaller.Tests
             Assert.Equal(12, EvletixCommon.ComPortStringToInt("COM12 (USB)"));
             Assert.Equal(3, EvletixCommon.ComPortStringToInt("COM3"));
             Assert.Throws<FormatException>(() => EvletixCommon.ComPortStringToInt("COMX"));
+        }
+
+        [Fact]
+        public void GetStringReadsTheTableInTheSetCulture()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "di-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            foreach (string culture in new[] { "", ".de" })
+                using (var writer = new ResourceWriter(Path.Combine(dir, "Strings" + culture + ".resources")))
+                    writer.AddResource("Exception.Greeting", culture == "" ? "Hello" : "Hallo");
+            ResourceManager program = EvletixResource.ResourceManager;
+            EvletixResource.ResourceManager = ResourceManager.CreateFileBasedResourceManager("Strings", dir, null);
+            EvletixResource.Culture = new CultureInfo("de");
+            try
+            {
+                Assert.Equal("Hallo", EvletixResource.GetString("Exception", "Greeting"));
+            }
+            finally
+            {
+                EvletixResource.ResourceManager = program;
+                EvletixResource.Culture = null;
+            }
         }
 
         [Fact]

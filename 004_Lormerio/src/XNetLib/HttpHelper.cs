@@ -92,6 +92,11 @@ namespace XNetLib
                     if (device.Password == null)
                     {
                         ShowPasswordDialog(device, "Enter Gateway Credentials");
+                        if (skipped)
+                        {
+                            responseText = "User Skipped device";
+                            return HttpStatusCode.Unauthorized;
+                        }
                         ms_pwCache[device.HardwareAddress] = device.Password;
                     }
 
@@ -181,6 +186,7 @@ namespace XNetLib
                         else
                         {
                             helper.caughtException = null;
+                            helper.statusCode = HttpStatusCode.OK;
                         }
                     }
 
@@ -188,6 +194,7 @@ namespace XNetLib
                     {
                         if (helper.caughtException is WebException && ((WebException)helper.caughtException).Response is HttpWebResponse && ((HttpWebResponse)((WebException)helper.caughtException).Response).StatusCode == HttpStatusCode.Unauthorized)
                         {
+                            ((WebException)helper.caughtException).Response.Close();
                             ShowPasswordDialog(device, "Enter Gateway Credentials");
                             if (skipped)
                             {
@@ -211,6 +218,7 @@ namespace XNetLib
                 {
                     if (we.Response is HttpWebResponse && ((HttpWebResponse)we.Response).StatusCode == HttpStatusCode.Unauthorized)
                     {
+                        we.Response.Close();
                         ShowPasswordDialog(device, "Enter Gateway Credentials");
                         if (skipped)
                         {

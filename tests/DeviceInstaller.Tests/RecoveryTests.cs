@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using DeviceStandIn;
 using Lormerio.Platforms;
@@ -23,6 +24,13 @@ namespace DeviceInstaller.Tests
             // The result box first, then the log window, once the box is gone. The log window is
             // modal on this thread, so timers, which its loop runs too, close both.
             string box = null, log = null;
+            // The log window's elapsed time is set on this thread only.
+            int thread = Thread.CurrentThread.ManagedThreadId, otherThread = 0;
+            using (Ui.WhenOpen(f => f is FormRecoverVerbose, verbose => Ui.Field<ToolStripStatusLabel>(verbose, "tsTimeText").TextChanged += delegate
+                {
+                    if (Thread.CurrentThread.ManagedThreadId != thread)
+                        otherThread = Thread.CurrentThread.ManagedThreadId;
+                }))
             using (Ui.WhenOpen(f => !(f is Form1) && !(f is FormRecover) && !(f is FormRecoverVerbose), result =>
                 result.Invoke((MethodInvoker)delegate { box = result.Text + ": " + result.Controls.Cast<Control>().Aggregate("", (t, c) => t + c.Text); result.Close(); })))
             using (Ui.WhenOpen(f => f is FormRecoverVerbose && box != null, verbose => { log = Text(verbose); verbose.Close(); }))
@@ -41,6 +49,7 @@ namespace DeviceInstaller.Tests
             }
             // The main window is usable again.
             Assert.True(Ui.Until(() => form.Enabled && Ui.Field<MenuStrip>(form, "menuStrip1").Enabled && !Application.OpenForms.OfType<FormRecoverVerbose>().Any()));
+            Assert.Equal(0, otherThread);
             return new[] { box, log };
         }
 

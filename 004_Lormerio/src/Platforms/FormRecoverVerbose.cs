@@ -280,9 +280,12 @@ namespace Lormerio.Platforms {
 									hasUnderline = true;
 									str = str.Replace("<u>", "");
 								}
-								// Timestamp first, because WriteTimestampString leaves the colour
-								// black; then underline red overrides bold magenta.
+								// Timestamp first, with the caller's colour put back after it, because
+								// WriteTimestampString leaves the colour black; then underline red
+								// overrides bold magenta.
+								System.Drawing.Color color = richTextBox1.SelectionColor;
 								if (WriteTimestamp && !suppressTimestamp) WriteTimestampString();
+								richTextBox1.SelectionColor = color;
 								if( hasBold )		richTextBox1.SelectionColor = System.Drawing.Color.Magenta;
 								if( hasUnderline )	richTextBox1.SelectionColor = System.Drawing.Color.Red;
 								if( str.Contains( "</b>" ) ) {
@@ -369,6 +372,8 @@ namespace Lormerio.Platforms {
 			{
 				if( components != null )
 					components.Dispose();
+				m_timer.Dispose();
+				m_displayMutex.Close();
 			}
 			base.Dispose( disposing );
 		}
@@ -512,6 +517,8 @@ namespace Lormerio.Platforms {
 
 		private void DisplayRunningTime() {
 			try {
+				// The timer fires on a pool thread; the label is set on the form's own thread.
+				if (InvokeRequired) { BeginInvoke(new MethodInvoker(DisplayRunningTime)); return; }
 				// Minutes:seconds under an hour, then hours:minutes:seconds, so 3725 s shows
 				// 01:02:05.
 				System.TimeSpan ser = System.DateTime.Now - m_startDateTime;

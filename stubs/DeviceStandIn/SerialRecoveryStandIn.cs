@@ -1,7 +1,8 @@
 // SerialRecoveryStandIn: the serial side of the device stand-in, not a device. On a pseudo-terminal linked at
 // <temp>/lormerio-COM<n> (where the program's SerialStream opens port n under Mono) it answers the ColdFire serial
 // boot path of firmware recovery, as for an XPort (X5): "!DL" -> 'G'; the loader, taken raw until the line is quiet
-// for a second; then lines: "" -> '$', vers/exvers -> a version and '$', erase_pfall/erase_pfsec -> '$', dl... -> 'C'
+// for a second; then lines: "" -> '$', vers/exvers -> a version and '$', erase_pfall/erase_pfsec -> '$', wipeflash (ended
+// by '\r' alone) -> ']', or a FAILURE line when EraseFails is set, dl... -> 'C'
 // and an XMODEM-1K receive (each block's CRC-16 checked, poly 0x1021 init 0; ACK 06, NAK 15, EOT 04 -> 06), reboot.
 // XMODEM carries no length and the last block is padded with 0x00, so Image is the received data cut to ImageLength
 // when the caller sets it (a test knows its file's length); otherwise the padded data.
@@ -20,6 +21,8 @@ namespace DeviceStandIn
 		public readonly List<string> Commands = new List<string>();
 		/// <summary>Length of the firmware file, when known; Image is cut to it.</summary>
 		public int ImageLength = -1;
+		/// <summary>When set, wipeflash is answered with a line that reports a FAILURE.</summary>
+		public volatile bool EraseFails;
 		public volatile bool Rebooted;
 
 		private readonly MemoryStream m_image = new MemoryStream();
@@ -89,6 +92,8 @@ namespace DeviceStandIn
 			while (m_running)
 			{
 				int c = Read(100);
+				if (c == '\r' && line == "wipeflash")
+					c = '\n';
 				if (c < 0 || c == '\r')
 					continue;
 				if (c != '\n')
@@ -118,6 +123,8 @@ namespace DeviceStandIn
 						Commands.Add(line);
 					if (line == "vers" || line == "exvers")
 						Send("Stand-in 1.0\r\n$");
+					else if (line == "wipeflash")
+						Send(EraseFails ? "Erase FAILURE\r\n" : "]");
 					else if (line.StartsWith("dl"))
 					{
 						Send("C");

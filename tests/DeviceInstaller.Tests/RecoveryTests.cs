@@ -19,8 +19,14 @@ namespace DeviceInstaller.Tests
 
         // Recovers the X5 stand-in on COM41 with the main window's Recover command, its loop running;
         // returns the result box's text and the log.
-        static string[] Recover(Form1 form, string firmware)
+        static string[] Recover(Form1 form, string firmware, EraseType erase = EraseType.Erase3)
         {
+            // The program's own domain names its folder with a closing separator, which TaskRecover
+            // puts before the loader file names; the test runner's domain leaves it off.
+            string folder = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
+            if (!folder.EndsWith("/"))
+                ((AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .GetValue(AppDomain.CurrentDomain)).ApplicationBase = folder + "/";
             // The result box first, then the log window, once the box is gone. The log window is
             // modal on this thread, so timers, which its loop runs too, close both.
             string box = null, log = null;
@@ -39,7 +45,7 @@ namespace DeviceInstaller.Tests
                 var types = Ui.Field<ComboBox>(dialog, "cbDeviceType");
                 types.SelectedItem = types.Items.Cast<object>().Single(t => t.ToString().Contains("(X5)"));
                 Ui.Field<ComboBox>(dialog, "cbPort").SelectedItem = "COM41";
-                Ui.Field<ComboBox>(dialog, "cbEraseType").SelectedItem = EraseType.Erase3;
+                Ui.Field<ComboBox>(dialog, "cbEraseType").SelectedItem = erase;
                 Ui.Field<TextBox>(dialog, "tbFirmware").Text = firmware;
                 Ui.Call(dialog, "Recover_Click", dialog, EventArgs.Empty);
             }))
@@ -56,12 +62,6 @@ namespace DeviceInstaller.Tests
         [Fact]
         public void RecoveryFromTheMainWindowLeavesTheDeviceHoldingTheFirmwareAndAMissingFileFails()
         {
-            // The program's own domain names its folder with a closing separator, which TaskRecover
-            // puts before the loader file names; the test runner's domain leaves it off.
-            string folder = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
-            if (!folder.EndsWith("/"))
-                ((AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .GetValue(AppDomain.CurrentDomain)).ApplicationBase = folder + "/";
             byte[] firmware = new byte[5000];
             new Random(6).NextBytes(firmware);
             string path = Path.Combine(Path.GetTempPath(), "recover-test.rom");
@@ -85,6 +85,36 @@ namespace DeviceInstaller.Tests
                     result = Recover(form, path + ".missing");
                     Assert.Contains("Could not find file", result[0] + result[1]);
                     Assert.Contains("Failed", result[1]);
+                }
+                finally
+                {
+                    Ui.Settle(form);
+                    form.Close();
+                }
+            }
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void AnEraseTheDeviceReportsAsFailedEndsTheRecoveryAsFailed()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "recover-erase-test.rom");
+            File.WriteAllBytes(path, new byte[5000]);
+            using (var device = new SerialRecoveryStandIn(41))
+            {
+                device.EraseFails = true;
+                device.Start();
+                Ui.Start();
+                Ui.Settings("Persist=True\n");
+                var form = new Form1();
+                try
+                {
+                    form.Show();
+                    Ui.Settle(form);
+                    string[] result = Recover(form, path, EraseType.Erase4);
+                    Assert.Contains("wipeflash", device.Commands);
+                    Assert.StartsWith("Recovery Failed", result[0]);
+                    Assert.Contains("Serial Recovery has Failed!", result[1]);
                 }
                 finally
                 {

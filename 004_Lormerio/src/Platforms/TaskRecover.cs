@@ -2340,6 +2340,7 @@ namespace Lormerio.Platforms
                 if (m_anErrorOccurred)
                 {
                     WriteString(EvletixResource.GetString("Message", "RecoveryFailed") + "\n", false);
+                    success = false;
                 }
             }
             catch (Exception e)

@@ -2012,7 +2012,7 @@ namespace Lormerio.Platforms
                             outXM = new MemoryStream();
                             m_converter.Copy(outXM, streamROM, 65536);
                         }
-                        else
+                        else if (m_128kFile)
                         {
                             m_converter.Copy(outXM, streamROM);
                         }
@@ -2570,7 +2570,7 @@ namespace Lormerio.Platforms
                 System.Windows.Forms.Application.DoEvents();
                 if (m_cancel)
                 {
-                    return success;
+                    return false;
                 }
 
                 try
@@ -2649,7 +2649,7 @@ namespace Lormerio.Platforms
                 System.Windows.Forms.Application.DoEvents();
                 if (m_cancel)
                 {
-                    return success;
+                    return false;
                 }
 
                 try
@@ -3167,9 +3167,9 @@ namespace Lormerio.Platforms
                     if (maxRecoveryCount == 0)
                         maxRecoveryCount = 1;
 
-                    // This rounds the progress total up; with count 12, 12/10 is 1, and 1 % 10 is
+                    // This rounds the progress total up; with count 12, 12/10 is 1, and 12 % 10 is
                     // not 0, so the total becomes 2, which matches the two groups.
-                    if ((maxRecoveryCount % maxP) != 0)
+                    if ((count % maxP) != 0)
                         maxRecoveryCount++;
 
 

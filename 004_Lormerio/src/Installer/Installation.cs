@@ -67,80 +67,82 @@ namespace Lormerio.Installer
 		public void Load(string localpath)
 		{
 			m_filePath = localpath;
-			BinaryReader reader = new BinaryReader(System.IO.File.OpenRead(localpath));
+			using (BinaryReader reader = new BinaryReader(System.IO.File.OpenRead(localpath)))
+			{
 
-			reader.ReadInt32();  //signature
-			reader.ReadByte();  //version major
-			reader.ReadByte();  //version minor
+				reader.ReadInt32();  //signature
+				reader.ReadByte();  //version major
+				reader.ReadByte();  //version minor
 
-			byte c0 = reader.ReadByte();
-			byte c1 = reader.ReadByte();
-			StringBuilder sb = new StringBuilder(2);
-			sb.Append((char)c0);
-			sb.Append((char)c1);
+				byte c0 = reader.ReadByte();
+				byte c1 = reader.ReadByte();
+				StringBuilder sb = new StringBuilder(2);
+				sb.Append((char)c0);
+				sb.Append((char)c1);
 
-			m_hardwareID = sb.ToString();
+				m_hardwareID = sb.ToString();
 
 			
-			m_guid = new Guid(reader.ReadBytes(16));
-			int sizeEntry;
-			// A first word of 0xFFnn is a format marker carrying the entry-header size in its low
-			// byte; a nonzero size means each section also holds directory and path strings. Save
-			// always writes 0xFF01.
-			ushort sectiontype = reader.ReadUInt16();
-			if ((sectiontype&0xFF00)== 0xFF00)
-			{
-				sizeEntry = (sectiontype & 0xFF);
-				sectiontype = reader.ReadUInt16();
-			}
-			else
-			{
-				sizeEntry = 0;
-			}
-
-			while ((sectiontype != 0))
-			{
-				ushort entry = reader.ReadUInt16();
-				uint size = reader.ReadUInt32();
-				
-
-				string path = "";
-				string directory = "";
-				string[] conditions = null;
-
-				if (sizeEntry > 0)
+				m_guid = new Guid(reader.ReadBytes(16));
+				int sizeEntry;
+				// A first word of 0xFFnn is a format marker carrying the entry-header size in its low
+				// byte; a nonzero size means each section also holds directory and path strings. Save
+				// always writes 0xFF01.
+				ushort sectiontype = reader.ReadUInt16();
+				if ((sectiontype&0xFF00)== 0xFF00)
 				{
-					directory = reader.ReadString();
-					path = reader.ReadString();
-				}
-				// Checked before allocating so a corrupt size cannot request more memory than the
-				// file could hold.
-				if (size > reader.BaseStream.Length - reader.BaseStream.Position)
-				{
-					reader.Close();
-					throw new InvalidDataException("Section size exceeds the remaining length of the installation file.");
-				}
-				byte[] data = new byte[(int)size];
-				int bytes = reader.Read(data, 0, (int)size);
-
-				InstallationItem item = new InstallationItem((SectionType)sectiontype, entry, path, data, conditions, directory);
-				if (item != null)
-					m_items.Add(item);
-
-				// A file that ends without the terminating zero word still loads; end of stream is
-				// treated as the end of sections.
-				try
-				{
+					sizeEntry = (sectiontype & 0xFF);
 					sectiontype = reader.ReadUInt16();
 				}
-				catch (Exception)
+				else
 				{
-					sectiontype = 0;
-					break;
+					sizeEntry = 0;
 				}
-			}
 
-			reader.Close();
+				while ((sectiontype != 0))
+				{
+					ushort entry = reader.ReadUInt16();
+					uint size = reader.ReadUInt32();
+				
+
+					string path = "";
+					string directory = "";
+					string[] conditions = null;
+
+					if (sizeEntry > 0)
+					{
+						directory = reader.ReadString();
+						path = reader.ReadString();
+					}
+					// Checked before allocating so a corrupt size cannot request more memory than the
+					// file could hold.
+					if (size > reader.BaseStream.Length - reader.BaseStream.Position)
+					{
+						reader.Close();
+						throw new InvalidDataException("Section size exceeds the remaining length of the installation file.");
+					}
+					byte[] data = new byte[(int)size];
+					int bytes = reader.Read(data, 0, (int)size);
+
+					InstallationItem item = new InstallationItem((SectionType)sectiontype, entry, path, data, conditions, directory);
+					if (item != null)
+						m_items.Add(item);
+
+					// A file that ends without the terminating zero word still loads; end of stream is
+					// treated as the end of sections.
+					try
+					{
+						sectiontype = reader.ReadUInt16();
+					}
+					catch (Exception)
+					{
+						sectiontype = 0;
+						break;
+					}
+				}
+
+				reader.Close();
+			}
 		}
 
 		public void Save(string localpath)

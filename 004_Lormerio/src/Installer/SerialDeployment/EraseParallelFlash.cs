@@ -31,7 +31,7 @@ namespace Lormerio.Installer.SerialDeployment
             byte c = 0;
             int n = 0;
             // Reads at most 20 bytes and stops early on 0x24 or 'E'. A failed read still counts
-            // toward the limit. Run returns the same way whichever ends the loop.
+            // toward the limit. Only 0x24 means the erase succeeded; 'E' or the limit throws.
             while (c != 0x24 && n < 20)
             {
                 try
@@ -50,6 +50,9 @@ namespace Lormerio.Installer.SerialDeployment
                 if (c == 'E')
                     break;
             }
+
+            if (c != 0x24)
+                throw new System.Exception("Erasing the firmware failed.");
 
         }
     }

@@ -57,8 +57,14 @@ namespace Lormerio.Installer.SerialDeployment
             // send the file
             StreamConverter streamer = new StreamConverter();
             streamer.Progress += new ProgressEventHandler(this.OnProgress);
-            streamer.Copy(m_serial, file);
-            file.Close();
+            try
+            {
+                streamer.Copy(m_serial, file);
+            }
+            finally
+            {
+                file.Close();
+            }
 
             // wait for boot loader to be ready
             if (this.OnStatus != null)

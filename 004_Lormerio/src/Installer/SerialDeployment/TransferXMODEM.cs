@@ -47,15 +47,15 @@ namespace Lormerio.Installer.SerialDeployment
 
             StreamConverter streamer = new StreamConverter();
             streamer.Progress += new ProgressEventHandler(this.OnProgress);
-            // An exception from the transfer is caught and dropped, so Run goes on to wait for
-            // 0x24 whether or not the transfer completed.
+            // An exception from the transfer is passed on, so Run waits for 0x24 only after the
+            // transfer completed.
             try
             {
             streamer.TransferXModem2K(m_serial, m_source);
             }
-            catch(Exception ex)
+            catch(Exception)
             {
-                ex.ToString();
+                throw;
             }
 
             c = 0;

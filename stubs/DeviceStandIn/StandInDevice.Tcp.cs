@@ -124,11 +124,15 @@ namespace DeviceStandIn
 		{
 			string[] request = (ReadLine(stream) ?? "").Split(' ');
 			int length = 0;
+			bool host = false, keepAlive = false;
 			string line;
 			while (!String.IsNullOrEmpty(line = ReadLine(stream)))
 			{
 				if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
 					length = Int32.Parse(line.Substring(15).Trim());
+				host |= line.StartsWith("Host:", StringComparison.OrdinalIgnoreCase);
+				// A Gordian device's server keeps the connection for the next request when asked to.
+				keepAlive |= Gordian && line.Equals("Connection: keep-alive", StringComparison.OrdinalIgnoreCase);
 				if (line.StartsWith("Expect: 100-continue", StringComparison.OrdinalIgnoreCase))
 					WriteLine(stream, "HTTP/1.1 100 Continue\r\n");
 			}
@@ -144,7 +148,9 @@ namespace DeviceStandIn
 			string method = request[0], path = uri[0];
 			bool xml = ID[0] == 'A' && ID[1] >= '1' && ID[1] <= '5';
 			string status = "200 OK", type = "text/html", text = "";
-			if (method == "GET" && path == "/")
+			if (request.Length > 2 && request[2] == "HTTP/1.1" && !host)
+				status = "400 Bad Request";
+			else if (method == "GET" && path == "/")
 				text = String.Format("<html><head><title>{0}</title></head><body><h1>{0}</h1><p>Stand-in device {1}, MAC {2}, version {3}, address {4}</p></body></html>",
 					SecurityElement.Escape(Name), ID, MAC, Version, Address);
 			else if (method == "GET" && xml && path == "/config.xml")
@@ -174,8 +180,10 @@ namespace DeviceStandIn
 			else
 				status = "404 Not Found";
 			byte[] content = Encoding.UTF8.GetBytes(text);
-			WriteLine(stream, "HTTP/1.0 " + status + "\r\nContent-Type: " + type + "\r\nContent-Length: " + content.Length + "\r\nConnection: close\r\n");
+			WriteLine(stream, "HTTP/1.0 " + status + "\r\nContent-Type: " + type + "\r\nContent-Length: " + content.Length + "\r\nConnection: " + (keepAlive ? "keep-alive" : "close") + "\r\n");
 			stream.Write(content, 0, content.Length);
+			if (keepAlive)
+				Http(stream);
 		}
 
 		// XML as ARDeviceProperties deserializes it: root configrecord or statusrecord, groups and items with name and

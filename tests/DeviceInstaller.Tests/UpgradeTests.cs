@@ -2,9 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Windows.Forms;
 using DeviceStandIn;
 using Lormerio.Installer;
+using Lormerio.Net.Tcp;
 using Lormerio.Platforms;
 using Xunit;
 
@@ -80,6 +82,24 @@ namespace DeviceInstaller.Tests
                     new InstallationItem(SectionType.WaitForNewBoot, 0, null)));
                 Assert.Contains("found again at 127.0.0.85", status);
                 Assert.Equal(firmware, gordian.GetFile("fw.bin"));
+            }
+            finally
+            {
+                standIn.Stop();
+            }
+        }
+
+        [Fact]
+        public void AGordianDeviceAnswersTheOidRequestsOfAnUpgradeOnConnectionsItWouldKeepOpen()
+        {
+            var standIn = new StandIn();
+            standIn.Add("127.0.0.86", "S1", "02-00-00-00-00-86", gordian: true);
+            standIn.Start();
+            try
+            {
+                var client = new OidClient(IPAddress.Parse("127.0.0.86"), 80);
+                Assert.Contains("Nonce=", client.HttpGet("/nonce.auth", null));
+                Assert.Contains("200 OK", client.HttpGet("/cmd_done.html", "SrvrCreds=00; SrvrNonce=00"));
             }
             finally
             {

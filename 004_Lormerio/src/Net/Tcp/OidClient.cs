@@ -56,6 +56,8 @@ namespace Lormerio.Net.Tcp
 				catch
 				{
 					retry--;
+					if (m_socket != null)
+						m_socket.Close();
 					m_socket = null;
 				}
 			}
@@ -75,33 +77,38 @@ namespace Lormerio.Net.Tcp
 			
 			int         msglen;
 			string     res = "";
-			// The cookie header has no line break of its own. The "\r\n" that follows ends it.
+			// Without a cookie the request has no Cookie header at all.
 			string    message = "GET " + strUri + " HTTP/1.1\r\n"+
-				((strCookie == null) ? "" : "Cookie: " + strCookie) +
-				"\r\nUser-Agent: Java1.3.0_02\r\nHost: " + m_ipaddr + 
+				((strCookie == null) ? "" : "Cookie: " + strCookie + "\r\n") +
+				"User-Agent: Java1.3.0_02\r\nHost: " + m_ipaddr + 
 				"\r\nAccept: text/html, image/gif, image/jpeg, *; q=.2, */*; q=.2"+
-				"\r\nConnection: keep-alive\r\n\r\n";
+				"\r\nConnection: close\r\n\r\n";
 			
 			CreateSocket();
 
 			if (m_socket == null)
 				return "";
 
-			m_socket.Send(System.Text.Encoding.ASCII.GetBytes(message));
-			
-			// Reads until Receive returns 0, so the response is returned only once the peer closes
-			// the connection. A 10 s receive timeout throws out of this method instead.
-			for(;;)
+			try
 			{
-				msglen = m_socket.Receive(m_buffer);
-
-				if (msglen <= 0)
-					break;
-				
-				res += Encoding.ASCII.GetString(m_buffer, 0, msglen);
-			}
+				m_socket.Send(System.Text.Encoding.ASCII.GetBytes(message));
 			
-			CloseSocket();
+				// Reads until Receive returns 0: the request asks the peer to close the connection
+				// after its response. A 10 s receive timeout throws out of this method instead.
+				for(;;)
+				{
+					msglen = m_socket.Receive(m_buffer);
+
+					if (msglen <= 0)
+						break;
+				
+					res += Encoding.ASCII.GetString(m_buffer, 0, msglen);
+				}
+			}
+			finally
+			{
+				CloseSocket();
+			}
 
 			return res;
 		}

@@ -329,7 +329,8 @@ namespace DeviceStandIn
 				}
 				MemoryStream data;
 				int block = r[2] << 8 | r[3];
-				if (m_tftpData.TryGetValue(key, out data) && block == (ushort)(data.Length / 512 + 1))
+				bool open = m_tftpData.TryGetValue(key, out data);
+				if (open && block == (ushort)(data.Length / 512 + 1))
 				{
 					data.Write(r, 4, r.Length - 4);
 					if (r.Length - 4 < 512)
@@ -343,7 +344,9 @@ namespace DeviceStandIn
 						}
 					}
 				}
-				m_tftp.SendTo(new byte[] { 0, 4, r[2], r[3] }, from);
+				// A block after the last short one belongs to no transfer and, as a TFTP client does, goes unacknowledged.
+				if (open)
+					m_tftp.SendTo(new byte[] { 0, 4, r[2], r[3] }, from);
 			}
 		}
 

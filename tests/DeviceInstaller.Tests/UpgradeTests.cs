@@ -108,6 +108,21 @@ namespace DeviceInstaller.Tests
         }
 
         [Fact]
+        public void TheTftpServerForAGordianLoaderLeavesPort69AfterAWaitTimedOut()
+        {
+            var server = new Lormerio.Net.Tftp.Server(IPAddress.Loopback, IPAddress.Parse("127.0.0.86"));
+            Assert.Equal(SocketError.TimedOut, Assert.Throws<SocketException>(() => server.WaitForReadRequest(1)).SocketErrorCode);
+            // With nothing bound to the port any more, a read request sent there is refused.
+            using (var loader = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+            {
+                loader.ReceiveTimeout = 2000;
+                loader.Connect(IPAddress.Loopback, 69);
+                loader.Send(System.Text.Encoding.ASCII.GetBytes("\0\u0001fw.bin\0octet\0"));
+                Assert.Equal(SocketError.ConnectionRefused, Assert.Throws<SocketException>(() => loader.Receive(new byte[516])).SocketErrorCode);
+            }
+        }
+
+        [Fact]
         public void AFileThatIsNoInstallationIsRefused()
         {
             Ui.Start();

@@ -65,7 +65,10 @@ namespace Lormerio.Net.Tftp
 	
 		internal void CloseSocket()
 		{
-			m_socket.Shutdown(SocketShutdown.Both);
+			// A datagram socket whose last receive timed out counts as not connected, and Shutdown
+			// throws for it.
+			if (m_socket.Connected)
+				m_socket.Shutdown(SocketShutdown.Both);
 
 			m_socket.Close();
 
@@ -131,11 +134,21 @@ namespace Lormerio.Net.Tftp
 			// The timeout is given in seconds and converted to milliseconds for the socket.
 			CreateSocket(m_TFTP_PORT, 0, timeout * 1000);
 
-			int recvLen = m_socket.ReceiveFrom(m_recvBuffer, ref m_remoteEP);
+			// A transfer leaves SendDataRecvAck's 30-byte buffer behind; a read request gets 1024 again.
+			m_recvBuffer = new Byte[1024];
 
-			m_recvPort = ((IPEndPoint)m_remoteEP).Port;
+			int recvLen;
 
-			CloseSocket();
+			try
+			{
+				recvLen = m_socket.ReceiveFrom(m_recvBuffer, ref m_remoteEP);
+
+				m_recvPort = ((IPEndPoint)m_remoteEP).Port;
+			}
+			finally
+			{
+				CloseSocket();
+			}
 
 			return recvLen;
 		}
@@ -161,14 +174,14 @@ namespace Lormerio.Net.Tftp
 
 			int sendPacketNum;
 		
-			int readbytes = 1;
+			int readbytes = 512;
 			
 			sendPacketNum = 1; //new source port always starts from 1;
 
-			// Blocks are sent until Read returns 0, and that empty read is itself sent as a
-			// header-only block. For example, a 1000-byte file goes out as 512, 488 and 0 data
-			// bytes in blocks 1 to 3.
-			while (readbytes != 0)
+			// Blocks are sent until one carries fewer than 512 bytes, so a file whose length is a
+			// multiple of 512 ends with a header-only block. For example, a 1000-byte file goes out
+			// as 512 and 488 data bytes in blocks 1 and 2.
+			while (readbytes == 512)
 			{
 				readbytes = filestream.Read(m_sendBuffer, 4, 512);
 				

@@ -57,6 +57,30 @@ namespace DeviceInstaller.Tests
         }
 
         [Fact]
+        public void DelayedTasksAddedAndCancelledWhileTheWorkerRunsLeaveItRunningTasks()
+        {
+            var manager = new TaskManager();
+            try
+            {
+                DateTime end = DateTime.Now.AddSeconds(2);
+                while (DateTime.Now < end)
+                {
+                    for (int i = 0; i < 1000; i++)
+                        manager.AddTask(new Task(), 3600);
+                    manager.CancelAllQueuedTasks();
+                }
+                bool ran = false;
+                manager.Complete += (sender, e) => ran = true;
+                manager.AddTask(new Task());
+                Assert.True(Ui.Until(() => ran, 5));
+            }
+            finally
+            {
+                manager.Enabled = false;
+            }
+        }
+
+        [Fact]
         public void AMistypedAddressIsRefusedBeforeAnythingIsSent()
         {
             Ui.Start();

@@ -111,7 +111,7 @@ namespace Lormerio.Platforms
         /// </summary>
         public TaskManager()
         {
-			m_delay = new ArrayList();
+			m_delay = ArrayList.Synchronized(new ArrayList());
 			// The worker thread takes tasks while callers add them.
 			m_queue = Queue.Synchronized(new Queue());
 			Enabled = true;
@@ -358,6 +358,9 @@ namespace Lormerio.Platforms
                 //	Decrement the timers
 				if (!cancellingAllTasks)
 				{
+					// Callers add and clear delayed tasks while the list is walked.
+					lock (m_delay.SyncRoot)
+					{
 					IEnumerator ie = m_delay.GetEnumerator();
 					while( ie.MoveNext() )
 					{
@@ -373,6 +376,7 @@ namespace Lormerio.Platforms
 							//	Go through the delayed tasks again
 							ie = m_delay.GetEnumerator();
 						}
+					}
 					}
 					//	Check queue for any tasks to run
 					while (m_queue.Count > 0 && !cancellingAllTasks)

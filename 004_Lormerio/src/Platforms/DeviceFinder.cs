@@ -187,9 +187,9 @@ namespace Lormerio.Platforms
 				RegistryKey rkDefaultAdapter = Registry.LocalMachine.CreateSubKey(@"Software\Lormerio\DefaultAdapter");
 				if (rkDefaultAdapter != null)
 				{
-					// bRetValue is never set to true here, so this always returns false even when
-					// the write succeeds.
 					rkDefaultAdapter.SetValue("",m_networkInterface.ToString());
+					rkDefaultAdapter.Close();
+					bRetValue = true;
 				}
 			}
 			catch
@@ -279,10 +279,9 @@ namespace Lormerio.Platforms
 									bytes[0x5D+i] = name[i];
 								}
 
-								// The terminator is written at 93 + name length without the cap
-								// used in the loop. Names of 33 or more characters index past 125,
-								// the exception is caught below, and nothing is written back.
-								bytes[93+name.Length]=0; //Make sure string is null-terminated
+								// A name of 33 characters fills the field and has no terminator.
+								if (93+name.Length <= 0x7D)
+									bytes[93+name.Length]=0; //Make sure string is null-terminated
 
 								((Lormerio.Platforms.CobOS.Device)device).SetConfigurationRecord(194,new MemoryStream(bytes), false);
 							}

@@ -22,12 +22,11 @@ namespace Lormerio.Platforms
 		}
 
 		/// <summary>
-		/// Hash code stays reference-based while Equals compares hardware addresses, so two equal
-		/// documents can hash differently and hashed lookups may miss.
+		/// Hashes the hardware address, the field Equals compares.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			return (m_hardwareAddress == null) ? 0 : m_hardwareAddress.GetHashCode ();
 		}
 
 		/// <summary>

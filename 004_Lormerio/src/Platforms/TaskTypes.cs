@@ -124,8 +124,9 @@ namespace Lormerio.Platforms
 		/// <param name="other"></param>
 		public override bool Equals(object other)
 		{
-			// Returns true for any object, so all TaskAdd instances compare equal.
-			bool same = true;
+			// Add tasks are the same when they look for the same IP address.
+			TaskAdd task = other as TaskAdd;
+			bool same = (task != null && task.m_ipaddr.Equals(m_ipaddr));
 			return same;
 		}
 
@@ -134,7 +135,7 @@ namespace Lormerio.Platforms
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			return m_ipaddr.GetHashCode ();
 		}
 		
 		/// <summary>

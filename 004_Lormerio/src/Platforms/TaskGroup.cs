@@ -90,7 +90,7 @@ namespace Lormerio.Platforms
 				// notify progress
 				if (OnProgress != null)
 				{
-					OnProgress(this, new ProgressEventArgs(m_step,
+					OnProgress(this, new ProgressEventArgs(m_step + 1,
 						m_tasks.Length));
 				}
 				m_step++;

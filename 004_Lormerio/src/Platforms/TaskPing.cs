@@ -97,7 +97,12 @@ namespace Lormerio.Platforms
 						Thread.Sleep(1000);
 				}
 			}
-			catch {} // Ignore errors for now
+			catch
+			{
+				// The task manager reports the error and marks the device offline.
+				m_device.m_pingCount = 0;
+				throw;
+			}
 			m_device.m_pingCount = 0;
 		}
 	}

@@ -319,8 +319,8 @@ namespace Lormerio.Platforms
 						pArpEntry.bPhysAddr[i] = Convert.ToByte(args[i], 16);
 					}
 
-					// Type 3 is the dynamic ARP type, so the system can age out the entry.
-					pArpEntry.dwType = 3; // MIB_IPNET_TYPE_DYNAMIC
+					// Type 4 is the static ARP type, so the entry stays until it is deleted.
+					pArpEntry.dwType = 4; // MIB_IPNET_TYPE_STATIC
 					// The ARP row and the route both use the interface whose MAC matches the
 					// finder's adapter; an index of 0 means none was found.
 					pArpEntry.dwIndex = GetIfIndex(device);
@@ -483,7 +483,7 @@ namespace Lormerio.Platforms
 					}
 
 					// offset from table-base to table
-					bufptr = (IntPtr)(((int)bufptr)+Marshal.SizeOf(typeof(UInt32)));
+					bufptr = (IntPtr)(((long)bufptr)+Marshal.SizeOf(typeof(UInt32)));
 
 					for (uint i = 0; i < (uint)ifTable.dwNumEntries; i++)
 					{
@@ -506,7 +506,7 @@ namespace Lormerio.Platforms
 							{
 								// Steps by the managed size of MIB_IFROW, which has to match the
 								// native row size for later rows to read correctly.
-								bufptr = (IntPtr)(((int) bufptr) + structsize);
+								bufptr = (IntPtr)(((long) bufptr) + structsize);
 							}
 						}
 						catch (Exception ) 

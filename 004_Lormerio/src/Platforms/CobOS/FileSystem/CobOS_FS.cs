@@ -36,6 +36,7 @@ namespace Lormerio.Platforms.CobOS.FileSystem
             // seen.
             System.IO.Stream stream = new FileStream(localPath, FileMode.Open, FileAccess.Read);
             Load(stream);
+            stream.Close();
         }
 
         /// <summary>
@@ -104,12 +105,20 @@ namespace Lormerio.Platforms.CobOS.FileSystem
         public static int Capacity = 0xff00;
 
         /// <summary>
+        /// Constructor for an empty archive.
+        /// </summary>
+        public Archive()
+        {
+        }
+
+        /// <summary>
         /// Constructor.
         /// </summary>
         public Archive(string localCobFile)
         {
             System.IO.Stream stream = new FileStream(localCobFile, FileMode.Open, FileAccess.Read);
             Load(stream);
+            stream.Close();
         }
 
         /// <summary>

@@ -15,6 +15,9 @@ namespace Lormerio.Platforms.CobOS.FileSystem {
 			m_device = device;
 			m_partitions = new Archive[6];
 			m_partitions.Initialize();
+			for (int i = 0; i < m_partitions.Length; i++)
+				m_partitions[i] = new Archive();
+			InnerList.AddRange(m_partitions);
 		}
 
 		public Archive this[int index] {
@@ -73,6 +76,7 @@ namespace Lormerio.Platforms.CobOS.FileSystem {
 						BinaryWriter br = new BinaryWriter( ms );
 						br.Write( header.ToCharArray() );
 					}
+					extensionKey.Close();
 				}
 				
 				ms.Write( sourceFile.Data, 0, sourceFile.Data.Length );

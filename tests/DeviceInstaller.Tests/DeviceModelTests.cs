@@ -1,5 +1,6 @@
 using System.Net;
 using DeviceStandIn;
+using Lormerio.IO.Tunnel;
 using Lormerio.Platforms;
 using Lormerio.Platforms.CobOS.XPort;
 using Xunit;
@@ -37,6 +38,36 @@ namespace DeviceInstaller.Tests
                 Device again = finder.FindDevice(IPAddress.Parse(address));
                 again.GetConfiguration();
                 Assert.Equal(localPort + 1, ((Lormerio.Platforms.CobOS.Device)again).Ports[0].LocalPort);
+            }
+            finally
+            {
+                standIn.Stop();
+            }
+        }
+
+        [Fact]
+        public void ConnectSettingsAndATwoByteEmailTriggerReadBack()
+        {
+            var standIn = new StandIn();
+            standIn.Add("127.0.0.23", "W1");
+            standIn.Start();
+            try
+            {
+                DeviceFinder finder = LoopbackNet.Finder();
+                var device = (WiPortDevice)finder.FindDevice(IPAddress.Parse("127.0.0.23"));
+                device.GetConfiguration();
+                device.Ports[0].AcceptPassiveConnection = ConnectionAcceptance.WithActiveDTR;
+                device.Ports[0].ActiveConnection = ConnectionStartup.AutoStart;
+                ((WiPortDevice.EmailTrigger)device.Triggers[0]).SizeOfData = SizeOfDataEnum.Two_Bytes;
+                while (device.SetConfiguration() != 0)
+                    System.Threading.Thread.Sleep(2500);
+
+                System.Threading.Thread.Sleep(2500);
+                var again = (WiPortDevice)finder.FindDevice(IPAddress.Parse("127.0.0.23"));
+                again.GetConfiguration();
+                Assert.Equal(ConnectionAcceptance.WithActiveDTR, again.Ports[0].AcceptPassiveConnection);
+                Assert.Equal(ConnectionStartup.AutoStart, again.Ports[0].ActiveConnection);
+                Assert.Equal(SizeOfDataEnum.Two_Bytes, ((WiPortDevice.EmailTrigger)again.Triggers[0]).SizeOfData);
             }
             finally
             {

@@ -39,7 +39,7 @@ namespace Lormerio.Platforms.CobOS
 		internal bool m_useHostlist;
 		/// <summary>
 		/// Raw connect-configuration byte (record byte 12). LoadConfiguration decodes several
-		/// fields from it, and SaveConfiguration writes it back as stored.
+		/// fields from it, and SaveConfiguration builds it again from them.
 		/// </summary>
 		internal byte m_conectConfig;
 		internal int m_localPort;
@@ -261,9 +261,63 @@ namespace Lormerio.Platforms.CobOS
 			w.Write((UInt16)m_localPort);
 			w.Write((UInt16)m_remotePort);
 			w.Write(Util.IPToUInt32(m_remoteIPAddress));
-			// LoadConfiguration decodes this byte, including bit 3, which decides how byte 13 is
-			// read back.
-			w.Write(m_conectConfig);
+			// Byte 12 is built from the fields LoadConfiguration decodes from it, including bit 3,
+			// which decides how byte 13 is read back. In datagram mode the startup, modem and
+			// response bits are greyed out and not decoded, so they go back as loaded.
+			byte connect = 0;
+			if (m_datagramMode == true)
+				connect = (byte)((m_conectConfig & 0x17) | (1 << 3));
+			else if (m_modemMode != ModemEmulationMode.None)
+			{
+				switch (m_modemMode)
+				{
+					case ModemEmulationMode.FullVerbose:
+						connect = 22;
+						break;
+					case ModemEmulationMode.WithoutEcho:
+						connect = 6;
+						break;
+					case ModemEmulationMode.CharacterResponse:
+						connect = 23;
+						break;
+				}
+			}
+			else
+			{
+				switch (m_connectionStartup)
+				{
+					case ConnectionStartup.WithAnyCharacter:
+						connect = 1;
+						break;
+					case ConnectionStartup.WithActiveDTR:
+						connect = 2;
+						break;
+					case ConnectionStartup.WithCarriageReturn:
+						connect = 3;
+						break;
+					case ConnectionStartup.ManualConnection:
+						connect = 4;
+						break;
+					case ConnectionStartup.AutoStart:
+						connect = 5;
+						break;
+				}
+				if (m_connectionResponse == ConnectionResponse.CharacterResponse)
+					connect |= 1 << 4;
+			}
+			if (m_useHostlist)
+			{
+				connect |= 1 << 5;
+				// Acceptance and response are not decoded with the host list on, so a host list
+				// that was already on keeps their loaded bits.
+				if ((m_conectConfig & (1 << 5)) != 0)
+					connect |= (byte)(m_conectConfig & 0xD0);
+			}
+			else if (m_connectionAcceptance == ConnectionAcceptance.WithActiveDTR)
+				connect |= 1 << 6;
+			else if (m_connectionAcceptance == ConnectionAcceptance.Yes)
+				connect |= 3 << 6;
+			w.Write(connect);
 
 			// Byte 13 is shared: it holds the datagram type in datagram mode and the connection
 			// flags otherwise. In datagram mode the LED, disconnect, password, EOT, telnet and DTR

@@ -961,10 +961,10 @@ namespace Lormerio.Platforms.CobOS.XPort {
                         break;
                     }
                 }
-                // Packs the size (stored as size minus 1) into bits 6-7 and the channel into bits
-                // 4-5; disabled is written as 3 in the low bits, and any non-zero value there is
-                // read back as disabled.
-                byte tmpByte1 = (byte)(((byte)m_sizeOfData - 1) << 6);
+                // Packs the size (0 for two bytes and 1 for one, as the loader reads it) into bits
+                // 6-7 and the channel into bits 4-5; disabled is written as 3 in the low bits, and
+                // any non-zero value there is read back as disabled.
+                byte tmpByte1 = (byte)((m_sizeOfData == SizeOfDataEnum.Two_Bytes ? 0 : 1) << 6);
                 tmpByte = (byte)((byte)m_channelSelect - 1);
                 tmpByte <<= 4;
                 byte tmpByte2 = (byte)((m_serialTriggerInput == EnableDisable.Disabled) ? 3 : 0);
@@ -1128,7 +1128,7 @@ namespace Lormerio.Platforms.CobOS.XPort {
                 if (context.Instance is Array) {
                     Array instArray = (Array)context.Instance;
                     if (instArray.Length <= 0) {
-                        return new StandardValuesCollection(System.Enum.GetNames(typeof(EncryptionEnum)));
+                        return new StandardValuesCollection(System.Enum.GetNames(typeof(AuthenticationEnum)));
                     }
                     device = (WiPortDevice)instArray.GetValue(0);
                 }
@@ -1165,7 +1165,7 @@ namespace Lormerio.Platforms.CobOS.XPort {
                 if (context.Instance is Array) {
                     Array instArray = (Array)context.Instance;
                     if (instArray.Length <= 0) {
-                        return new StandardValuesCollection(System.Enum.GetNames(typeof(EncryptionEnum)));
+                        return new StandardValuesCollection(System.Enum.GetNames(typeof(Channel)));
                     }
                     device = (WiPortDevice)instArray.GetValue(0);
                 }

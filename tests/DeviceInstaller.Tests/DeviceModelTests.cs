@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Linq;
 using System.Net;
 using DeviceStandIn;
 using Lormerio.IO.Tunnel;
@@ -68,6 +70,32 @@ namespace DeviceInstaller.Tests
                 Assert.Equal(ConnectionAcceptance.WithActiveDTR, again.Ports[0].AcceptPassiveConnection);
                 Assert.Equal(ConnectionStartup.AutoStart, again.Ports[0].ActiveConnection);
                 Assert.Equal(SizeOfDataEnum.Two_Bytes, ((WiPortDevice.EmailTrigger)again.Triggers[0]).SizeOfData);
+            }
+            finally
+            {
+                standIn.Stop();
+            }
+        }
+
+        [Fact]
+        public void AnXPort485ShowsTheRowsOfAnXPortExAndItsRs485Pin()
+        {
+            var standIn = new StandIn();
+            standIn.Add("127.0.0.24", "X5");
+            standIn.Add("127.0.0.25", "X3");
+            standIn.Start();
+            try
+            {
+                DeviceFinder finder = LoopbackNet.Finder();
+                Device ex = finder.FindDevice(IPAddress.Parse("127.0.0.24"));
+                Device rs485 = finder.FindDevice(IPAddress.Parse("127.0.0.25"));
+                Assert.IsType<XPort485Device>(rs485);
+                ex.GetConfiguration();
+                rs485.GetConfiguration();
+                var expected = TypeDescriptor.GetProperties(ex).Cast<PropertyDescriptor>().Select(p => p.Name).ToList();
+                expected.Add("RS485_TXEN");
+                var shown = TypeDescriptor.GetProperties(rs485).Cast<PropertyDescriptor>().Select(p => p.Name);
+                Assert.Equal(expected.OrderBy(n => n), shown.OrderBy(n => n));
             }
             finally
             {

@@ -94,7 +94,7 @@ namespace Lormerio.Platforms.CobOS.XPort
 			if (pd.Name == "RS485_TXEN")
 				return true;
 
-			return base.IsPropertyEnabled(pd);
+			return base.IsPropertyVisible(pd);
 		}
 	}
 }

@@ -130,9 +130,11 @@ namespace Lormerio.Platforms
 				if (OnComplete != null)
 					OnComplete(this, new StatusEventArgs(String.Empty, 2, true, ProgressBarStyle.Continuous));
 			}
-			catch (Exception err)
+			finally
 			{
-				Util.ShowError("Message", "Error", "Caption", "Error", err);
+				// A failure goes on to the task manager, which keeps it as the task's exception for
+				// the caller to show; the socket is closed however the task ends.
+				m_finder.ReleaseSockets();
 			}
 		}
 	}

@@ -80,9 +80,12 @@ namespace Lormerio.Platforms
                     try
                     {
                         umByte = 0;
-                        umByte = (byte)(target.ReadByte());
+                        int read = target.ReadByte();
+                        if (read == -1)
+                            throw new EndOfStreamException();
+                        umByte = (byte)read;
                     }
-                    catch
+                    catch (TimeoutException)
                     {
                     }
                     if (umByte == 69)
@@ -125,9 +128,12 @@ namespace Lormerio.Platforms
                     {
                         if ((CheckCancelStatus != null) && (CheckCancelStatus()))
                             break;
-                        cc = (byte)target.ReadByte();
+                        int read = target.ReadByte();
+                        if (read == -1)
+                            throw new EndOfStreamException();
+                        cc = (byte)read;
                     }
-                    catch
+                    catch (TimeoutException)
                     {
                     }
                 }
@@ -200,7 +206,7 @@ namespace Lormerio.Platforms
                         umByte = 0;
                         umByte = (byte)(target.ReadByte());
                     }
-                    catch
+                    catch (TimeoutException)
                     {
                     }
                     if (umByte == 69)
@@ -245,7 +251,7 @@ namespace Lormerio.Platforms
                             break;
                         cc = (byte)target.ReadByte();
                     }
-                    catch
+                    catch (TimeoutException)
                     {
                     }
                 }
@@ -353,7 +359,7 @@ namespace Lormerio.Platforms
         {
             int bytesRead = 256;
             byte[] buffer = new byte[256];
-            while (bytesRead == 256)
+            while (bytesRead > 0)
             {
                 if ((CheckCancelStatus != null) && (CheckCancelStatus()))
                     break;
@@ -372,7 +378,7 @@ namespace Lormerio.Platforms
         {
             int bytesRead = 256;
             byte[] buffer = new byte[256];
-            while (bytesRead == 256)
+            while (bytesRead > 0)
             {
                 if ((CheckCancelStatus != null) && (CheckCancelStatus()))
                     break;
@@ -394,7 +400,7 @@ namespace Lormerio.Platforms
             int bytesRead = source.Read(buffer, 0, length);
             if (bytesRead > 0)
             {
-                MemoryStream memStream = new MemoryStream(buffer);
+                MemoryStream memStream = new MemoryStream(buffer, 0, bytesRead);
                 memStream.CopyTo(target);
                 bytesCopied += bytesRead;
                 if (Progress != null)
@@ -453,7 +459,7 @@ namespace Lormerio.Platforms
                 {
                     byte[] nextBytes = new byte[32];
                     segmentLine = source.Read(nextBytes, 0, 32);
-                    if (segmentLine == 32) WriteHexLine(target, ofs, 0x00, nextBytes);
+                    if (segmentLine > 0) WriteHexLine(target, ofs, 0x00, nextBytes.Take(segmentLine).ToArray());
                     ofs += segmentLine;
                 }
 
@@ -463,6 +469,9 @@ namespace Lormerio.Platforms
                     record++;
                 }
             }
+
+            // End Of File Record
+            WriteHexLine(target, 0, 0x01, new byte[0]);
         }
 
     }

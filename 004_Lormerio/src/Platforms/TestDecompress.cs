@@ -7,7 +7,7 @@ namespace Lormerio.Platforms
         public static void Decompress(string fileName)
         {
             byte[] compressedROM = File.ReadAllBytes(fileName);
-            File.WriteAllBytes(@"C:\tmp\Nuevo Files\output_R18\compressedRom", compressedROM);
+            File.WriteAllBytes(Path.Combine(Path.GetTempPath(), "compressedRom"), compressedROM);
 
             DecompressRom.GetKernelStream(compressedROM);
             DecompressRom.GetFileSystemStream(compressedROM);

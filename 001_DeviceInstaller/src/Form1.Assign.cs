@@ -114,7 +114,7 @@ namespace DeviceInstaller
 			}
 			if (e.Task is TaskAssign)
 			{
-				// The assignment tasks leave their sockets open; the search binds the same ports.
+				// The search binds the same ports as the assignment's finder, so its sockets are released first.
 				m_assignFinder.ReleaseSockets();
 				BeginInvoke(new MethodInvoker(delegate { Search(this, EventArgs.Empty, true); }));
 			}

@@ -64,6 +64,20 @@ namespace DeviceInstaller
 			set
 			{
 				_device = value;
+				// The data source fetches from the device it was made for, so it is made again for
+				// the new device, picked by type as in the constructor.
+				if (_device is Lormerio.Platforms.Evolution.XPort.XPortARDevice)
+				{
+					_propertyGridData = new ARDevicePropertyGridData((_device as Lormerio.Platforms.Evolution.XPort.XPortARDevice), _statusRecords);
+				}
+				else if (_device is Lormerio.Platforms.CobOS.Device)
+				{
+					_propertyGridData = new CobosPropertyGridData((_device as Lormerio.Platforms.CobOS.Device), _statusRecords);
+				}
+				else
+				{
+					_propertyGridData = new UnSupportedPropertyGridData(_device, _statusRecords);
+				}
 			}
 		}
 		

@@ -79,5 +79,25 @@ namespace DeviceInstaller.Tests
                 standIn.Stop();
             }
         }
+
+        [Fact]
+        public void ReloadAfterTheDeviceIsChangedListsTheNewDevicesRecords()
+        {
+            var standIn = new StandIn();
+            standIn.Add("127.0.0.140", "X5", name: "First Unit");
+            standIn.Add("127.0.0.141", "X5", name: "Second Unit");
+            standIn.Start();
+            Ui.Start();
+            try
+            {
+                var records = new ConfigRecords(Find("127.0.0.140"), false);
+                records.Device = Find("127.0.0.141");
+                Assert.Contains(Load(records).Item, p => p.Name == "Unit Name" && "Second Unit".Equals(p.Value));
+            }
+            finally
+            {
+                standIn.Stop();
+            }
+        }
     }
 }

@@ -190,11 +190,22 @@ namespace DeviceInstaller
                     
                     if (false == wasAdded)
                     {
-                        // The marquee is stopped only after a successful fetch. An exception skips
-                        // StopProgressMarquee and goes to the error dialog.
+                        // The marquee is stopped however the fetch ends. A fetch that failed or threw
+                        // leaves no control cached, so the next selection fetches again.
                         StartProgressMarquee(new StatusEventArgs(EvletixResource.GetString("Task", "GetConfig"), 3, true, ProgressBarStyle.Continuous));
-                        await configRecords.SetupPropertyGridAsync();
-                        StopProgressMarquee();
+                        bool fetched = false;
+                        try
+                        {
+                            fetched = await configRecords.SetupPropertyGridAsync();
+                        }
+                        finally
+                        {
+                            StopProgressMarquee();
+                            if (!fetched)
+                            {
+                                device.ConfigRecords = null;
+                            }
+                        }
                     }
                 }
                 catch (Exception ex)
@@ -243,8 +254,19 @@ namespace DeviceInstaller
                     if (false == wasAdded)
                     {
                         StartProgressMarquee(new StatusEventArgs(EvletixResource.GetString("Task", "GetConfig"), 3, true, ProgressBarStyle.Continuous));
-                        await statusRecords.SetupPropertyGridAsync();
-                        StopProgressMarquee();
+                        bool fetched = false;
+                        try
+                        {
+                            fetched = await statusRecords.SetupPropertyGridAsync();
+                        }
+                        finally
+                        {
+                            StopProgressMarquee();
+                            if (!fetched)
+                            {
+                                device.StatusRecords = null;
+                            }
+                        }
                     }
                 }
                 catch (Exception ex)

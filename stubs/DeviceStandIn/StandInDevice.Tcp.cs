@@ -164,7 +164,7 @@ namespace DeviceStandIn
 			else if (method == "GET" && xml && path == "/status.xml")
 			{
 				type = "text/xml";
-				text = XmlRecord("status",
+				text = StatusXml ?? XmlRecord("status",
 					XmlGroup("Device", "", XmlItem("Product Type", "StandIn " + ID) + XmlItem("Firmware Version", Version) + XmlItem("MAC Address", MAC)) +
 					XmlGroup("Interface", "eth0", XmlItem("IP Address", Address.ToString()) + XmlItem("Link", "Up")) +
 					XmlGroup("Line", "1", XmlItem("State", "Idle")));

@@ -28,6 +28,8 @@ namespace DeviceStandIn
 		public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
 		/// <summary>The body of the last POST /config.xml; GET /config.xml returns it once set.</summary>
 		public string ConfigXml;
+		/// <summary>Once set, GET /status.xml returns it instead of the generated status.</summary>
+		public string StatusXml;
 		/// <summary>Raw flash pages received over UDP 30718 (an XNet upgrade), page n at n * 264; lock it to read.</summary>
 		public readonly MemoryStream Flash = new MemoryStream();
 		public int Resets;

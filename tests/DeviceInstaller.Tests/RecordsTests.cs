@@ -99,5 +99,49 @@ namespace DeviceInstaller.Tests
                 standIn.Stop();
             }
         }
+
+        [Fact]
+        public void RecordsWhoseFirstFetchFailedAreFetchedAgainOnTheNextSelection()
+        {
+            var standIn = new StandIn();
+            StandInDevice unit = standIn.Add("127.0.0.142", "A1", "02-00-00-00-01-42", name: "Late Unit");
+            standIn.Start();
+            Ui.Start();
+            Ui.Settings();
+            var form = new Form1();
+            try
+            {
+                form.Show();
+                Ui.SelectDevice(form, "Late Unit");
+                Ui.Settle(form);
+                TabControl tabs = Ui.Field<TabControl>(form, "tabControl1");
+                TabPage[] pages = { Ui.Field<TabPage>(form, "tabSetupRecords"), Ui.Field<TabPage>(form, "tabStatusRecords") };
+                // Shows a records tab and waits for its fetch to end; the grid shown is returned.
+                Func<TabPage, PropertyGridEx.PropertyGridEx> show = page =>
+                {
+                    tabs.SelectedIndex = 0;
+                    tabs.SelectedTab = page;
+                    ConfigRecords records = page.Controls.OfType<ConfigRecords>().Single();
+                    var busy = Ui.Field<MRG.Controls.UI.LoadingCircle>(records, "loadingCircle");
+                    Assert.True(Ui.Until(() => !busy.Active, 20));
+                    Ui.Until(() => false, 1);
+                    return Ui.Field<PropertyGridEx.PropertyGridEx>(records, "propertyGridConfig");
+                };
+
+                // The device answers with no XML, then as it should.
+                unit.ConfigXml = unit.StatusXml = "";
+                foreach (TabPage page in pages)
+                    Assert.Empty(show(page).Item);
+                unit.ConfigXml = unit.StatusXml = null;
+                foreach (TabPage page in pages)
+                    Assert.Contains(show(page).Item, p => p.Category.Contains("Interface"));
+            }
+            finally
+            {
+                Ui.Settle(form);
+                form.Close();
+                standIn.Stop();
+            }
+        }
     }
 }

@@ -144,7 +144,10 @@ namespace DeviceInstaller
                                 }
                             }
                         }
-                        catch { }
+                        catch (Exception ex)
+                        {
+                            Util.ShowError("Message", "Error", "Caption", "Error", ex);
+                        }
                     }
                 }
             }

@@ -441,8 +441,8 @@ namespace DeviceInstaller
 
 				}
 				// Reached only when all pings ran out; a break on cancel or on success leaves the
-				// count below the limit.
-				if (pingDevice.m_pingCount >= pingCountMax)
+				// count at most at the limit.
+				if (pingDevice.m_pingCount > pingCountMax)
 				{
 					OnStatus(this, new StatusEventArgs(string.Format(EvletixResource.GetString("Status", "DeviceNotFound"), ping), 11, false, ProgressBarStyle.Continuous));
 					XToolResource.WriteToLogFile(string.Format("Ping Thread" + EvletixResource.GetString("Status", "DeviceNotFound"), ping), false);

@@ -475,8 +475,9 @@ namespace DeviceInstaller
 
 		private void StartProgressMarquee(StatusEventArgs seas)
 		{
-			// Waits at most 100 × 10 ms for the previous worker to see inProgress false and exit;
-			// after that the worker is started only if it has stopped.
+			// Waits at most 100 × 10 ms for the previous worker to see inProgress false and exit,
+			// pumping messages so its completion can clear IsBusy; after that the worker is started
+			// only if it has stopped.
 			int cnt = 100;
 			tsProgress.ProgressBar.Minimum = 0;
 			tsProgress.ProgressBar.Maximum = 100;
@@ -487,6 +488,7 @@ namespace DeviceInstaller
 			while (bgwProgress.IsBusy)
 			{
 				inProgress = false;
+				Application.DoEvents();
 				Thread.Sleep(10);
 				if ((cnt -=1) <= 0)
 				{

@@ -222,8 +222,8 @@ namespace DeviceInstaller
 				{
 					FormStartupWarnings wa = new FormStartupWarnings(bFirewall, bComPorts);
 					wa.ShowDialog();
-					// The dialog stores whether to ask again, so the prompt flags are the inverse
-					// of its choices.
+					// The dialog's flags are true when the user chose not to see a warning again,
+					// so the prompt flags are their inverse.
 					PromptFirewall = !wa.AskFirewall;
 					PromptNoComports = !wa.AskSerialPorts;
 				}

@@ -819,7 +819,7 @@ namespace DeviceInstaller
             SetupRecordE0 s = new SetupRecordE0();
             string category = "Setup Record 0";
 
-            s.IpAddress = GetIpAddress(buf, 0);
+            s.IpAddress = GetIpAddress(buf, 0, true);
             // Bit 6 of byte 5 picks the connector and bit 2 the bridging flag.
             s.Connector = (buf[5] & 0x40) == 0 ? EthernetConnector.RJ45 : EthernetConnector.CX;
             s.BridgingMode = (buf[5] & 4) == 0 ? false : true;
@@ -1101,11 +1101,11 @@ namespace DeviceInstaller
             return Lormerio.Platforms.SubnetConverter.GetSubnetAddress(System.Net.IPAddress.Parse(ipAddrStr), subnetHostBits).ToString();
         }
 
-        private string GetIpAddress(byte[] buf, int n)
+        private string GetIpAddress(byte[] buf, int n, bool deviceAddress = false)
         {
-            // The DHCP/BOOTP check reads buf[2] no matter what n is, so every address decoded from
-            // the same buffer gets this text when that byte is 4.
-            if (buf[2] == 4) { return "Configured via DHCP or BOOTP"; }
+            // Only the device's own address in record 0 can come from DHCP or BOOTP, shown when its
+            // byte 2 is 4; every other address shows its own bytes.
+            if (deviceAddress && buf[2] == 4) { return "Configured via DHCP or BOOTP"; }
 
             try
             {

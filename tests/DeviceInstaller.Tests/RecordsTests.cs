@@ -57,6 +57,24 @@ namespace DeviceInstaller.Tests
         }
 
         [Fact]
+        public void CobosAddressesShowTheirOwnBytesWhenTheDeviceAddressHasAFourInByteTwo()
+        {
+            var standIn = new StandIn();
+            standIn.Add("127.0.4.75", "X5");
+            standIn.Start();
+            Ui.Start();
+            try
+            {
+                PropertyGridEx.PropertyGridEx grid = Load(new ConfigRecords(Find("127.0.4.75"), false));
+                Assert.Contains(grid.Item, p => p.Name == "Gateway Address" && "127.0.0.1".Equals(p.Value));
+            }
+            finally
+            {
+                standIn.Stop();
+            }
+        }
+
+        [Fact]
         public void ArDeviceShowsConfigAndStatusGroupsAndOtherTypesTheNotice()
         {
             var standIn = new StandIn();

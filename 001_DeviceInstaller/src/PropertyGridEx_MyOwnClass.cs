@@ -71,7 +71,7 @@ namespace DeviceInstaller
 			}
 
 			// Whatever its original type, the result is replaced with a bool.
-			if (MessageBox.Show("Please answer me", "Question") == DialogResult.Yes)
+			if (MessageBox.Show("Please answer me", "Question", MessageBoxButtons.YesNo) == DialogResult.Yes)
 			{
 				// Populate value the appropriate way
 				value = (bool)true;
@@ -111,7 +111,7 @@ namespace DeviceInstaller
 				// We must reset the catched value.
 				bMsgboxIsVisible = false;
 
-				return context.PropertyDescriptor.GetValue(this);
+				return context.PropertyDescriptor.GetValue(context.Instance);
 			}
 		}
 	}

@@ -1,4 +1,7 @@
 using System;
+using System.ComponentModel;
+using System.Drawing.Design;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Reflection;
@@ -71,6 +74,37 @@ namespace DeviceInstaller.Tests
             finally
             {
                 standIn.Stop();
+            }
+        }
+
+        public class Setting
+        {
+            [TypeConverter(typeof(MyTypeConverter)), Editor(typeof(MyEditor), typeof(UITypeEditor))]
+            public int Number { get; set; }
+        }
+
+        [Fact]
+        public void GridEditorsKeepTheValueOnTextThatIsNoNumberAndReturnTheYesAnswer()
+        {
+            Ui.Start();
+            using (var form = new Form())
+            {
+                var grid = new PropertyGrid { SelectedObject = new Setting { Number = 7 }, Dock = DockStyle.Fill };
+                form.Controls.Add(grid);
+                form.Show();
+                var context = (ITypeDescriptorContext)grid.SelectedGridItem;
+                using (Ui.WhenOpen(f => f != form, f => f.Close()))
+                    Assert.Equal(7, new MyTypeConverter().ConvertFrom(context, CultureInfo.InvariantCulture, "seven"));
+                // The question is answered Yes where the box offers it, and closed otherwise.
+                using (Ui.WhenOpen(f => f != form, f =>
+                {
+                    Button yes = f.Controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Yes");
+                    if (yes != null)
+                        yes.PerformClick();
+                    else
+                        f.Close();
+                }))
+                    Assert.Equal(true, new MyEditor().EditValue(context, (IServiceProvider)context, 7));
             }
         }
 

@@ -5,7 +5,7 @@ namespace DeviceInstaller
 
     /// <summary>
     /// Before the first page-settings query, the print thread drops to lowest priority and yields
-    /// once. On later queries its saved priority is put back.
+    /// once. On later queries, and at the end of the job, its saved priority is put back.
     /// </summary>
     public class BugFixPrintDocument : PrintDocument
     {
@@ -28,11 +28,22 @@ namespace DeviceInstaller
             }
             else if (m_reset)
             {
-                // m_reset is never cleared, so the saved priority is written back on every later
-                // query. This is harmless because it is the same value.
+                // m_reset stays set until the job ends, so the saved priority is written back on
+                // every later query. This is harmless because it is the same value.
                 Thread.CurrentThread.Priority = m_priority;
             }
             base.OnQueryPageSettings(e);
+        }
+
+        protected override void OnEndPrint(PrintEventArgs e)
+        {
+            // A job of one page has no later query, so its saved priority is put back here.
+            if (m_reset)
+            {
+                Thread.CurrentThread.Priority = m_priority;
+                m_reset = false;
+            }
+            base.OnEndPrint(e);
         }
 
         private bool m_reset;

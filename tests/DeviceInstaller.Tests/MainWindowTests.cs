@@ -1,4 +1,6 @@
+using System.Drawing.Printing;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using DeviceStandIn;
 using SynapticEffect.Forms;
@@ -72,6 +74,25 @@ namespace DeviceInstaller.Tests
                 Ui.Settle(form);
                 form.Close();
                 standIn.Stop();
+            }
+        }
+
+        [Fact]
+        public void PrintingOnePageLeavesTheThreadAtItsPriority()
+        {
+            // Print() needs an installed printer under Mono, so the job's steps run here as Print() calls them.
+            var document = new BugFixPrintDocument();
+            ThreadPriority priority = Thread.CurrentThread.Priority;
+            try
+            {
+                Ui.Call(document, "OnBeginPrint", new PrintEventArgs());
+                Ui.Call(document, "OnQueryPageSettings", new QueryPageSettingsEventArgs(new PageSettings()));
+                Ui.Call(document, "OnEndPrint", new PrintEventArgs());
+                Assert.Equal(priority, Thread.CurrentThread.Priority);
+            }
+            finally
+            {
+                Thread.CurrentThread.Priority = priority;
             }
         }
     }

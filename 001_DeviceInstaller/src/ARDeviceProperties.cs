@@ -163,13 +163,12 @@ namespace DeviceInstaller
                 {
                     data = sr.Deserialize(reader) as configrecord;
                 }
-                // Unlike the status path, no null check is made on the group list or the item
-                // list, so a record with no groups or a group with no items throws here and is
-                // logged and rethrown.
-                foreach (configgroup group in data.configgroups)
+                // As in the status path, a record with no groups or a group with no items adds no
+                // rows.
+                foreach (configgroup group in data.configgroups ?? new List<configgroup>())
                 {
                     string category = String.IsNullOrEmpty(group.instance) ? group.name : group.name + ": " + group.instance;
-                    foreach (configitem item in group.configitems)
+                    foreach (configitem item in group.configitems ?? new List<configitem>())
                     {
                         CustomProperty cp = null;
                         string label = String.IsNullOrEmpty(item.instance) ? item.name : item.name + ": " + item.instance;
@@ -245,9 +244,8 @@ namespace DeviceInstaller
 
 
         /// <summary>
-        /// Same layout as the config loader, but for status records; here a missing group list or
-        /// item list is treated as empty instead of throwing, and values are shown without
-        /// unescaping.
+        /// Same layout as the config loader, but for status records; as there, a missing group list
+        /// or item list is treated as empty, and values are shown without unescaping.
         /// </summary>
         private void LoadXmlDocumentToPropertyGridUsingStatus(XmlDocument doc, PropertyGridEx propertyGrid)
         {

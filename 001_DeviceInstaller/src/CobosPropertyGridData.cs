@@ -638,12 +638,12 @@ namespace DeviceInstaller
 
             int ndx = n;
 
-            // The four strings lie back to back from index 33 and all share the 135 limit, so a
-            // long first string leaves less room for the rest.
-            E4.SetupMenuSplash = GetNextString(buf, ref ndx, 135);
-            E4.SnmpSysDescName = GetNextString(buf, ref ndx, 135);
-            E4.InitialSingleCharacter = GetNextString(buf, ref ndx, 135);
-            E4.DhcpName = GetNextString(buf, ref ndx, 135);
+            // The four strings lie back to back from index 33 and all end by the end of the record,
+            // so a long first string leaves less room for the rest.
+            E4.SetupMenuSplash = GetNextString(buf, ref ndx, buf.Length);
+            E4.SnmpSysDescName = GetNextString(buf, ref ndx, buf.Length);
+            E4.InitialSingleCharacter = GetNextString(buf, ref ndx, buf.Length);
+            E4.DhcpName = GetNextString(buf, ref ndx, buf.Length);
         }
 
         /// <summary>
@@ -654,9 +654,8 @@ namespace DeviceInstaller
         private string GetNextString(byte[] buf, ref int ndx, int maxNdx)
         {
             StringBuilder sb = new StringBuilder();
-            // buf[ndx] is read before ndx < maxNdx is tested, so ndx must stay inside the buffer
-            // even when it reaches maxNdx.
-            while (buf[ndx] != 0 && ndx < maxNdx)
+            // ndx < maxNdx is tested before buf[ndx] is read, so maxNdx may be the buffer's length.
+            while (ndx < maxNdx && buf[ndx] != 0)
             {
                 sb.Append((char)buf[ndx++]);
             }

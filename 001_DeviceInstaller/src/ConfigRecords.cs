@@ -39,20 +39,9 @@ namespace DeviceInstaller
 			
 			propertyGridConfig.ShowCustomProperties = true;
 			
-			// The data source is picked by device type. Any other device gets the unsupported
-			// variant, so _propertyGridData is never null after construction.
-			if (device is Lormerio.Platforms.Evolution.XPort.XPortARDevice)
-			{
-				_propertyGridData = new ARDevicePropertyGridData((_device as Lormerio.Platforms.Evolution.XPort.XPortARDevice), _statusRecords);
-			} 
-			else if (device is Lormerio.Platforms.CobOS.Device)
-			{
-				_propertyGridData = new CobosPropertyGridData((_device as  Lormerio.Platforms.CobOS.Device), _statusRecords);
-			}
-			else
-			{
-				_propertyGridData = new UnSupportedPropertyGridData(_device, _statusRecords);
-			}		
+			// The Device setter picks the data source, so _propertyGridData is never null after
+			// construction.
+			Device = device;
 		}
 		
 		public Lormerio.Platforms.Device Device
@@ -64,8 +53,8 @@ namespace DeviceInstaller
 			set
 			{
 				_device = value;
-				// The data source fetches from the device it was made for, so it is made again for
-				// the new device, picked by type as in the constructor.
+				// The data source fetches from the device it was made for, so it is made for each new
+				// device, picked by type. Any other device gets the unsupported variant.
 				if (_device is Lormerio.Platforms.Evolution.XPort.XPortARDevice)
 				{
 					_propertyGridData = new ARDevicePropertyGridData((_device as Lormerio.Platforms.Evolution.XPort.XPortARDevice), _statusRecords);

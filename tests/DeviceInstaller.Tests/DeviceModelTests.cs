@@ -14,7 +14,7 @@ namespace DeviceInstaller.Tests
         [Theory]
         [InlineData("127.0.0.21", "X5", typeof(XPortExDevice))]
         [InlineData("127.0.0.22", "W1", typeof(WiPortDevice))]
-        public void ConfigurationReadsFromTheDeviceAndAChangeReadsBack(string address, string id, System.Type type)
+        public void ConfigurationReadsFromTheDeviceAndChangedPortAndTriggerSettingsReadBack(string address, string id, System.Type type)
         {
             var standIn = new StandIn();
             standIn.Add(address, id, name: "Bench " + id);
@@ -34,42 +34,22 @@ namespace DeviceInstaller.Tests
 
                 int localPort = cobos.Ports[0].LocalPort;
                 cobos.Ports[0].LocalPort = localPort + 1;
-                while (device.SetConfiguration() != 0) { }
-
-                System.Threading.Thread.Sleep(2500);
-                Device again = finder.FindDevice(IPAddress.Parse(address));
-                again.GetConfiguration();
-                Assert.Equal(localPort + 1, ((Lormerio.Platforms.CobOS.Device)again).Ports[0].LocalPort);
-            }
-            finally
-            {
-                standIn.Stop();
-            }
-        }
-
-        [Fact]
-        public void ConnectSettingsAndATwoByteEmailTriggerReadBack()
-        {
-            var standIn = new StandIn();
-            standIn.Add("127.0.0.23", "W1");
-            standIn.Start();
-            try
-            {
-                DeviceFinder finder = LoopbackNet.Finder();
-                var device = (WiPortDevice)finder.FindDevice(IPAddress.Parse("127.0.0.23"));
-                device.GetConfiguration();
-                device.Ports[0].AcceptPassiveConnection = ConnectionAcceptance.WithActiveDTR;
-                device.Ports[0].ActiveConnection = ConnectionStartup.AutoStart;
-                ((WiPortDevice.EmailTrigger)device.Triggers[0]).SizeOfData = SizeOfDataEnum.Two_Bytes;
+                cobos.Ports[0].AcceptPassiveConnection = ConnectionAcceptance.WithActiveDTR;
+                cobos.Ports[0].ActiveConnection = ConnectionStartup.AutoStart;
+                if (device is WiPortDevice)
+                    ((WiPortDevice.EmailTrigger)((WiPortDevice)device).Triggers[0]).SizeOfData = SizeOfDataEnum.Two_Bytes;
                 while (device.SetConfiguration() != 0)
                     System.Threading.Thread.Sleep(2500);
 
                 System.Threading.Thread.Sleep(2500);
-                var again = (WiPortDevice)finder.FindDevice(IPAddress.Parse("127.0.0.23"));
+                Device again = finder.FindDevice(IPAddress.Parse(address));
                 again.GetConfiguration();
-                Assert.Equal(ConnectionAcceptance.WithActiveDTR, again.Ports[0].AcceptPassiveConnection);
-                Assert.Equal(ConnectionStartup.AutoStart, again.Ports[0].ActiveConnection);
-                Assert.Equal(SizeOfDataEnum.Two_Bytes, ((WiPortDevice.EmailTrigger)again.Triggers[0]).SizeOfData);
+                var port = ((Lormerio.Platforms.CobOS.Device)again).Ports[0];
+                Assert.Equal(localPort + 1, port.LocalPort);
+                Assert.Equal(ConnectionAcceptance.WithActiveDTR, port.AcceptPassiveConnection);
+                Assert.Equal(ConnectionStartup.AutoStart, port.ActiveConnection);
+                if (again is WiPortDevice)
+                    Assert.Equal(SizeOfDataEnum.Two_Bytes, ((WiPortDevice.EmailTrigger)((WiPortDevice)again).Triggers[0]).SizeOfData);
             }
             finally
             {

@@ -191,6 +191,13 @@ namespace Lormerio.Platforms
             }
         }
 
+        // Run works on the task thread; its message boxes are shown on the owner's thread, as the
+        // verbose form is, since Mono's X11 driver shares one display connection between threads.
+        private static DialogResult ShowMessage(Form owner, string text, string caption, MessageBoxButtons buttons)
+        {
+            return (DialogResult)owner.Invoke(new Func<DialogResult>(delegate { return MessageBox.Show(owner, text, caption, buttons); }));
+        }
+
         private string ConsoleSL(BaudRate baudRate)
         {
             return String.Format("!SL{0}\r", EvletixCommon.BaudRateToString(baudRate));
@@ -237,13 +244,13 @@ namespace Lormerio.Platforms
             {
                 if (m_ft.OperatingSystem == "Evolution" || m_ft.RecoverType == RecoverType.EvolutionRom)
                 {
-                    MessageBox.Show((IWin32Window)Mediator.GetForm("FormMain"), EvletixResource.GetString("Message", "EvolutionSerialRecovery"), EvletixResource.GetString("Caption", "EvolutionSerialRecovery"));
+                    ShowMessage(Mediator.GetForm("FormMain"), EvletixResource.GetString("Message", "EvolutionSerialRecovery"), EvletixResource.GetString("Caption", "EvolutionSerialRecovery"), MessageBoxButtons.OK);
                 }
                 else
                 {
                     if (m_ft.RecoverType == RecoverType.USBRom)
                     {
-                        MessageBox.Show((IWin32Window)Mediator.GetForm("FormMain"), EvletixResource.GetString("Message", "UsbSerialRecovery"), EvletixResource.GetString("Caption", "UsbSerialRecovery"));
+                        ShowMessage(Mediator.GetForm("FormMain"), EvletixResource.GetString("Message", "UsbSerialRecovery"), EvletixResource.GetString("Caption", "UsbSerialRecovery"), MessageBoxButtons.OK);
                     }
                 }
 
@@ -270,7 +277,7 @@ namespace Lormerio.Platforms
                         }
                         catch (Exception e)
                         {
-                            DialogResult result = MessageBox.Show((IWin32Window)Mediator.GetForm("FormMain"), e.Message + "Retry?", "Accessed Denied.", MessageBoxButtons.YesNo);
+                            DialogResult result = ShowMessage(Mediator.GetForm("FormMain"), e.Message + "Retry?", "Accessed Denied.", MessageBoxButtons.YesNo);
                             if (result == DialogResult.Yes)
                             {
                                 retry = true;
@@ -2389,7 +2396,7 @@ namespace Lormerio.Platforms
                     if (OnStatus != null)
                         OnStatus(this, new StatusEventArgs("Serial Recovery has been Cancelled!", 9, false, ProgressBarStyle.Continuous));
 
-                    MessageBox.Show(frm, EvletixResource.GetString("Message", "RecoveryCancelled"), EvletixResource.GetString("Caption", "RecoveryCancelled"));
+                    ShowMessage(frm, EvletixResource.GetString("Message", "RecoveryCancelled"), EvletixResource.GetString("Caption", "RecoveryCancelled"), MessageBoxButtons.OK);
                 }
                 else
                 {
@@ -2405,7 +2412,7 @@ namespace Lormerio.Platforms
                         if (streamException != null)
                             msg2 += streamException.ToString();
 
-                        MessageBox.Show(frm, msg2, EvletixResource.GetString("Caption", "RecoveryFailed"));
+                        ShowMessage(frm, msg2, EvletixResource.GetString("Caption", "RecoveryFailed"), MessageBoxButtons.OK);
 
                     }
                     else
@@ -2414,7 +2421,7 @@ namespace Lormerio.Platforms
                         if (OnStatus != null)
                             OnStatus(this, new StatusEventArgs("Serial Recovery was Successful!", 9, false, ProgressBarStyle.Continuous));
 
-                        MessageBox.Show(frm, EvletixResource.GetString("Message", "RecoverySuccessful"), EvletixResource.GetString("Caption", "RecoverySuccessful"));
+                        ShowMessage(frm, EvletixResource.GetString("Message", "RecoverySuccessful"), EvletixResource.GetString("Caption", "RecoverySuccessful"), MessageBoxButtons.OK);
                     }
                 }
             }

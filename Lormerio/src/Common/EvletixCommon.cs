@@ -174,10 +174,10 @@ namespace Lormerio.Common
 				str = str.Trim(space);
 
 				// here we split the string into its space separated parts
-				String[] string_of_four = str.Split(space);
+				String[] parts = str.Split(space);
 
 				// here we build the string to display
-				for(int i = 0; i < string_of_four.Length; i++)
+				for(int i = 0; i < parts.Length; i++)
 				{
 					// A line break goes before the 11th item and every 11th after it, so each full
 					// line holds ten values.
@@ -186,11 +186,11 @@ namespace Lormerio.Common
 						st += "\n";
 					}
 
-					st += string_of_four[i];
+					st += parts[i];
 
 					// No separator follows the last item; the line break sits after the ", " of
 					// the item before it.
-					if(i < (string_of_four.Length-1) )
+					if(i < (parts.Length-1) )
 					{
 						st += ", ";
 					}

@@ -44,13 +44,13 @@ namespace DeviceInstaller
             XToolResource.WriteToLogFile("  ==> calling processNodeSelect", false);
             await processNodeSelectAsync((TreeNode)sender);
 
-            // The message is shown once: showRed is turned off here, and m_tempRedDevice records
+            // The message is shown once: showRed is turned off here, and m_redDevicesMessageShown records
             // that it was shown.
             if (showRed && weHaveRed)
             {
                 showRed = false;
                 OnStatus(this, new StatusEventArgs(EvletixResource.GetString("Message", "RedDevices"), 11, false, ProgressBarStyle.Continuous));
-                m_tempRedDevice = true;
+                m_redDevicesMessageShown = true;
             }
             else
             {
@@ -77,8 +77,7 @@ namespace DeviceInstaller
             {
                 if (node is DeviceTreeNode)
                 {
-                    DeviceTreeNode dtNode = (DeviceTreeNode)node;
-                    device = dtNode.Device;
+                    device = ((DeviceTreeNode)node).Device;
                 }
             }
 
@@ -171,8 +170,7 @@ namespace DeviceInstaller
                     // control without fetching again.
                     if (device.ConfigRecords == null)
                     {
-                        ConfigRecords configRecordsControl = new ConfigRecords(device, false);
-                        device.ConfigRecords = configRecordsControl;
+                        device.ConfigRecords = new ConfigRecords(device, false);
                     }
                     else 
                     {
@@ -237,8 +235,7 @@ namespace DeviceInstaller
                     tabStatusRecords.Controls.Clear();
                     if (device.StatusRecords == null)
                     {
-                        ConfigRecords configRecordsControl = new ConfigRecords(device, true);
-                        device.StatusRecords = configRecordsControl;
+                        device.StatusRecords = new ConfigRecords(device, true);
                     }
                     else
                     {

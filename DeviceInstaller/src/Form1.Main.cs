@@ -38,7 +38,7 @@ namespace DeviceInstaller
 		private volatile bool inProgress;
 		private bool weHaveRed;
 		private bool showRed;
-		private bool m_tempRedDevice;
+		private bool m_redDevicesMessageShown;
 
 		// Settings kept between runs by GetAppValues/SaveAppValues.
 		private string LogFile;

@@ -20,11 +20,11 @@ namespace DeviceInstaller
         internal struct PropObject
 		{
 			public PropertyInfo Property;
-			public object obj;
-			public PropObject(string s, object o)
+			public object Target;
+			public PropObject(string propertyName, object target)
 			{
-				Property = o.GetType().GetProperty(s);
-				obj = o;
+				Property = target.GetType().GetProperty(propertyName);
+				Target = target;
 			}
 		}
 
@@ -45,7 +45,7 @@ namespace DeviceInstaller
 			{
 				try
 				{
-					bool bValidIP = false;
+					bool linkLocalAddress = false;
 
 					// Put prompt here, as we need the search criteria to be there to see it
 					if (m_finder.InterfaceList.Length > 1)
@@ -69,55 +69,55 @@ namespace DeviceInstaller
 
 					if(m_NetworkIfaceList.Count > 0 && m_finder.InterfaceList.Length > 0)
 					{
-						int test;
+						int adapterIndex;
 
 						// en-US interface and description is removed.  
-						string NIList = ((string)m_NetworkIfaceList[0]);
-						string[] parts = NIList.Split('(');
+						string storedAdapterName = ((string)m_NetworkIfaceList[0]);
+						string[] parts = storedAdapterName.Split('(');
 						if (parts.Length > 0)
 						{
-							NIList = parts[0].Trim();
+							storedAdapterName = parts[0].Trim();
 						}
 
 						// I don't use the network interface here because FindInterface uses the network interface based on the setting of the radio button.
 						// If account and app are at different start level, it's possible that is not set yet.
-						for (test = 0; test < m_finder.InterfaceList.Length; test++)
+						for (adapterIndex = 0; adapterIndex < m_finder.InterfaceList.Length; adapterIndex++)
 						{
-							string NIList2 = m_finder.InterfaceList[test].Description;
-							string[] parts2 = NIList2.Split('(');
+							string adapterName = m_finder.InterfaceList[adapterIndex].Description;
+							string[] parts2 = adapterName.Split('(');
 							if (parts2.Length > 0)
 							{
-								NIList2 = parts2[0].Trim();
+								adapterName = parts2[0].Trim();
 							}
-							if (NIList == NIList2)
+							if (storedAdapterName == adapterName)
 							{
 								// An address starting with 169 is link-local, so the adapter got
 								// no DHCP lease and the Auto-IP prompt is shown.
-								if (m_finder.InterfaceList[test].Address.GetAddressBytes()[0] != 169)
+								if (m_finder.InterfaceList[adapterIndex].Address.GetAddressBytes()[0] != 169)
 								{
 									break;
 								}
 								else
 								{
-									bValidIP = true;
+									linkLocalAddress = true;
 									break;
 								}
 							}
 						}
 						// The loop ran to the end without a match, so the stored adapter is gone;
 						// fall back to the first interface and recheck it for link-local.
-						if (test == m_finder.InterfaceList.Length)
+						if (adapterIndex == m_finder.InterfaceList.Length)
 						{
 							m_NetworkIfaceList.Clear();
 							m_NetworkIfaceList.Add(m_finder.InterfaceList[0].Description);
 							if (m_finder.InterfaceList[0].Address.GetAddressBytes()[0] == 169)
 							{
-								bValidIP = true;
+								linkLocalAddress = true;
 							}
 						}
 					}
 
-					if (m_finder.NetworkInterface != null && m_finder.NetworkInterface.Address != null && bValidIP)
+					if (m_finder.NetworkInterface != null && m_finder.NetworkInterface.Address != null && linkLocalAddress)
 					{
 						if (!XToolResource.HelpSupported)
 						{
@@ -125,11 +125,10 @@ namespace DeviceInstaller
 						}
 						else if (MessageBox.Show(this, EvletixResource.GetString("Message", "Auto-IP"), EvletixResource.GetString("Caption", "Auto-IP"), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
 						{
-							string sFile = "Tutorial.htm";
-							string s = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
+							string applicationBase = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
 							try
 							{
-								System.Diagnostics.Process.Start("hh.exe ", s + "DeviceInstaller_Help.chm::/" + sFile);
+								System.Diagnostics.Process.Start("hh.exe ", applicationBase + "DeviceInstaller_Help.chm::/" + "Tutorial.htm");
 							}
 							catch
 							{
@@ -220,12 +219,10 @@ namespace DeviceInstaller
 				// ||.
 				if(bFirewall | bComPorts)
 				{
-					FormStartupWarnings wa = new FormStartupWarnings(bFirewall, bComPorts);
-					wa.ShowDialog();
-					// The dialog's flags are true when the user chose not to see a warning again,
-					// so the prompt flags are their inverse.
-					PromptFirewall = !wa.AskFirewall;
-					PromptNoComports = !wa.AskSerialPorts;
+					FormStartupWarnings warnings = new FormStartupWarnings(bFirewall, bComPorts);
+					warnings.ShowDialog();
+					PromptFirewall = !warnings.DoNotShowFirewallWarning;
+					PromptNoComports = !warnings.DoNotShowSerialPortsWarning;
 				}
 
 				// The data update prompt only appears when a download file is set; values are
@@ -271,7 +268,7 @@ namespace DeviceInstaller
 		async private void PingThread()
 		{
 			Device pingDevice = m_pingDevice;
-			string ping;
+			string pingAddress;
 			int pingCountMax;
 			IPAddress ip;
 
@@ -282,7 +279,7 @@ namespace DeviceInstaller
 
 			m_threadStarted = true;
 			XToolResource.SetThreadCulture();
-			ping = "";
+			pingAddress = "";
 
 
 			pingCountMax = 25;
@@ -320,7 +317,7 @@ namespace DeviceInstaller
 					ip = pingDevice.IPAddress;
 				}
 
-				ping = ip.ToString();
+				pingAddress = ip.ToString();
 				// Once a configured IP exists it replaces the reported address, so later lookups
 				// and tree matching use the same value that was pinged.
 				if (pingDevice.IPAddress.GetAddressBytes()[0] != 0)
@@ -328,7 +325,7 @@ namespace DeviceInstaller
 					pingDevice.Address = pingDevice.IPAddress;
 				}
 
-				OnStatus(this, new StatusEventArgs(string.Format(EvletixResource.GetString("Status", "SearchingDevice"), ping), 0, true, ProgressBarStyle.Continuous));
+				OnStatus(this, new StatusEventArgs(string.Format(EvletixResource.GetString("Status", "SearchingDevice"), pingAddress), 0, true, ProgressBarStyle.Continuous));
 
 				// The count lives on the device and is post-incremented, so at most 25 pings run
 				// (about one per second) and it can pass the limit by one when the loop ends; the
@@ -343,9 +340,9 @@ namespace DeviceInstaller
 						break;
 					}
 
-					XToolResource.WriteToLogFile(string.Format("Ping Thread: Pinging {0}", ping), false);
-					bool isReachable = Ping.IsHostReachable(ping);
-					XToolResource.WriteToLogFile(string.Format("Ping Thread: Pinging {0} returned: {1}", ping, isReachable), false);
+					XToolResource.WriteToLogFile(string.Format("Ping Thread: Pinging {0}", pingAddress), false);
+					bool isReachable = Ping.IsHostReachable(pingAddress);
+					XToolResource.WriteToLogFile(string.Format("Ping Thread: Pinging {0} returned: {1}", pingAddress, isReachable), false);
 
 
 					// Checked again after the blocking ping call, because a cancel may arrive
@@ -359,11 +356,11 @@ namespace DeviceInstaller
 
 					if (isReachable)
 					{
-						Device d = null;
+						Device foundDevice = null;
 						try
 						{
 							XToolResource.WriteToLogFile(string.Format("Ping Thread: Ping Successful, calling FindDevice for {0}", ip), false);
-							d = pingDevice.Finder.FindDevice(ip);
+							foundDevice = pingDevice.Finder.FindDevice(ip);
 						}
 						catch (Exception ex)
 						{
@@ -379,32 +376,32 @@ namespace DeviceInstaller
 						pingDevice.OnlineStatus = OnlineStatus.Online;
 
 						// changed from NetworkInterface finder to Device finder; some device values were not being set if NetworkInterface was used
-						if (d != null)
+						if (foundDevice != null)
 						{
-							d.Gateway = pingDevice.Gateway;		// must manually set as DeviceFinder does not supply this
-							d.Subnet = pingDevice.Subnet;		// must manually set as DeviceFinder does not supply this
+							foundDevice.Gateway = pingDevice.Gateway;		// must manually set as DeviceFinder does not supply this
+							foundDevice.Subnet = pingDevice.Subnet;		// must manually set as DeviceFinder does not supply this
 							WebConfig wc = (WebConfig)(pingDevice.WebConfig);
 							if (wc != null)
 							{
 								wc.Dock = DockStyle.Fill;
-								wc.Device = d;
+								wc.Device = foundDevice;
 								// Keeps the web view bound to the original device object when
 								// assigning the fresh one did not take.
-								if (wc.Device != d)
+								if (wc.Device != foundDevice)
 								{
 									wc.Device = pingDevice;
 								}
-								d.WebConfig = wc;
+								foundDevice.WebConfig = wc;
 							}
 							TelnetConfig tc = (TelnetConfig)(pingDevice.TelnetConfig);
 							if (tc != null)
 							{
-								tc.Device = d;
-								d.TelnetConfig = tc;
+								tc.Device = foundDevice;
+								foundDevice.TelnetConfig = tc;
 							}
 							// From here on the fresh device replaces the old one, so status, menus
 							// and the tree node all receive the refreshed values.
-							pingDevice = d;
+							pingDevice = foundDevice;
 							// Guards against attaching DeviceChanged twice to the same device.
 							if (!pingDevice.IsPropertyChangedSet)
 							{
@@ -412,8 +409,8 @@ namespace DeviceInstaller
 							}
 							pingDevice.OnlineStatus = OnlineStatus.Online;
 						}
-						OnStatus(this, new StatusEventArgs(string.Format(EvletixResource.GetString("Status", "DeviceFound"), ping), 12, false, ProgressBarStyle.Continuous));
-						XToolResource.WriteToLogFile(string.Format("Ping Thread" + EvletixResource.GetString("Status", "DeviceFound"), ping), false);
+						OnStatus(this, new StatusEventArgs(string.Format(EvletixResource.GetString("Status", "DeviceFound"), pingAddress), 12, false, ProgressBarStyle.Continuous));
+						XToolResource.WriteToLogFile(string.Format("Ping Thread" + EvletixResource.GetString("Status", "DeviceFound"), pingAddress), false);
 						UpdateToolAndMenu(pingDevice, true, true);
 						UpdateDevice(pingDevice, false);
 
@@ -444,8 +441,8 @@ namespace DeviceInstaller
 				// count at most at the limit.
 				if (pingDevice.m_pingCount > pingCountMax)
 				{
-					OnStatus(this, new StatusEventArgs(string.Format(EvletixResource.GetString("Status", "DeviceNotFound"), ping), 11, false, ProgressBarStyle.Continuous));
-					XToolResource.WriteToLogFile(string.Format("Ping Thread" + EvletixResource.GetString("Status", "DeviceNotFound"), ping), false);
+					OnStatus(this, new StatusEventArgs(string.Format(EvletixResource.GetString("Status", "DeviceNotFound"), pingAddress), 11, false, ProgressBarStyle.Continuous));
+					XToolResource.WriteToLogFile(string.Format("Ping Thread" + EvletixResource.GetString("Status", "DeviceNotFound"), pingAddress), false);
 					pingDevice.OnlineStatus = OnlineStatus.Offline;
 				}
 			}

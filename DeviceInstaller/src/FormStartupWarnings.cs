@@ -6,8 +6,7 @@ namespace DeviceInstaller
 {
 	/// <summary>
 	/// Warnings shown at start: the firewall may block the search, and no serial port was found
-	/// for firmware recovery. AskFirewall/AskSerialPorts are true when the user does not want the
-	/// warning again.
+	/// for firmware recovery.
 	/// </summary>
 	public class FormStartupWarnings : Form
 	{
@@ -50,12 +49,12 @@ namespace DeviceInstaller
 			return check;
 		}
 
-		public bool AskFirewall
+		public bool DoNotShowFirewallWarning
 		{
 			get { return checkFirewall.Checked; }
 		}
 
-		public bool AskSerialPorts
+		public bool DoNotShowSerialPortsWarning
 		{
 			get { return checkSerialPorts.Checked; }
 		}

@@ -71,8 +71,8 @@ namespace DeviceInstaller
 
                                 bool gotConfig = false;
                                 bool exceptionOccurred = false;
-                                string textString = "The configuration could not be retrieved from the device.\nWill now confirm device is still reachable";
-                                Exception ex1 = null;
+                                string configErrorMessage = "The configuration could not be retrieved from the device.\nWill now confirm device is still reachable";
+                                Exception lastException = null;
                                 deviceListView.Items.Clear();
                                 deviceListView.Visible = false;
                                 tabControl1.Visible = true;
@@ -102,7 +102,7 @@ namespace DeviceInstaller
                                     // This makes at most two attempts. A success breaks out after
                                     // the first pass. An exception on a non-XPortARDevice retries
                                     // once. An XPortARDevice stops after its first exception.
-                                    for (int notDone = 0; notDone < 2; notDone++)
+                                    for (int attempt = 0; attempt < 2; attempt++)
                                     {
                                         try
                                         {
@@ -112,10 +112,10 @@ namespace DeviceInstaller
                                             // thread. The await resumes on the UI thread, so the
                                             // controls touched afterwards are updated on the
                                             // thread that owns them.
-                                            await Task.Factory.StartNew(new Action(delegate ()
+                                            await Task.Factory.StartNew(delegate ()
                                             {
                                                 device.GetConfiguration();
-                                            }));
+                                            });
 
                                             // A call that returns without throwing still leaves
                                             // gotConfig false if ConfigValid is false. No retry
@@ -136,11 +136,11 @@ namespace DeviceInstaller
                                         catch (Exception ex)
                                         {
                                             // These flags persist after the loop. If the second
-                                            // attempt also throws, ex1 holds that later exception,
+                                            // attempt also throws, lastException holds that later exception,
                                             // and that is the one shown.
                                             gotConfig = false;
                                             exceptionOccurred = true;
-                                            ex1 = ex;
+                                            lastException = ex;
                                             XToolResource.WriteToLogFile(string.Format("An exception occurred while attempting to retrieve the configuration for {0}\n{1}", device.Address.ToString(), ex.ToString()));
                                             if (device is XPortARDevice)
                                                 break;
@@ -164,10 +164,10 @@ namespace DeviceInstaller
                                         // exception, the exception itself is shown, and the
                                         // generic text is not.
                                         if (!exceptionOccurred)
-                                            System.Windows.Forms.MessageBox.Show(this, textString, "Error");
+                                            System.Windows.Forms.MessageBox.Show(this, configErrorMessage, "Error");
                                         else
-                                            if (ex1 != null)
-                                            Util.ShowError(ex1);
+                                            if (lastException != null)
+                                            Util.ShowError(lastException);
                                     }
                                 }
 
@@ -181,23 +181,23 @@ namespace DeviceInstaller
                                 // failed.
                                 if (!(device.OnlineStatus == OnlineStatus.Online || device.OnlineStatus == OnlineStatus.Reachable) || !gotConfig)
                                 {
-                                    Device tmpDevice = null;
+                                    Device reachableDevice = null;
 
                                     // First try to retrieve show device and if no response, check to see if the device might have moved. 
                                     // If so update the device address and allow the program to process the device details.
                                     // If device does not respond, show error and stop processing the device.
                                     loadingCircle2.LoadingText = "Confirming device is still reachable...";
                                     // DiscoverReachableDevice can block on the network, so it runs
-                                    // off the UI thread. tmpDevice is written inside the delegate
+                                    // off the UI thread. reachableDevice is written inside the delegate
                                     // and read only after the await completes.
                                     await Task.Factory.StartNew(delegate ()
                                     {
-                                        tmpDevice = DiscoverReachableDevice(device);
+                                        reachableDevice = DiscoverReachableDevice(device);
                                     });
 
                                     // No response ends processing. The details list is left as it
                                     // was, apart from the earlier clearing of deviceListView.
-                                    if (tmpDevice == null)
+                                    if (reachableDevice == null)
                                     {
                                         MessageBox.Show(this, "Device is unreachable");
                                         break;
@@ -205,7 +205,7 @@ namespace DeviceInstaller
 
                                     // if the device is unreachable and the device has moved, do not process the device details.
                                     // Instead, highlight it as moved and wait to process details until a device refresh occurs.
-                                    if ((currentlySelectedDevice != null) && (tmpDevice.HardwareAddress != currentlySelectedDevice.HardwareAddress))
+                                    if ((currentlySelectedDevice != null) && (reachableDevice.HardwareAddress != currentlySelectedDevice.HardwareAddress))
                                     {
                                         break;
                                     }
@@ -214,7 +214,7 @@ namespace DeviceInstaller
                                     // device is marked Online and takes the address that replied,
                                     // so the details below show the current address.
                                     device.OnlineStatus = OnlineStatus.Online;
-                                    device.Address = tmpDevice.Address;
+                                    device.Address = reachableDevice.Address;
                                 }
 
                                 // The list is cleared only after all early exits. A break above
@@ -270,8 +270,7 @@ namespace DeviceInstaller
                                 if (device.LongName != "")
                                     listViewDetails.Nodes.Add(CreateListViewItem(EvletixResource.GetString("Details", "LongName"), device.LongName));
 
-                                string ProductType = device.FirmwareType.Name;
-                                listViewDetails.Nodes.Add(CreateListViewItem(EvletixResource.GetString("Details", "Type"), ProductType));
+                                listViewDetails.Nodes.Add(CreateListViewItem(EvletixResource.GetString("Details", "Type"), device.FirmwareType.Name));
                                 listViewDetails.Nodes.Add(CreateListViewItem(EvletixResource.GetString("Details", "ID"), device.FirmwareType.ID));
                                 listViewDetails.Nodes.Add(CreateListViewItem(EvletixResource.GetString("Details", "HardwareAddress"), device.HardwareAddress.ToString()));
                                 listViewDetails.Nodes.Add(CreateListViewItem(EvletixResource.GetString("Details", "FirmwareVersion"), device.FirmwareVersion.ToString()));
@@ -295,15 +294,14 @@ namespace DeviceInstaller
                                     string dynamicIP = device.DynamicIP ? "Dynamically" : "Statically";
                                     if (device is Lormerio.Platforms.Gordian.Device)
                                     {
-                                        Lormerio.Platforms.Gordian.Device sgDevice = (Lormerio.Platforms.Gordian.Device)device;
+                                        Lormerio.Platforms.Gordian.Device gordianDevice = (Lormerio.Platforms.Gordian.Device)device;
                                         listViewDetails.Nodes.Add(CreateListViewItem(EvletixResource.GetString("Details", "SupDynamicIP"), EvletixResource.GetString("Details", dynamicIP)));
 
                                         if (device.DynamicIP)
                                         {
-                                            Lormerio.Platforms.Gordian.Device GordianDevice = (Lormerio.Platforms.Gordian.Device)device;
-                                            listViewDetails.Nodes.Add(CreateListViewItem(EvletixResource.GetString("Details", "Dhcp"), EvletixResource.GetString("Bool", GordianDevice.DHCP.ToString())));
-                                            listViewDetails.Nodes.Add(CreateListViewItem(EvletixResource.GetString("Details", "Bootp"), EvletixResource.GetString("Bool", GordianDevice.BOOTP.ToString())));
-                                            listViewDetails.Nodes.Add(CreateListViewItem(EvletixResource.GetString("Details", "Rarp"), EvletixResource.GetString("Bool", GordianDevice.RARP.ToString())));
+                                            listViewDetails.Nodes.Add(CreateListViewItem(EvletixResource.GetString("Details", "Dhcp"), EvletixResource.GetString("Bool", gordianDevice.DHCP.ToString())));
+                                            listViewDetails.Nodes.Add(CreateListViewItem(EvletixResource.GetString("Details", "Bootp"), EvletixResource.GetString("Bool", gordianDevice.BOOTP.ToString())));
+                                            listViewDetails.Nodes.Add(CreateListViewItem(EvletixResource.GetString("Details", "Rarp"), EvletixResource.GetString("Bool", gordianDevice.RARP.ToString())));
                                             listViewDetails.Nodes.Add(CreateListViewItem(EvletixResource.GetString("Details", "AutoIP"), EvletixResource.GetString("Bool", "False")));
                                             if (device.StatusValid)
                                             {
@@ -315,8 +313,8 @@ namespace DeviceInstaller
                                             }
                                         }
 
-                                        if (sgDevice.CompanyName != string.Empty)
-                                            listViewDetails.Nodes.Add(CreateListViewItem(EvletixResource.GetString("Details", "CompanyName"), sgDevice.CompanyName));
+                                        if (gordianDevice.CompanyName != string.Empty)
+                                            listViewDetails.Nodes.Add(CreateListViewItem(EvletixResource.GetString("Details", "CompanyName"), gordianDevice.CompanyName));
                                     }
                                     else if (gotConfig)
                                     {
@@ -353,21 +351,20 @@ namespace DeviceInstaller
                                             if (device.Interfaces.Length != 1 || !string.IsNullOrWhiteSpace(device.Interfaces[0].Name))
                                             {
                                                 TreeListNode interfacesNode = CreateListViewItem("Interfaces", device.Interfaces.Length.ToString());
-                                                foreach (Lormerio.Platforms.Interface i in device.Interfaces)
+                                                foreach (Lormerio.Platforms.Interface iface in device.Interfaces)
                                                 {
-                                                    TreeListNode n = CreateListViewItem(i.Name, "");
+                                                    TreeListNode n = CreateListViewItem(iface.Name, "");
                                                     interfacesNode.Nodes.Add(n);
-                                                    if (i.DeviceStatus.Count > 0)
+                                                    if (iface.DeviceStatus.Count > 0)
                                                     {
                                                         TreeListNode s = CreateListViewItem("Status", "");
                                                         n.Nodes.Add(s);
 
                                                         string stat = "";
                                                         string ip = "";
-                                                        foreach (KeyValuePair<string, string> kvp in i.DeviceStatus)
+                                                        foreach (KeyValuePair<string, string> kvp in iface.DeviceStatus)
                                                         {
-                                                            TreeListNode k = CreateListViewItem(kvp.Key, kvp.Value);
-                                                            s.Nodes.Add(k);
+                                                            s.Nodes.Add(CreateListViewItem(kvp.Key, kvp.Value));
 
                                                             // save status and ip address for the interface summary
                                                             if (kvp.Key == "status")
@@ -381,15 +378,14 @@ namespace DeviceInstaller
                                                             n.SubItems[0].Text = string.Format("{0} : {1}", stat, ip);
                                                     }
 
-                                                    if (i.DeviceConfiguration.Count > 0)
+                                                    if (iface.DeviceConfiguration.Count > 0)
                                                     {
                                                         TreeListNode c = CreateListViewItem("Configuration", "");
                                                         n.Nodes.Add(c);
 
-                                                        foreach (KeyValuePair<string, string> kvp in i.DeviceConfiguration)
+                                                        foreach (KeyValuePair<string, string> kvp in iface.DeviceConfiguration)
                                                         {
-                                                            TreeListNode k = CreateListViewItem(kvp.Key, kvp.Value);
-                                                            c.Nodes.Add(k);
+                                                            c.Nodes.Add(CreateListViewItem(kvp.Key, kvp.Value));
                                                         }
                                                     }
                                                 }
@@ -500,8 +496,8 @@ namespace DeviceInstaller
 
                                 // These are cleared at the end of the handled path. They are
                                 // locals, so clearing them changes no later behaviour.
-                                textString = null;
-                                ex1 = null;
+                                configErrorMessage = null;
+                                lastException = null;
                             }
                         }
                         // Process all NON device details type of nodes
@@ -516,8 +512,7 @@ namespace DeviceInstaller
                             // placeholder row then keeps the list from appearing empty.
                             if (!this.processNodes(node))
                             {
-                                ListViewItem deviceListViewItem1 = new ListViewItem("No Devices Were Found!");
-                                deviceListView.Items.Add(deviceListViewItem1);
+                                deviceListView.Items.Add(new ListViewItem("No Devices Were Found!"));
                             }
 
                             processToolBarAndMenu(0, null);

@@ -50,22 +50,22 @@ namespace DeviceInstaller
         public bool GetDataFromDevice()
         {
             bool success = false;
-            MemoryStream reader = null;
+            MemoryStream stream = null;
             // The flag fixed at construction picks both the request here and the loader used
             // later, so the two always agree.
             if (_statusRecords)
             {
-				reader = _device.GetStatusXMLMemoryStream(true);
+				stream = _device.GetStatusXMLMemoryStream(true);
             }
             else
             {
-                reader = _device.GetConfigXMLMemoryStream(true);
+                stream = _device.GetConfigXMLMemoryStream(true);
             }
-            if(reader != null)
+            if(stream != null)
             {
                 try
                 {
-                    _xmlDoc.Load(reader);
+                    _xmlDoc.Load(stream);
                     success = true;
                 }
                 catch
@@ -124,8 +124,7 @@ namespace DeviceInstaller
         /// </summary>
         public void ShowData(UserControl owner)
         {
-            ARDeviceViewRawData rawData = new ARDeviceViewRawData(_xmlDoc);
-            rawData.ShowDialog(owner);
+            new ARDeviceViewRawData(_xmlDoc).ShowDialog(owner);
         }
 
         #region Filter Property Grid
@@ -153,15 +152,14 @@ namespace DeviceInstaller
         {
             try
             {
-                Type cType = typeof(configrecord);
                 configrecord data = null;
-                XmlSerializer sr = new XmlSerializer(cType, new XmlRootAttribute("configrecord"));
+                XmlSerializer serializer = new XmlSerializer(typeof(configrecord), new XmlRootAttribute("configrecord"));
                 // The document is serialized back to text and read again because XmlSerializer
                 // reads from a TextReader here; the root name must be "configrecord" or
                 // Deserialize throws.
                 using (StringReader reader = new StringReader(doc.OuterXml))
                 {
-                    data = sr.Deserialize(reader) as configrecord;
+                    data = serializer.Deserialize(reader) as configrecord;
                 }
                 // As in the status path, a record with no groups or a group with no items adds no
                 // rows.
@@ -251,13 +249,12 @@ namespace DeviceInstaller
         {
             try
             {
-                Type cType = typeof(statusrecord);
                 statusrecord data = null;
-                XmlSerializer sr = new XmlSerializer(cType, new XmlRootAttribute("statusrecord"));
+                XmlSerializer serializer = new XmlSerializer(typeof(statusrecord), new XmlRootAttribute("statusrecord"));
 
                 using (StringReader reader = new StringReader(doc.OuterXml))
                 {
-                    data = sr.Deserialize(reader) as statusrecord;
+                    data = serializer.Deserialize(reader) as statusrecord;
                 }
                 // A status record with no groups yields only the read-only notice row.
                 if (data.statusgroups == null)
@@ -674,8 +671,7 @@ namespace DeviceInstaller
 
             for (int idx = 0; idx < List.Count; idx++)
             {
-                ChannelParametersCollectionPropertyDescriptor pd = new ChannelParametersCollectionPropertyDescriptor(this, idx);
-                pdc.Add(pd);
+                pdc.Add(new ChannelParametersCollectionPropertyDescriptor(this, idx));
             }
             return pdc;
         }
@@ -827,8 +823,7 @@ namespace DeviceInstaller
 
             for (int idx = 0; idx < List.Count; idx++)
             {
-                StringCollectionPropertyDescriptor pd = new StringCollectionPropertyDescriptor(this, idx, _baseName);
-                pdc.Add(pd);
+                pdc.Add(new StringCollectionPropertyDescriptor(this, idx, _baseName));
             }
             return pdc;
         }

@@ -54,9 +54,7 @@ namespace DeviceInstaller
 
         public void ShowData(UserControl owner)
         {
-            CobosViewRawData crd = new CobosViewRawData(_cobosData);
-
-            crd.ShowDialog(owner);
+            new CobosViewRawData(_cobosData).ShowDialog(owner);
         }
 
         public bool GetCobosData(Device cobDevice)
@@ -85,8 +83,7 @@ namespace DeviceInstaller
                                 // One Read call may fill less than the buffer, and the rest stays
                                 // zero.
                                 stream.Read(buf, 0, buf.Length);
-                                Tuple<byte, byte[]> cdata = new Tuple<byte, byte[]>(cmd, buf);
-                                _cobosData.Add(cdata);
+                                _cobosData.Add(new Tuple<byte, byte[]>(cmd, buf));
                             }
                         }
                         catch (Exception e)
@@ -213,7 +210,7 @@ namespace DeviceInstaller
             s.PairwiseEncryptionMethod = GetPairwiseEncMethod(buf[2]);
             // SSID is 33 bytes from offset 3; the group cipher is at 69, so bytes 36 to 68 are not
             // read.
-            s.SSID = MyGetString(buf, 3, 33);
+            s.SSID = GetFixedLengthString(buf, 3, 33);
             s.GroupEncryptionMethod = GetGroupEncMethod(buf[69]);
             s.KeyLength = buf[70];
             s.KeyType = buf[71] == 0 ? "Hexidecimal" : "Passphrase";
@@ -379,7 +376,7 @@ namespace DeviceInstaller
                 // set shows "Unknown Function Selection".
                 for (int i = 0; i < 10; i++)
                 {
-                    s.FunctionSelection.Add(GetFunctionSelection((byte)buf[i]));
+                    s.FunctionSelection.Add(GetFunctionSelection(buf[i]));
                     s.ActiveLevel.Add(GetActiveLevel(buf[i]));
                 }
 
@@ -393,7 +390,7 @@ namespace DeviceInstaller
 
                 for (int i = 0; i < 4; i++)
                 {
-                    s.FunctionSelection.Add(GetFunctionSelection((byte)buf[i]));
+                    s.FunctionSelection.Add(GetFunctionSelection(buf[i]));
                     s.ActiveLevel.Add(GetActiveLevel(buf[i]));
                 }
 
@@ -498,7 +495,7 @@ namespace DeviceInstaller
             SetupRecordE6 s = new SetupRecordE6();
             string category = "Setup Record 6";
 
-            s.DomainName = MyGetString(buf, 0, 24);
+            s.DomainName = GetFixedLengthString(buf, 0, 24);
 
             s.Triggers = new TriggerInfoCollection();
 
@@ -524,7 +521,7 @@ namespace DeviceInstaller
                     ConfigurationPinCompare = GetTriggerCompare(buf[start + 1]),
                     SerialState = buf[start + 2] == 0 ? "Serial Compare is on" : "Serial Compare is off",
                     SerialCompare = string.Format("0x{0:X}, 0x{1:X}", buf[start + 3], buf[start + 4]),
-                    Message = MyGetString(buf, start + 5, 24),
+                    Message = GetFixedLengthString(buf, start + 5, 24),
                     Priority = buf[start + 28] == 1 ? "High" : "Normal",
                     MinimumInterval = GetShort(buf, start + 29),
                     MaximumInterval = GetShort(buf, start + 31),
@@ -555,10 +552,10 @@ namespace DeviceInstaller
             s.MailServerIpAddress = GetIpAddress(buf, 0);
             // Recipient 2 starts at offset 53, right after the 4-byte address and the 49-byte
             // Recipient 1.
-            s.Recipient1 = MyGetString(buf, 4, 49);
-            s.Recipient2 = MyGetString(buf, 53, 49);
+            s.Recipient1 = GetFixedLengthString(buf, 4, 49);
+            s.Recipient2 = GetFixedLengthString(buf, 53, 49);
             // Unit name follows the recipients, 24 bytes at 102.
-            s.UnitName = MyGetString(buf, 102, 24);
+            s.UnitName = GetFixedLengthString(buf, 102, 24);
 
             AddToPropertyGrid(new CustomProperty("Mail Server IP Address", s.MailServerIpAddress, true, category, "", true), propertyGrid);
             AddToPropertyGrid(new CustomProperty("Recipient 1", s.Recipient1, true, category, "", true), propertyGrid);
@@ -573,7 +570,7 @@ namespace DeviceInstaller
         /// and a later read of the same bytes sees the zeros. Leading and trailing NULs are
         /// trimmed, so an all-0xFF or all-zero field gives "".
         /// </summary>
-        private string MyGetString(byte[] buf, int start, int length)
+        private string GetFixedLengthString(byte[] buf, int start, int length)
         {
             for (int i = start; i < (start + length); i++)
             {
@@ -588,7 +585,7 @@ namespace DeviceInstaller
             SetupRecordE4 s = new SetupRecordE4();
             string category = "Setup Record 4";
 
-            s.OemId = MyGetString(buf, 0, 4);
+            s.OemId = GetFixedLengthString(buf, 0, 4);
 
             s.OemMacAddress = "";
             // A first MAC byte of 0 is taken to mean that no OEM MAC is set, and the field is left
@@ -649,7 +646,7 @@ namespace DeviceInstaller
         /// <summary>
         /// Reads single-byte characters up to a 0 terminator or maxNdx, then steps past the
         /// terminator so ndx points at the next string. Each byte is cast straight to char, so it
-        /// is not UTF-8 decoded as in MyGetString.
+        /// is not UTF-8 decoded as in GetFixedLengthString.
         /// </summary>
         private string GetNextString(byte[] buf, ref int ndx, int maxNdx)
         {
@@ -697,8 +694,7 @@ namespace DeviceInstaller
                 // offset 3. Example: entry 11 starts at 69 and ends at 74, just before the start
                 // characters at 75.
                 int start = i * 6 + 3;
-                string ip_port = GetIpAddress(buf, start) + ":" + GetPort(buf, start + 4);
-                s.Hostlist.Add(ip_port);
+                s.Hostlist.Add(GetIpAddress(buf, start) + ":" + GetPort(buf, start + 4));
             }
 
             s.StartCharChannel1 = (char)buf[75];
@@ -712,16 +708,16 @@ namespace DeviceInstaller
                 s.MtuSize = 1400;
             }
 
-            int su = GetShort(buf, 80);
+            int servicePort = GetShort(buf, 80);
             // A stored value of 0 is shown as the 0x77FE default; any other value is shown in hex.
-            s.ServicePortNumber = su == 0 ? "0x77FE" : string.Format("0x{0:X}", su);
+            s.ServicePortNumber = servicePort == 0 ? "0x77FE" : string.Format("0x{0:X}", servicePort);
             s.ArpCacheTimeout = GetShort(buf, 100);
 
             // These 8 bytes hold the second half of the DHCP name; the first 8 bytes are in record
             // E0 at offset 112.
             int len = 8;
             Convert255To0(buf, 102, len);
-            s.DhcpNameLast8Bytes = MyGetString(buf, 102, len);
+            s.DhcpNameLast8Bytes = GetFixedLengthString(buf, 102, len);
             s.HttpPortNumber = GetShort(buf, 110);
             s.SmtpPortNumber = GetShort(buf, 112);
 
@@ -790,9 +786,9 @@ namespace DeviceInstaller
             // Clears every 0xFF in the record so the unset name fields decode as empty strings.
             Convert255To0(buf, 0, 126);
 
-            s.SerialPort1Name = MyGetString(buf, 27, 33);
-            s.SerialPort2Name = MyGetString(buf, 60, 33);
-            s.DeviceName = MyGetString(buf, 93, 33);
+            s.SerialPort1Name = GetFixedLengthString(buf, 27, 33);
+            s.SerialPort2Name = GetFixedLengthString(buf, 60, 33);
+            s.DeviceName = GetFixedLengthString(buf, 93, 33);
 
             AddToPropertyGrid(new CustomProperty("Serial Port 1 Name", s.SerialPort1Name, true, category, "", true), propertyGrid);
             AddToPropertyGrid(new CustomProperty("Serial Port 2 Name", s.SerialPort2Name, true, category, "", true), propertyGrid);
@@ -825,7 +821,7 @@ namespace DeviceInstaller
             // buf[6] is passed as the number of host bits, not as a mask.
             s.SubnetMask = GetSubNetMask(s.IpAddress, buf[6]);
             s.TcpKeepAliveValidRange = buf[7];
-            s.TelnetConfigPassword = MyGetString(buf, 8, 4);
+            s.TelnetConfigPassword = GetFixedLengthString(buf, 8, 4);
             s.GatewayAddress = GetIpAddress(buf, 12);
 
             // There is always one channel block, and a second one only when the device has more
@@ -847,12 +843,12 @@ namespace DeviceInstaller
                 cpStart += 48;
             }
 
-            // The token ring address and the DHCP name share offset 112; MyGetString already sets
+            // The token ring address and the DHCP name share offset 112; GetFixedLengthString already sets
             // 0xFF bytes to 0 in the first 6 bytes before the DHCP name is read.
-            s.TokenRingAdministeredAddress = MyGetString(buf, 112, 6);
+            s.TokenRingAdministeredAddress = GetFixedLengthString(buf, 112, 6);
 
             Convert255To0(buf, 112, 8);
-            s.DhcpNameFirst8Bytes = MyGetString(buf, 112, 8);
+            s.DhcpNameFirst8Bytes = GetFixedLengthString(buf, 112, 8);
 
             AddToPropertyGrid(new CustomProperty("IP Address", s.IpAddress, true, category, "", true), propertyGrid);
             AddToPropertyGrid(new CustomProperty("Ethernet Connector", s.Connector, true, category, "", true), propertyGrid);
@@ -890,7 +886,7 @@ namespace DeviceInstaller
             cp.FlushMode_InputBuffer_SerialToNework = GetFlushModeInput(buf[start + 18]);
             cp.FlushMode_OutputBuffer_NetworkToSerial = GetFlushModeOutput(buf[start + 18]);
             cp.PackControlByte = GetPackControlByte(buf[start + 19]);
-            cp.TerminalNameOrPassword = MyGetString(buf, start + 32, 16);
+            cp.TerminalNameOrPassword = GetFixedLengthString(buf, start + 32, 16);
         }
 
         private string ToDecAndHex(int v)

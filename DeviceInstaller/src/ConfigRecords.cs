@@ -72,20 +72,20 @@ namespace DeviceInstaller
 		
 		public async Task<bool> SetupPropertyGridAsync()
 		{		
-			var dvc = (Lormerio.Platforms.Device) _propertyGridData.GetDevice();
-			loadingCircle.LoadingText = "Retrieving data from " + dvc.Name + ": " + dvc.Address;
+			var device = (Lormerio.Platforms.Device) _propertyGridData.GetDevice();
+			loadingCircle.LoadingText = "Retrieving data from " + device.Name + ": " + device.Address;
 			EvletixStart(loadingCircle);
 
-			bool bGetDataFromDevice = false;
+			bool succeeded = false;
 			
 			try
 			{
 				// The grid is only rebuilt when the fetch succeeds. On failure the old contents
 				// stay.
-				bGetDataFromDevice = await GetDataFromDeviceAsync();
-				if (bGetDataFromDevice)
+				succeeded = await GetDataFromDeviceAsync();
+				if (succeeded)
 				{
-					bGetDataFromDevice = await PopulatePropertyGridAsync(propertyGridConfig);
+					succeeded = await PopulatePropertyGridAsync(propertyGridConfig);
 					
 					// Categories are renamed before Refresh so the grid redraws and sorts with the
 					// final names. Expanding comes last so it covers the renamed groups.
@@ -108,7 +108,7 @@ namespace DeviceInstaller
 			}
 						
 			// True only when both the fetch and the populate step returned true.
-			return bGetDataFromDevice;
+			return succeeded;
 		}
 		
 		public void EvletixStart(LoadingCircle lc)
@@ -189,24 +189,24 @@ namespace DeviceInstaller
 			return bResult;
 		}
 		
-		private void FixAlphabetical(string str)
+		private void FixAlphabetical(string categoryPrefix)
 		{
 			if (_propertyGridData is ARDevicePropertyGridData)
 			{
 				// Zero-pads numeric category suffixes so they sort in numeric order. For example,
 				// "host: 3" becomes "host: 03" and now sorts before "host: 10".
-				int iLength  = str.Length;
+				int prefixLength  = categoryPrefix.Length;
 				
 				foreach(CustomProperty cp in propertyGridConfig.Item)
 				{					
-					if (cp.Category.StartsWith(str))
+					if (cp.Category.StartsWith(categoryPrefix))
 					{
 						try
 						{
 							// A non-numeric suffix throws and that category is left unchanged.
 							// Numbers of 100 or more keep all their digits.
-							int iValue = Int32.Parse(cp.Category.Substring(iLength));
-							cp.Category = string.Format("{0}{1:D2}", str, iValue);
+							int number = Int32.Parse(cp.Category.Substring(prefixLength));
+							cp.Category = string.Format("{0}{1:D2}", categoryPrefix, number);
 						}
 						catch
 						{}
@@ -240,30 +240,30 @@ namespace DeviceInstaller
 		{
 			try
 			{
-				GridItem gi = propertyGridConfig.SelectedGridItem;
-				if (gi != null)
+				GridItem selected = propertyGridConfig.SelectedGridItem;
+				if (selected != null)
 				{
-					GridItem gi1 = gi.Parent;
-					if (gi1 == null)
+					GridItem parent = selected.Parent;
+					if (parent == null)
 					{
-						if (gi.GridItems.Count > 0)
+						if (selected.GridItems.Count > 0)
 						{
-							propertyGridConfig.SelectedGridItem = gi.GridItems[0];
+							propertyGridConfig.SelectedGridItem = selected.GridItems[0];
 						}
 					}
 					else
 					{
-						GridItem gi2 = gi1.Parent;
-						if (gi2 == null)
+						GridItem grandparent = parent.Parent;
+						if (grandparent == null)
 						{
-							if (gi1.GridItems.Count > 0)
+							if (parent.GridItems.Count > 0)
 							{
-								propertyGridConfig.SelectedGridItem = gi1.GridItems[0];
+								propertyGridConfig.SelectedGridItem = parent.GridItems[0];
 							}
 						}
-						else if (gi2.GridItems.Count > 0)
+						else if (grandparent.GridItems.Count > 0)
 						{
-							propertyGridConfig.SelectedGridItem = gi2.GridItems[0];
+							propertyGridConfig.SelectedGridItem = grandparent.GridItems[0];
 						}
 					}
 				}

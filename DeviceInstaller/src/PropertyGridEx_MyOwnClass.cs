@@ -74,12 +74,12 @@ namespace DeviceInstaller
 			if (MessageBox.Show("Please answer me", "Question", MessageBoxButtons.YesNo) == DialogResult.Yes)
 			{
 				// Populate value the appropriate way
-				value = (bool)true;
+				value = true;
 			}
 			else
 			{
 				// Populate value the appropriate way
-				value = (bool)false;
+				value = false;
 			}
 			return value;
 

@@ -68,7 +68,7 @@ namespace Lormerio.Common
 				if ( size > 0 )
 				{
 					ifaces = new string[size];
-					for(int iface = 0; iface < size; ifaces[iface] = (string)this.InnerList[iface], ++iface);
+					for(int i = 0; i < size; ifaces[i] = (string)this.InnerList[i], ++i);
 				}
 			}
 			catch

@@ -46,7 +46,7 @@ namespace Lormerio.Net
 			{
 				if (m_iponly)
 				{
-					IPAddress ipaddr = IPAddress.Parse(value);
+					IPAddress.Parse(value);
 				}
 				m_host = value; 
 				if (m_device is Platforms.CobOS.Device)
@@ -67,7 +67,7 @@ namespace Lormerio.Net
 			// Unlike Host, setting Port does not call SetModified.
 			set 
 			{
-				m_port = (int)value; 
+				m_port = value; 
 				if (m_device is Platforms.CobOS.Device)
 					((Platforms.CobOS.Device)m_device).m_modified3 = true;
 				m_device.m_collectionModified = true;
@@ -87,9 +87,9 @@ namespace Lormerio.Net
 			}
 		}
 
-		public void Add(HostListEntry port)
+		public void Add(HostListEntry entry)
 		{
-			InnerList.Add(port);
+			InnerList.Add(entry);
 		}
 	}
 }

@@ -43,33 +43,32 @@ namespace Lormerio.Net.AdaptersLib
 
 			try
 			{
-				int x = InterfaceCount();	
-				if (ndx < x)
+				if (ndx < InterfaceCount())
 				{
-					Boolean Flg = false;
+					Boolean found = false;
 					int i = 0;
-					int ix = 0;
-					int jx = 0;
+					int adapterIndex = 0;
+					int unicastIndex = 0;
 					for (int index = 0; index < ni.Length; index++)
 					{
-						int tmpcount = ni[index].GetIPProperties().UnicastAddresses.Count;
-						for (int j = 0; j < tmpcount; j++)
+						int unicastCount = ni[index].GetIPProperties().UnicastAddresses.Count;
+						for (int j = 0; j < unicastCount; j++)
 						{
 							if (i == ndx)
 							{
-								ix = index;
-								jx = j;
-								Flg = true;
+								adapterIndex = index;
+								unicastIndex = j;
+								found = true;
 								break;
 							}
 							i++;
 						}
 
-						if (Flg)
+						if (found)
 							break;
 					}
 
-					ret = new AdapterInfo(ni[ix], jx);
+					ret = new AdapterInfo(ni[adapterIndex], unicastIndex);
 				}
 			}
 			catch

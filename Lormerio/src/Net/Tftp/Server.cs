@@ -54,9 +54,7 @@ namespace Lormerio.Net.Tftp
 
 			m_localEP = new IPEndPoint(m_localIpaddr, localPort);
 
-			IPEndPoint tmpremoteEP = new IPEndPoint(m_remoteIpaddr, remotePort);
-
-			m_remoteEP = tmpremoteEP;
+			m_remoteEP = new IPEndPoint(m_remoteIpaddr, remotePort);
 
 			m_socket.Bind(m_localEP);
 
@@ -85,7 +83,7 @@ namespace Lormerio.Net.Tftp
 
 			int send_cnt = 0;
 
-			int recv_timeout = 30;
+			int recvBufferSize = 30;
 
 			do
 			{
@@ -93,9 +91,9 @@ namespace Lormerio.Net.Tftp
 				{
 					s.SendTo(message, numBytes, SocketFlags.None, rmtdevice);
 
-					// The buffer is recreated on each try at recv_timeout bytes, which starts at
+					// The buffer is recreated on each try at recvBufferSize bytes, which starts at
 					// 30 and grows by 10 after error 10040.
-					m_recvBuffer = new Byte[recv_timeout];
+					m_recvBuffer = new Byte[recvBufferSize];
 
 					ResponseBytes = s.ReceiveFrom(m_recvBuffer, ref  m_remoteEP);				
 				}
@@ -108,7 +106,7 @@ namespace Lormerio.Net.Tftp
 					else if (se.ErrorCode == 10040)
 					{						
 						//enlarge the receive buffer
-						recv_timeout += 10;
+						recvBufferSize += 10;
 
 						ResponseBytes = 0;
 					}

@@ -40,9 +40,7 @@ namespace Lormerio.Installer
 		/// </summary>
 		public override Lormerio.Platforms.Task CreateTask(Lormerio.Platforms.Device device)
 		{
-			string copyfile = "Copy file: " + m_devicepath;
-
-			return new Platforms.TaskSetPartition(device, m_devicepath, this.data, copyfile);
+			return new Platforms.TaskSetPartition(device, m_devicepath, this.data, "Copy file: " + m_devicepath);
 		}
 
 		public override SectionType SectionType

@@ -122,7 +122,7 @@ namespace Lormerio.Installer
 						throw new InvalidDataException("Section size exceeds the remaining length of the installation file.");
 					}
 					byte[] data = new byte[(int)size];
-					int bytes = reader.Read(data, 0, (int)size);
+					reader.Read(data, 0, (int)size);
 
 					InstallationItem item = new InstallationItem((SectionType)sectiontype, entry, path, data, conditions, directory);
 					if (item != null)
@@ -182,7 +182,7 @@ namespace Lormerio.Installer
 			foreach (InstallationItem item in this.Items)
 			{
 				writer.Write((ushort)item.SectionType);
-				writer.Write((ushort)item.Entry);
+				writer.Write(item.Entry);
 				writer.Write((uint)item.Size);
 				if (item.Directory==null || item.Directory==string.Empty)
 					writer.Write("");
@@ -311,9 +311,9 @@ namespace Lormerio.Installer
 
 						// Tracks one sector past the last one touched so the write covers every
 						// partially filled sector.
-						int n1 = sector+(item.Data.Length/264)+1;
-						if (n1 > sectorMax)
-							sectorMax = n1;
+						int sectorEnd = sector+(item.Data.Length/264)+1;
+						if (sectorEnd > sectorMax)
+							sectorMax = sectorEnd;
 
 					}
 				}

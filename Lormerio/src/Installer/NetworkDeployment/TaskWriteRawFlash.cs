@@ -42,7 +42,7 @@ namespace Lormerio.Installer.NetworkDeployment
 		/// </summary>
 		public override void Run()
 		{
-			int cPort = 30718;
+			int cPort = Platforms.CobOS.Device.ConfigPort;
 			Socket sock = m_device.m_finder.CreateSocket(cPort);
 			IPEndPoint remoteEP = new IPEndPoint(m_device.Address, cPort);
 
@@ -79,9 +79,9 @@ namespace Lormerio.Installer.NetworkDeployment
 
 					if (bReady)
 					{
-						EndPoint remoteEP2 = remoteEP;
-						int nResponse = sock.ReceiveFrom(recvBytes, ref remoteEP2);
-						if ((remoteEP2.Equals(remoteEP)) && (nResponse == 8) && (recvBytes[1] == 2) && 
+						EndPoint replyEP = remoteEP;
+						int nResponse = sock.ReceiveFrom(recvBytes, ref replyEP);
+						if ((replyEP.Equals(remoteEP)) && (nResponse == 8) && (recvBytes[1] == 2) && 
 							(recvBytes[4] == sendBytes[4]) && (recvBytes[5] == sendBytes[5]))
 						{
 							nSector++;

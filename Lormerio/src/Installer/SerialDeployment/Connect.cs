@@ -31,9 +31,9 @@ namespace Lormerio.Installer.SerialDeployment
 			if (OnStatus != null) OnStatus(this, new StatusEventArgs("Waiting for the device to be reset or powered on...", 3, false, ProgressBarStyle.Continuous));
 
 			byte ack = 0;
-			bool red=false;
+			bool full=false;
 
-			while (ack != (byte)'G')
+			while (ack != 'G')
 			{
 				if (m_cancel)
 					return;
@@ -41,8 +41,8 @@ namespace Lormerio.Installer.SerialDeployment
 				if (OnProgress!=null) 
 				{
 					// Progress alternates between full and empty to show the wait is still alive.
-					red = !red;
-					if (red)
+					full = !full;
+					if (full)
 						OnProgress(this, new ProgressEventArgs(100,100));
 					else
 						OnProgress(this, new ProgressEventArgs(0,100));

@@ -24,9 +24,7 @@ namespace Lormerio.Installer.SerialDeployment
             if (this.OnProgress != null)
                 this.OnProgress(this, new ProgressEventArgs(0, 16));
 
-            string cmd = "erase_pfall 8000\n";
-
-            this.m_serial.WriteString(cmd);
+            this.m_serial.WriteString("erase_pfall 8000\n");
 
             byte c = 0;
             int n = 0;

@@ -111,7 +111,7 @@ namespace XNetLib
                         helper.httpRequest.Credentials = new NetworkCredential(device.UserName, device.Password);
                         helper.httpRequest.UserAgent = "Test";
                         helper.httpRequest.Method = "GET";
-                        helper.httpRequest.Timeout = 10000;
+                        helper.httpRequest.Timeout = defaultTimeoutMS;
                         helper.httpRequest.Headers["Accept-Encoding"] = "gzip";
                         helper.httpRequest.PreAuthenticate = true;
                         ((HttpWebResponse)helper.httpRequest.GetResponse()).Close();

@@ -105,14 +105,14 @@ namespace Lormerio.Windows.Forms
 			return null;
 		}
 
-        public int Add(EvletixForm type)
+        public int Add(EvletixForm form)
 		{
-			return InnerList.Add(type);
+			return InnerList.Add(form);
 		}
 
-		public void Remove(EvletixForm type)
+		public void Remove(EvletixForm form)
 		{
-			InnerList.Remove(type);
+			InnerList.Remove(form);
 		}
 	}
 }

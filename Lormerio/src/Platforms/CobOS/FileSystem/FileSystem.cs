@@ -73,8 +73,8 @@ namespace Lormerio.Platforms.CobOS.FileSystem {
 						// Files whose extension has no registered content type are stored without
 						// a header.
 						string header = "HTTP/1.1 200\r\n" + "Content-type: " + contentType + "\r\n\r\n";
-						BinaryWriter br = new BinaryWriter( ms );
-						br.Write( header.ToCharArray() );
+						BinaryWriter writer = new BinaryWriter( ms );
+						writer.Write( header.ToCharArray() );
 					}
 					extensionKey.Close();
 				}
@@ -101,14 +101,14 @@ namespace Lormerio.Platforms.CobOS.FileSystem {
 			//Create installation items for each partition
 			int partitionIndex = 0;
 			ArrayList archives = new ArrayList();
-			foreach( ArrayList files1 in partitions ) {
+			foreach( ArrayList partitionFiles in partitions ) {
 			
 				// Data starts after the 4-byte signature, every table entry and the terminating
 				// zero byte. That is 5 plus the sum of (7 + name length). For one file "a.htm": 5
 				// + 12 = 17.
 				int headerOffset = 5 + 4;
 				
-				foreach( Lormerio.Installer.File file in files1)
+				foreach( Lormerio.Installer.File file in partitionFiles)
 					headerOffset += 7 + file.Path.Length;
 
 				headerOffset -= 4;
@@ -119,7 +119,7 @@ namespace Lormerio.Platforms.CobOS.FileSystem {
 				partitionStream.Write( 'o' );
 				partitionStream.Write( 'B' );
 				partitionStream.Write( '1' );
-				foreach( Lormerio.Installer.File file in files1 ) {
+				foreach( Lormerio.Installer.File file in partitionFiles ) {
 					partitionStream.Write( (byte)file.Path.Length );
 					partitionStream.Write( (ushort)file.Size );
 					partitionStream.Write( (uint)headerOffset );
@@ -129,7 +129,7 @@ namespace Lormerio.Platforms.CobOS.FileSystem {
 					headerOffset += file.Data.Length;
 				}
 				partitionStream.Write( (byte)(0) );
-				foreach( Lormerio.Installer.File file in files1 ) {
+				foreach( Lormerio.Installer.File file in partitionFiles ) {
 					partitionStream.Write( file.Data );
 				}
 				// Partition numbers start at 1.

@@ -352,59 +352,59 @@ namespace Lormerio.Platforms.CobOS
 
 			// Byte 18 holds the output flush flags in bits 0-2, the input flush flags in bits 4-6
 			// and packing enable in bit 7. Input active plus packing gives 0x10 | 0x80 = 0x90.
-			byte movedflags = 0;
+			byte flushFlags = 0;
 			if (m_flushInput.m_active)
-				movedflags |= 1 << 4;
+				flushFlags |= 1 << 4;
 			if (m_flushInput.m_passive)
-				movedflags |= 1 << 5;
+				flushFlags |= 1 << 5;
 			if (m_flushInput.m_disconnect)
-				movedflags |= 1 << 6;
+				flushFlags |= 1 << 6;
 			if (m_flushOutput.m_active)
-				movedflags |= 1 << 0;
+				flushFlags |= 1 << 0;
 			if (m_flushOutput.m_passive)
-				movedflags |= 1 << 1;
+				flushFlags |= 1 << 1;
 			if (m_flushOutput.m_disconnect)
-				movedflags |= 1 << 2;
+				flushFlags |= 1 << 2;
 			if (m_enablePacking)
-				movedflags |= 1 << 7;
-			w.Write(movedflags);
+				flushFlags |= 1 << 7;
+			w.Write(flushFlags);
 
 			// Byte 19 holds the idle time code in bits 0-1, the trailing byte count in bits 2-3,
 			// two-byte match in bit 4 and send frame only in bit 5. 250 ms, two trailing bytes and
 			// a two-byte sequence give 2 | 8 | 16 = 0x1A.
-			byte more = 0;
+			byte packingFlags = 0;
 			switch (m_packingIdleTime)
 			{
 				case PackingIdleTime.Force_Transmit_12_ms:
-					more |= 0 << 0;
+					packingFlags |= 0 << 0;
 					break;
 				case PackingIdleTime.Force_Transmit_52_ms:
-					more |= 1 << 0;
+					packingFlags |= 1 << 0;
 					break;
 				case PackingIdleTime.Force_Transmit_250_ms:
-					more |= 2 << 0;
+					packingFlags |= 2 << 0;
 					break;
 				case PackingIdleTime.Force_Transmit_5000_ms:
-					more |= 3 << 0;
+					packingFlags |= 3 << 0;
 					break;
 			}
 			switch (m_trailingCharacters)
 			{
 				case PackingTrailingCharacters.None:
-					more |= 0 << 2;
+					packingFlags |= 0 << 2;
 					break;
 				case PackingTrailingCharacters.One:
-					more |= 1 << 2;
+					packingFlags |= 1 << 2;
 					break;
 				case PackingTrailingCharacters.Two:
-					more |= 2 << 2;
+					packingFlags |= 2 << 2;
 					break;
 			}
 			if (m_twobytesequence)
-				more |= 1 << 4;
+				packingFlags |= 1 << 4;
 			if (m_sendImmediateAfterSendchars)
-				more |= 1 << 5;
-			w.Write(more);
+				packingFlags |= 1 << 5;
+			w.Write(packingFlags);
 
 			w.Write(m_reserved36_47);
 
@@ -667,7 +667,7 @@ namespace Lormerio.Platforms.CobOS
 				m_datagramMode = false;
 
 			// byte 13
-			byte moreflags = 0;
+			byte connectionFlags = 0;
 			// How byte 13 is read depends on bit 3 of byte 12, so byte 12 must be decoded first.
 			// In datagram mode the connection flags keep their earlier values.
 			if (m_datagramMode)
@@ -677,40 +677,40 @@ namespace Lormerio.Platforms.CobOS
 			else
 			{
 				// byte 13
-				moreflags = r.ReadByte();
+				connectionFlags = r.ReadByte();
 
 				// bit 0		LED OFF   ('1' = off, '0' = blink)
-				if ((moreflags & (1 << 0)) != 0)
+				if ((connectionFlags & (1 << 0)) != 0)
 					m_connectionLED = ConnectionLED.Off;
 				else
 					m_connectionLED = ConnectionLED.Blink;
 
 				// bit 3		HARD DISCONNECT 	(0b0000 1000)
-				if ((moreflags & (1 << 3)) != 0)
+				if ((connectionFlags & (1 << 3)) != 0)
 					m_disableHardDisconnect = true;
 				else
 					m_disableHardDisconnect = false;
 
 				// bit 4		REQUIRE PASSWORD 	(0b0001 0000)
-				if ((moreflags & (1 << 4)) != 0)
+				if ((connectionFlags & (1 << 4)) != 0)
 					m_passwordRequired = true;
 				else
 					m_passwordRequired = false;
 
 				// bit 5		CTRL+D CLOSES CONN  (0b0010 0000)
-				if ((moreflags & (1 << 5)) != 0)
+				if ((connectionFlags & (1 << 5)) != 0)
 					m_disconnectWithEOT = true;
 				else
 					m_disconnectWithEOT = false;
 
 				// bit 6		TELNET MODE  		(0b0100 0000)
-				if ((moreflags & (1 << 6)) != 0)
+				if ((connectionFlags & (1 << 6)) != 0)
 					m_telnetMode = true;
 				else
 					m_telnetMode = false;
 
 				// bit 7		DTR LOWSTATE CLOSE  (0b1000 0000)
-				if ((moreflags & (1 << 7)) != 0)
+				if ((connectionFlags & (1 << 7)) != 0)
 					m_disconnectWithDTRDrop = true;
 				else
 					m_disconnectWithDTRDrop = false;
@@ -1165,7 +1165,7 @@ namespace Lormerio.Platforms.CobOS
 		/// </summary>
 		[CategoryAttribute("4. Active Connection"),
 		DescriptionAttribute("The IP address of the remote host when initiating an active connection."),
-		DefaultValueAttribute((int)0),
+		DefaultValueAttribute(0),
 		TypeConverter(typeof(IPAddressTypeConverter))]
 		public IPAddress RemoteHost
 		{
@@ -1185,7 +1185,7 @@ namespace Lormerio.Platforms.CobOS
 		/// </summary>
 		[CategoryAttribute("4. Active Connection"),
 		DescriptionAttribute("The TCP or UDP port of the remote host when initiating an active connection."),
-		DefaultValueAttribute((int)0)]
+		DefaultValueAttribute(0)]
 		public int RemotePort
 		{
 			get

@@ -4,7 +4,7 @@ using System.Net;
 using System.Drawing;
 using System.Collections;
 using System.ComponentModel;
-using Devcon = System.Drawing.Design;
+using System.Drawing.Design;
 
 namespace Lormerio.Platforms.CobOS.XPort {
     #region WiPortDevice
@@ -580,7 +580,7 @@ namespace Lormerio.Platforms.CobOS.XPort {
         /// <summary></summary>
         [Category("5. WLAN Configurable Items")]
         [Description("Encryption key.")]
-        [Editor(typeof(PasswordTextboxEditor), typeof(Devcon.UITypeEditor))]
+        [Editor(typeof(PasswordTextboxEditor), typeof(UITypeEditor))]
         public EncryptionClass EncryptionKey {  // ASCII encoded (33 bytes)  Record 9
             get {
                 return m_encryptClass;
@@ -591,7 +591,7 @@ namespace Lormerio.Platforms.CobOS.XPort {
         [Category("4. OEM Configurable Pins")]
         [Description("Configurable Pins.")]
         [MergableProperty(false)]
-        [Editor(typeof(EnhancedCollectionEditor), typeof(Devcon.UITypeEditor))]
+        [Editor(typeof(EnhancedCollectionEditor), typeof(UITypeEditor))]
         public ConfigPinCollection ConfigurablePins {
             get {
                 return m_configPinCollection;
@@ -888,16 +888,16 @@ namespace Lormerio.Platforms.CobOS.XPort {
                 BinaryReader reader = new BinaryReader(stream);
                 // Bytes 1 and 2 are bitmasks for the three pin conditions: bit set in both means
                 // Active, only in byte 1 means Inactive, neither means None.
-                byte b1 = reader.ReadByte();				// Byte 1
-                byte b2 = reader.ReadByte();				// Byte 2
-                byte firstByte = reader.ReadByte();		// Byte 3
+                byte enableMask = reader.ReadByte();				// Byte 1
+                byte activeMask = reader.ReadByte();				// Byte 2
+                byte serialTriggerByte = reader.ReadByte();		// Byte 3
                 // Byte 3: low nibble zero means serial trigger enabled, bits 4-5 are channel minus
                 // 1, bits 6-7 zero mean two bytes of data.
-                byte tmpByte = (byte)(firstByte & 0x0f);
+                byte tmpByte = (byte)(serialTriggerByte & 0x0f);
                 m_serialTriggerInput = (EnableDisable)((tmpByte == 0) ? 1 : 0);
-                tmpByte = (byte)(((firstByte >> 4) & 0x03) + 1);
+                tmpByte = (byte)(((serialTriggerByte >> 4) & 0x03) + 1);
                 m_channelSelect = (Channel)tmpByte;
-                tmpByte = (byte)((firstByte >> 6) & 0x03);
+                tmpByte = (byte)((serialTriggerByte >> 6) & 0x03);
                 m_sizeOfData = (SizeOfDataEnum)(tmpByte == 0 ? 2 : 1);
                 byte highByteMLDP = reader.ReadByte();	// Byte 4 MustMatch2
                 byte lowByteMLDP = reader.ReadByte();	// Byte 5 MustMatch1
@@ -910,8 +910,8 @@ namespace Lormerio.Platforms.CobOS.XPort {
                     m_matchData = highByteMLDP.ToString("X2") + lowByteMLDP.ToString("X2");
                 }
                 m_message = m_device.ReadString(stream, 24);
-                byte bH = reader.ReadByte();				// Byte 6
-                if (bH == 1) {
+                byte priority = reader.ReadByte();				// Byte 6
+                if (priority == 1) {
                     m_priority = EmailTriggerPriority.High;
                 }
                 else {
@@ -921,10 +921,10 @@ namespace Lormerio.Platforms.CobOS.XPort {
                 m_renotificationInterval = reader.ReadUInt16();		// Bytes 9 & 10
                 for (int ii = 0; ii < 3; ii++) {
                     byte mask = (byte)(1 << ii);
-                    if (((b1 & mask) != 0) && ((b2 & mask) != 0)) {
+                    if (((enableMask & mask) != 0) && ((activeMask & mask) != 0)) {
                         m_conditions[ii] = EmailTriggerCondition.Active;
                     }
-                    else if ((b1 & mask) != 0) {
+                    else if ((enableMask & mask) != 0) {
                         m_conditions[ii] = EmailTriggerCondition.Inactive;
                     }
                     else {
@@ -936,49 +936,49 @@ namespace Lormerio.Platforms.CobOS.XPort {
             /// <summary></summary>
             public override void SaveConfiguration(Stream stream) {
                 BinaryWriter writer = new BinaryWriter(stream);
-                byte b1 = 0;
-                byte b2 = 0;
-                byte firstByte = 0;
+                byte enableMask = 0;
+                byte activeMask = 0;
+                byte serialTriggerByte = 0;
                 byte highByteMLDP = 0;
                 byte lowByteMLDP = 0;
                 byte tmpByte = 0;
-                String tmpStr;
+                String highHex;
                 for (int ii = 0; ii < 3; ii++) {
                     byte mask = (byte)(1 << ii);
                     switch (m_conditions[ii]) {
                     case EmailTriggerCondition.Active:
-                        b1 |= mask;
-                        b2 |= mask;
+                        enableMask |= mask;
+                        activeMask |= mask;
                         break;
                     case EmailTriggerCondition.Inactive:
-                        b1 |= mask;
-                        b2 &= (byte)~mask;
+                        enableMask |= mask;
+                        activeMask &= (byte)~mask;
                         break;
                     case EmailTriggerCondition.None:
                     default:
-                        b1 &= (byte)~mask;
-                        b2 &= (byte)~mask;
+                        enableMask &= (byte)~mask;
+                        activeMask &= (byte)~mask;
                         break;
                     }
                 }
                 // Packs the size (0 for two bytes and 1 for one, as the loader reads it) into bits
                 // 6-7 and the channel into bits 4-5; disabled is written as 3 in the low bits, and
                 // any non-zero value there is read back as disabled.
-                byte tmpByte1 = (byte)((m_sizeOfData == SizeOfDataEnum.Two_Bytes ? 0 : 1) << 6);
+                byte sizeBits = (byte)((m_sizeOfData == SizeOfDataEnum.Two_Bytes ? 0 : 1) << 6);
                 tmpByte = (byte)((byte)m_channelSelect - 1);
                 tmpByte <<= 4;
-                byte tmpByte2 = (byte)((m_serialTriggerInput == EnableDisable.Disabled) ? 3 : 0);
-                firstByte = (byte)(tmpByte1 | tmpByte | tmpByte2);
+                byte serialTriggerBits = (byte)((m_serialTriggerInput == EnableDisable.Disabled) ? 3 : 0);
+                serialTriggerByte = (byte)(sizeBits | tmpByte | serialTriggerBits);
                 // Pads short or empty match data with '0' to four hex digits; "A" becomes "A000",
                 // giving a high byte of 0xA0 and a low byte of 0x00.
-                String stag = m_matchData.PadRight(4, '0');
-                tmpStr = stag.Substring(0, 2);
-                String tmpStr2 = stag.Substring(2, 2);
-                highByteMLDP = System.Convert.ToByte(tmpStr, 16);
-                lowByteMLDP = System.Convert.ToByte(tmpStr2, 16);
-                writer.Write(b1);
-                writer.Write(b2);
-                writer.Write(firstByte);
+                String paddedMatchData = m_matchData.PadRight(4, '0');
+                highHex = paddedMatchData.Substring(0, 2);
+                String lowHex = paddedMatchData.Substring(2, 2);
+                highByteMLDP = System.Convert.ToByte(highHex, 16);
+                lowByteMLDP = System.Convert.ToByte(lowHex, 16);
+                writer.Write(enableMask);
+                writer.Write(activeMask);
+                writer.Write(serialTriggerByte);
                 writer.Write(highByteMLDP);
                 writer.Write(lowByteMLDP);
 
@@ -1259,7 +1259,7 @@ namespace Lormerio.Platforms.CobOS.XPort {
                 String[] tmpList = Enum.GetNames(typeof(ConfigPinDirectionEnum));
                 String[] newList;
                 int cnt = 0;
-                int cnt2 = 0;
+                int triggerInputCount = 0;
                 ConfigPinCollection con = ((ConfigurablePin)context.Instance).m_device.m_configPinCollection;
                 Array.Sort(tmpList);
                 foreach (ConfigurablePin pin in con) {
@@ -1267,8 +1267,8 @@ namespace Lormerio.Platforms.CobOS.XPort {
                     // Once three pins are Trigger_Input, that direction is no longer offered; a
                     // pin already set to it still keeps its value.
                     if (str == "Trigger_Input") {
-                        ++cnt2;
-                        if (cnt2 >= 3) {
+                        ++triggerInputCount;
+                        if (triggerInputCount >= 3) {
                             int index = Array.BinarySearch(tmpList, str);
                             if (index < 0)
                                 break;
@@ -1374,21 +1374,21 @@ namespace Lormerio.Platforms.CobOS.XPort {
             if (m_modified3) {
                 Stream stream = new MemoryStream();
                 SaveConfiguration3(stream);
-                SetConfigurationRecord((byte)195, stream);
+                SetConfigurationRecord(195, stream);
                 m_modified3 = false;
                 return 1;
             }
             else if (m_modified8) {
                 Stream stream = new MemoryStream();
                 SaveConfiguration8(stream);
-                SetConfigurationRecord((byte)200, stream);
+                SetConfigurationRecord(200, stream);
                 m_modified8 = false;
                 return 1;
             }
             else if (m_modified9) {
                 Stream stream = new MemoryStream();
                 SaveConfiguration9(stream);
-                SetConfigurationRecord((byte)201, stream);
+                SetConfigurationRecord(201, stream);
                 m_modified9 = false;
                 return 1;
             }
@@ -1438,22 +1438,22 @@ namespace Lormerio.Platforms.CobOS.XPort {
             foreach (ConfigurablePin configPin in m_configPinCollection) {
                 byte tmpByte = (byte)stream.ReadByte();
                 configPin.m_configPinActiveLevel = (ConfigPinActiveLevelEnum)((tmpByte >> 7) & 0x0001);
-                int namei = tmpByte & 0x0f;
+                int functionCode = tmpByte & 0x0f;
                 // Codes 0, 1 and 11 all mean GPIO, with direction Input, Output or Trigger_Input;
                 // any other code is taken as the function value itself, and the direction keeps
                 // its old value.
-                if (namei == 0) {
+                if (functionCode == 0) {
                     configPin.m_configPinDirection = ConfigPinDirectionEnum.Input;
                 }
-                else if (namei == 1) {
-                    namei = 0;
+                else if (functionCode == 1) {
+                    functionCode = 0;
                     configPin.m_configPinDirection = ConfigPinDirectionEnum.Output;
                 }
-                else if (namei == 11) {
-                    namei = 0;
+                else if (functionCode == 11) {
+                    functionCode = 0;
                     configPin.m_configPinDirection = ConfigPinDirectionEnum.Trigger_Input;
                 }
-                configPin.m_configPinFunction = (ConfigPinFunctionEnum)namei;
+                configPin.m_configPinFunction = (ConfigPinFunctionEnum)functionCode;
             }
             // 114 opaque bytes follow the 11 pin bytes and are written back unchanged in
             // SaveConfiguration7.
@@ -1471,24 +1471,24 @@ namespace Lormerio.Platforms.CobOS.XPort {
         public override void SaveConfiguration7(Stream stream) {
             foreach (ConfigurablePin configPin in m_configPinCollection) {
                 byte tmpByte = (byte)((byte)configPin.m_configPinActiveLevel << 7);
-                byte namei;
+                byte functionCode;
                 // The inverse of LoadConfiguration7: GPIO is stored as its direction code 0, 1 or
                 // 11, and other functions as their enum value.
                 if (configPin.m_configPinFunction == ConfigPinFunctionEnum.GPIO) {
                     if (configPin.m_configPinDirection == ConfigPinDirectionEnum.Input) {
-                        namei = 0;
+                        functionCode = 0;
                     }
                     else if (configPin.m_configPinDirection == ConfigPinDirectionEnum.Output) {
-                        namei = 1;
+                        functionCode = 1;
                     }
                     else {
-                        namei = 11;
+                        functionCode = 11;
                     }
                 }
                 else {
-                    namei = (byte)configPin.m_configPinFunction;
+                    functionCode = (byte)configPin.m_configPinFunction;
                 }
-                tmpByte |= namei;
+                tmpByte |= functionCode;
                 stream.WriteByte(tmpByte);
             }
             stream.Write(m_rec7_11_124, 0, 114);
@@ -1588,12 +1588,11 @@ namespace Lormerio.Platforms.CobOS.XPort {
             else {
                 // A passphrase of 57 characters or fewer leaves this 7-byte slot filled with
                 // zeros.
-                byte[] tmpArray2 = new byte[7];		// All zeros
-                stream.Write(tmpArray2, 0, 7);
+                byte[] zeroPadding = new byte[7];		// All zeros
+                stream.Write(zeroPadding, 0, 7);
             }
 
-            String tmpEncryptionStr = ConvertHexToString(m_encryptClass.EncryptionStr);
-            WriteString(stream, tmpEncryptionStr, 32);
+            WriteString(stream, ConvertHexToString(m_encryptClass.EncryptionStr), 32);
 
             stream.Write(m_rec9_39_125, 0, 87);
         } // end SaveConfiguration9

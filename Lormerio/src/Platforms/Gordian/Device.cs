@@ -46,13 +46,13 @@ namespace Lormerio.Platforms.Gordian
                 switch (initdata[pos])
                 {
                     case 1:
-                        m_ipAddressConfig = new IPAddress((long)r.ReadUInt32());
+                        m_ipAddressConfig = new IPAddress(r.ReadUInt32());
                         break;
                     case 2:
-                        m_subnet = new IPAddress((long)r.ReadUInt32());
+                        m_subnet = new IPAddress(r.ReadUInt32());
                         break;
                     case 3:
-                        m_gateway = new IPAddress((long)r.ReadUInt32());
+                        m_gateway = new IPAddress(r.ReadUInt32());
                         break;
                     case 4:
                         m_serverName = new String(r.ReadChars(length - 1));
@@ -143,7 +143,7 @@ namespace Lormerio.Platforms.Gordian
             }
             set
             {
-                int bootFlags = (int)value;
+                int bootFlags = value;
                 m_dhcp = (bootFlags & 1) > 0;
                 m_bootp = (bootFlags & 2) > 0;
                 m_rarp = (bootFlags & 4) > 0;

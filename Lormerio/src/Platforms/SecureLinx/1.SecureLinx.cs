@@ -18,9 +18,9 @@ namespace Lormerio.Platforms.SecureLinx
             m_onlineStatus = OnlineStatus.Online;
             m_hasStatus = false;
 
-            m_ipAddressConfig = new IPAddress((long)(0));
-            m_subnet          = new IPAddress((long)(0));
-            m_gateway         = new IPAddress((long)(0));
+            m_ipAddressConfig = new IPAddress(0);
+            m_subnet          = new IPAddress(0);
+            m_gateway         = new IPAddress(0);
 
             m_hardwareAddress = String.Format("{0:X2}-{1:X2}-{2:X2}-{3:X2}-{4:X2}-{5:X2}",
                     initdata[24], initdata[25], initdata[26], initdata[27], initdata[28], initdata[29]);
@@ -31,7 +31,7 @@ namespace Lormerio.Platforms.SecureLinx
                 m_firmwareVersion = minor.ToString() + "." + major.ToString("X2");
             else
             {
-                byte majorMajor = (byte)((byte)(major & 0xf0) >> 4);
+                byte majorMajor = (byte)((major & 0xf0) >> 4);
                 byte majorMinor = (byte)(major & 0xf);
                 m_firmwareVersion = minor.ToString() + "." + majorMajor.ToString() + " - Beta " + majorMinor.ToString();
             }

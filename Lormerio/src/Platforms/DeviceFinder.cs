@@ -149,13 +149,13 @@ namespace Lormerio.Platforms
 					rkLormerio = Registry.LocalMachine.CreateSubKey(@"Software\Lormerio\DefaultAdapter");
 					if (rkLormerio != null)
 					{
-						string strSubKey = (string)rkLormerio.GetValue("");
+						string adapterName = (string)rkLormerio.GetValue("");
 
-						if (strSubKey != null)
+						if (adapterName != null)
 						{
 							for (int i = 0 ; i < m_networkInterfaceList.Count ; i++)
 							{
-								if (m_networkInterfaceList[i].ToString() == strSubKey)
+								if (m_networkInterfaceList[i].ToString() == adapterName)
 								{
 									m_networkInterface = (NetworkInterface)m_networkInterfaceList[i];
 									bRetValue = true;
@@ -612,16 +612,14 @@ namespace Lormerio.Platforms
 							// from assigning the port of the local endpoint.
 							thisClient.m_socket.SetSocketOption(SocketOptionLevel.IPv6, SocketOptionName.IPv6Only, 0);
 
-							IPAddress oAddress = m_networkInterface.Address;
-							thisClient.m_localEP = new IPEndPoint(oAddress, localPort);
+							thisClient.m_localEP = new IPEndPoint(m_networkInterface.Address, localPort);
 							thisClient.m_remoteEP=new IPEndPoint(IPAddress.IPv6Any, localPort);
 						}
 						else
 						{
 							thisClient.m_socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
-							IPAddress oAddress = m_networkInterface.Address;
-							thisClient.m_localEP = new IPEndPoint(oAddress, localPort);
+							thisClient.m_localEP = new IPEndPoint(m_networkInterface.Address, localPort);
 							thisClient.m_remoteEP=new IPEndPoint(IPAddress.Any, localPort);
 						}
 
@@ -685,7 +683,7 @@ namespace Lormerio.Platforms
             {
                 try
                 {
-                    int i;
+                    int pollTimeout;
                     bool foundIP = false;
                     ArrayList tmpDevices = new ArrayList();
                     WriteDiag("---------- QueryDevices: Called -----------");
@@ -768,17 +766,17 @@ namespace Lormerio.Platforms
                             this.Status(this, new StatusEventArgs(Lormerio.Common.EvletixResource.GetString("Status", "SearchingAll"), 0, true, ProgressBarStyle.Continuous));
                         }
 
-                        EndPoint oEndPoint = new System.Net.IPEndPoint(target, 30718);
+                        EndPoint oEndPoint = new System.Net.IPEndPoint(target, CobOS.Device.ConfigPort);
                         #endregion
 
                         #region Check socket to see if there is data to read
                         this.WriteDiag("  NetworkInterface.Description: " + this.NetworkInterface.Description);
                         if (!XToolResource.PibInformation.IgnoreLegacy && m_bGordian)
                         {
-                            Socket ds = CreateSocket(43282);
-                            EndPoint dorig = new System.Net.IPEndPoint(target, 43282);
+                            Socket gordianSocket = CreateSocket(43282);
+                            EndPoint gordianTarget = new System.Net.IPEndPoint(target, 43282);
 
-                            Socket gs = CreateSocket(43283);
+                            Socket gordianReplySocket = CreateSocket(43283);
 
                             byte[] cBufferG = new byte[8];
                             cBufferG[0] = 1;		//0x001; version
@@ -792,9 +790,9 @@ namespace Lormerio.Platforms
 
                             try
                             {
-                                ds.SendTo(cBufferG, dorig);
+                                gordianSocket.SendTo(cBufferG, gordianTarget);
                                 System.Threading.Thread.Sleep(500);
-                                ds.SendTo(cBufferG, dorig);
+                                gordianSocket.SendTo(cBufferG, gordianTarget);
 
                                 int timeout;
                                 if (ipaddr == null)
@@ -805,10 +803,10 @@ namespace Lormerio.Platforms
                                 // Each received reply restarts the Poll wait. The loop ends only
                                 // after a full quiet period: 1 second for a broadcast, 0.1 second
                                 // for a single address.
-                                while (gs.Poll(timeout, SelectMode.SelectRead))
+                                while (gordianReplySocket.Poll(timeout, SelectMode.SelectRead))
                                 {
                                     byte[] cBufferReadG = new byte[256];
-                                    int cRecv = gs.ReceiveFrom(cBufferReadG, ref oEndPoint);
+                                    int cRecv = gordianReplySocket.ReceiveFrom(cBufferReadG, ref oEndPoint);
                                     // Byte 1 holds the reply command and byte 4 the status. Only
                                     // command 0x04 with status 0 creates a device.
                                     byte cmd = cBufferReadG[1];
@@ -897,17 +895,17 @@ namespace Lormerio.Platforms
                             }
                         }
 
-                        EndPoint rorig = new System.Net.IPEndPoint(target, 30718);
+                        EndPoint cobosTarget = new System.Net.IPEndPoint(target, CobOS.Device.ConfigPort);
 
                         try
                         {
-                            clientSocket.SendTo(cBufferSend, rorig);
+                            clientSocket.SendTo(cBufferSend, cobosTarget);
                             // The second copy is sent with byte 1 cleared. Both copies go to the
                             // same target, 500 ms apart, so a single lost broadcast does not hide
                             // a unit.
                             cBufferSend[1] = 0;
                             System.Threading.Thread.Sleep(500);
-                            clientSocket.SendTo(cBufferSend, rorig);
+                            clientSocket.SendTo(cBufferSend, cobosTarget);
                         }
                         catch (SocketException x)
                         {
@@ -924,9 +922,9 @@ namespace Lormerio.Platforms
                         {
                             #region Determine time to poll
                             if (ipaddr == null)
-                                i = this.m_timeout;
+                                pollTimeout = this.m_timeout;
                             else
-                                i = 200000;
+                                pollTimeout = 200000;
                             #endregion
 
                             #region Search for Lormerio-based Devices
@@ -935,7 +933,7 @@ namespace Lormerio.Platforms
                                 this.WriteDiag(string.Format("  In Evletix Loop: i {0}", c));
                                 try
                                 {
-                                    while (clientSocket.Poll(i, SelectMode.SelectRead))
+                                    while (clientSocket.Poll(pollTimeout, SelectMode.SelectRead))
                                     {
                                         byte[] cBufferRecv = new byte[8192];
                                         EndPoint client = new IPEndPoint(IPAddress.Any, 0);
@@ -1033,12 +1031,12 @@ namespace Lormerio.Platforms
                                     // Build new message - "SCR"
                                     cBufferSend[3] = 0xF4;
 
-                                    rorig = new IPEndPoint(target, 30718);
-                                    clientSocket.SendTo(cBufferSend, rorig);
+                                    cobosTarget = new IPEndPoint(target, CobOS.Device.ConfigPort);
+                                    clientSocket.SendTo(cBufferSend, cobosTarget);
 
                                     for (int k = 0; k < m_intervals; k++)
                                     {
-                                        while (clientSocket.Poll(i, SelectMode.SelectRead))
+                                        while (clientSocket.Poll(pollTimeout, SelectMode.SelectRead))
                                         {
                                         byte[] cBufferRecv = new byte[8192];
                                         EndPoint client = new IPEndPoint(IPAddress.Any, 0);
@@ -1059,14 +1057,14 @@ namespace Lormerio.Platforms
                                                     for (int j = 0; j < tmpDevices.Count; j++)
                                                     {
                                                         Device rd = (Device)tmpDevices[j];
-                                                        string s1 = rd.Address.ToString();
+                                                        string deviceAddress = rd.Address.ToString();
                                                         // The reply endpoint is matched by splitting its
                                                         // text on ':' and comparing the part before the
                                                         // first colon with the device address. This matches
                                                         // IPv4 endpoints only.
                                                         string[] result = client.ToString().Split(':');
 
-                                                        if (result != null && result.Length > 0 && result[0] == s1)
+                                                        if (result != null && result.Length > 0 && result[0] == deviceAddress)
                                                         {
                                                             locdev = rd;
                                                             break;
@@ -1130,10 +1128,10 @@ namespace Lormerio.Platforms
                                                     for (int j = 0; j < tmpDevices.Count; j++)
                                                     {
                                                         Device rd = (Device)tmpDevices[j];
-                                                        string s1 = rd.Address.ToString();
+                                                        string deviceAddress = rd.Address.ToString();
                                                         string[] result = client.ToString().Split(':');
 
-                                                        if (result != null && result.Length > 0 && result[0] == s1)
+                                                        if (result != null && result.Length > 0 && result[0] == deviceAddress)
                                                         {
                                                             locdev = rd;
                                                             break;
@@ -1188,12 +1186,12 @@ namespace Lormerio.Platforms
                                     // Build new message - "Name"
                                     cBufferSend[3] = 0xE2;
 
-                                    rorig = new IPEndPoint(target, 30718);
-                                    clientSocket.SendTo(cBufferSend, rorig);
+                                    cobosTarget = new IPEndPoint(target, CobOS.Device.ConfigPort);
+                                    clientSocket.SendTo(cBufferSend, cobosTarget);
 
                                     for (int k = 0; k < m_intervals; k++)
                                     {
-                                        while (clientSocket.Poll(i, SelectMode.SelectRead))
+                                        while (clientSocket.Poll(pollTimeout, SelectMode.SelectRead))
                                         {
                                         byte[] cBufferRecv = new byte[8192];
                                         EndPoint client = new IPEndPoint(IPAddress.Any, 0);
@@ -1209,7 +1207,6 @@ namespace Lormerio.Platforms
                                                 for (int j = 0; j < tmpDevices.Count; j++)
                                                 {
                                                     Device rd = (Device)tmpDevices[j];
-                                                    string s1 = rd.Address.ToString();
 
                                                     if (((IPEndPoint)client).Address.Equals(rd.Address))
                                                     {
@@ -1411,13 +1408,13 @@ namespace Lormerio.Platforms
 			return thisDevice;
 		}
 
-		internal bool GetSCRValue(byte[] scr,int b,byte bit)
+		internal bool GetSCRValue(byte[] scr,int byteIndex,byte bit)
 		{
-			byte tbit=(byte)(1 << bit);
+			byte mask=(byte)(1 << bit);
 
 			// Returns true only when the given bit is set. For example, byte 0x24 with bit 2 gives
 			// mask 0x04, so the result is true.
-			if ((scr[b] & tbit) != tbit)
+			if ((scr[byteIndex] & mask) != mask)
 				return false;
 			else
 				return true;
@@ -1510,8 +1507,8 @@ namespace Lormerio.Platforms
 
 							
 							//Setup Opcode
-							bufferSend[0] = (byte) 0x00;
-							bufferSend[1] = (byte) 0x03;
+							bufferSend[0] = 0x00;
+							bufferSend[1] = 0x03;
 
 							// The block number is big-endian in bytes 2 and 3. For example, bytes
 							// 0x01 0x02 give block 258.
@@ -1679,22 +1676,22 @@ namespace Lormerio.Platforms
 			while(true)
 			{
 				strRes = oidClient.HttpGet("/nonce.auth", null);
-				int iCreds;
-				if( (iCreds = strRes.IndexOf("Nonce=")) < 0)
+				int nonceIndex;
+				if( (nonceIndex = strRes.IndexOf("Nonce=")) < 0)
 				{
 					throw new Exception("Unable to retrieve creditials from device.");
 				}
 
-				strNonce = strRes.Substring(iCreds+6) ;
+				strNonce = strRes.Substring(nonceIndex+6) ;
 				string strGivenPW = m_gordianPassword.ToUpper();
-				byte[] rga=gDevice.GetCreds(null, strGivenPW, strNonce );
-				String instr = "";
+				byte[] credentialBytes=gDevice.GetCreds(null, strGivenPW, strNonce );
+				String credentialsHex = "";
 				// Only the first 16 bytes of the credentials are hex-encoded, as two uppercase
 				// digits each, and then lowercased.
 				for( int i=0; i < 16; i++)			//16					
-					instr = instr + rga[i].ToString("X2");
+					credentialsHex = credentialsHex + credentialBytes[i].ToString("X2");
 
-				strCredentials = "SrvrCreds=" + instr.ToLower() + "; SrvrNonce=" + strNonce;
+				strCredentials = "SrvrCreds=" + credentialsHex.ToLower() + "; SrvrNonce=" + strNonce;
 				strRes = oidClient.HttpGet( strGetOid, strCredentials);
 				// Each 403 response prompts for a new password and fetches a new nonce, looping
 				// until the request is accepted or the user cancels.
@@ -1709,7 +1706,7 @@ namespace Lormerio.Platforms
 					if( dlg.ShowDialog(owner) == DialogResult.Cancel)
 						throw new Exception("User cancelled upgrade.");
 
-					m_gordianPassword = dlg.textBoxPassword.Text.ToString();
+					m_gordianPassword = dlg.textBoxPassword.Text;
 				}
 				else
 				{
@@ -2053,7 +2050,7 @@ namespace Lormerio.Platforms
 			if (directory != null && directory.Length>0)
 			{
 				string[] segments=directory.Split('/');
-				string temp="";
+				string path="";
 
 				foreach(string segment in segments)
 				{
@@ -2062,10 +2059,10 @@ namespace Lormerio.Platforms
 						// Each prefix is created in turn. For example, "/usr/foo" creates /usr and
 						// then /usr/foo, and errors for directories that already exist are
 						// ignored.
-						temp+="/" + segment;
+						path+="/" + segment;
 						try
 						{
-							ftp.MakeDir(temp);
+							ftp.MakeDir(path);
 						}
 						catch
 						{}
@@ -2084,7 +2081,7 @@ namespace Lormerio.Platforms
 
 			if (device.TaskStatus == false) return;
 
-			if( Status != null && Status != null)
+			if( Status != null)
 				Status(this,new StatusEventArgs(string.Format(EvletixResource.GetString("Status", "WaitingForBoot"), ipaddr.ToString()),4,true,ProgressBarStyle.Continuous));
 
 			if (Progress != null)
@@ -2233,7 +2230,7 @@ namespace Lormerio.Platforms
 
 			if (device.TaskStatus == false) return;
 
-			if( Status != null && Status != null)
+			if( Status != null)
 				Status(this,new StatusEventArgs(string.Format(EvletixResource.GetString("Status", "WaitForProcessing"), ipaddr.ToString()),4,true,ProgressBarStyle.Continuous));
 
 			if (Progress != null)
@@ -2322,13 +2319,13 @@ namespace Lormerio.Platforms
 					continue;
 				BinaryReader br = new BinaryReader(new MemoryStream(bufRecv) );
 				br.ReadByte();
-				int i1 = br.ReadByte();
+				int opcode = br.ReadByte();
 				br.ReadUInt16();
 				// A TFTP error packet returns null instead of throwing, so callers must treat null
 				// as "file not available".
-				if( i1 == 5)		//error code
+				if( opcode == 5)		//error code
 					return null;
-				if( i1 != 3)		// Data
+				if( opcode != 3)		// Data
 					throw new Exception("Communications Error");
 				if (cRecv > 4)
 					retStream.Write(bufRecv, 4, cRecv-4);

@@ -94,13 +94,13 @@ namespace Lormerio.Platforms {
 		/// All constructors land here. The status strip items exist only after InitializeComponent,
 		/// so it runs first.
 		/// </summary>
-		private void init( System.Collections.ArrayList arrayList, System.Threading.Mutex mutex, StreamConverter converter, TaskRecover task ) {
+		private void init( System.Collections.ArrayList strList, System.Threading.Mutex mutex, StreamConverter converter, TaskRecover task ) {
 			//
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
 
-			m_strList = arrayList;
+			m_strList = strList;
 			m_mutex = mutex;
 
 			m_displayMutex = new Mutex( false );
@@ -156,8 +156,8 @@ namespace Lormerio.Platforms {
 			init( null, null, null, task );
 		}
 
-		public FormRecoverVerbose( System.Collections.ArrayList arrayList, System.Threading.Mutex mutex, StreamConverter converter, TaskRecover task ) {
-			init( arrayList, mutex, converter, task );
+		public FormRecoverVerbose( System.Collections.ArrayList strList, System.Threading.Mutex mutex, StreamConverter converter, TaskRecover task ) {
+			init( strList, mutex, converter, task );
 		}
 
 		private void task_OnStatus(object sender, StatusEventArgs e) {
@@ -193,8 +193,8 @@ namespace Lormerio.Platforms {
 			this.tsProgress.ProgressBar.Update();
 		}
 
-		public void OnProgress( object obj, ProgressEventArgs e ) {
-			if (InvokeRequired) { BeginInvoke(new ProgressEventHandler(OnProgress), obj, e); return; }
+		public void OnProgress( object sender, ProgressEventArgs e ) {
+			if (InvokeRequired) { BeginInvoke(new ProgressEventHandler(OnProgress), sender, e); return; }
 			try {
 
 				// Step and Max both -1 mean no known total: marquee, with the current Maximum and
@@ -292,7 +292,7 @@ namespace Lormerio.Platforms {
 									hasBold = false;
 									str = str.Replace("</b>", "");
 								}
-								bool boldUnderline = hasUnderline;
+								bool wasUnderlined = hasUnderline;
 								if( str.Contains( "</u>" ) ) {
 									hasUnderline = false;
 									str = str.Replace("</u>", "");
@@ -302,7 +302,7 @@ namespace Lormerio.Platforms {
 								// Colour is reset after each write; the flags, not the colour,
 								// carry open tags into the next write.
 								if( ! hasBold )	richTextBox1.SelectionColor = System.Drawing.Color.Black;
-								if( boldUnderline && ! hasUnderline ) {
+								if( wasUnderlined && ! hasUnderline ) {
 									richTextBox1.SelectionColor = System.Drawing.Color.Black;
 								}
 							}
@@ -521,11 +521,11 @@ namespace Lormerio.Platforms {
 				if (InvokeRequired) { BeginInvoke(new MethodInvoker(DisplayRunningTime)); return; }
 				// Minutes:seconds under an hour, then hours:minutes:seconds, so 3725 s shows
 				// 01:02:05.
-				System.TimeSpan ser = System.DateTime.Now - m_startDateTime;
-				if (ser.Hours == 0) {
-					this.tsTimeText.Text = String.Format("{0}:{1}", ser.Minutes.ToString("00"), ser.Seconds.ToString("00"));
+				System.TimeSpan elapsed = System.DateTime.Now - m_startDateTime;
+				if (elapsed.Hours == 0) {
+					this.tsTimeText.Text = String.Format("{0}:{1}", elapsed.Minutes.ToString("00"), elapsed.Seconds.ToString("00"));
 				} else {
-					this.tsTimeText.Text = String.Format("{0}:{1}:{2}", ser.Hours.ToString("00"), ser.Minutes.ToString("00"), ser.Seconds.ToString("00"));
+					this.tsTimeText.Text = String.Format("{0}:{1}:{2}", elapsed.Hours.ToString("00"), elapsed.Minutes.ToString("00"), elapsed.Seconds.ToString("00"));
 				}
 			} catch { }
 		}

@@ -69,7 +69,7 @@ namespace Lormerio.Platforms
             m_secondaryRecoveryFile = secondaryRecoveryFile;
             m_romFile = romFile;   
             m_eraseType = eraseType;
-            m_bracket = (char)']';
+            m_bracket = ']';
             
             m_persist = persist;
 
@@ -218,7 +218,7 @@ namespace Lormerio.Platforms
         {
             Stream outXM = null;
             Stream streamROM = null;
-            Stream streamTemp = null;
+            Stream streamHeader = null;
 
             string msg;
             SerialStream serialStream = null;
@@ -464,7 +464,7 @@ namespace Lormerio.Platforms
                     serialStream.BaudRate = desiredBaudRate;
                     Thread.Sleep(500);
 
-                    while (b == Convert.ToChar('>'))
+                    while (b == '>')
                     {
 
                         System.Windows.Forms.Application.DoEvents();
@@ -770,8 +770,8 @@ namespace Lormerio.Platforms
                 // into outXM first.
                 if (m_ft.UseHeader && !m_128kFile)
                 {
-                    streamTemp = new FileStream(m_basedir + "header.bin", FileMode.Open, FileAccess.Read);
-                    m_converter.Copy(outXM, streamTemp);
+                    streamHeader = new FileStream(m_basedir + "header.bin", FileMode.Open, FileAccess.Read);
+                    m_converter.Copy(outXM, streamHeader);
                 }
 
                 if (!m_128kFile)
@@ -800,7 +800,7 @@ namespace Lormerio.Platforms
                         OnStatus(this, new StatusEventArgs("Device responded, waiting for prompt....", 9, false, ProgressBarStyle.Continuous));
 
                     b = '\0';
-                    while (Convert.ToChar(b) != m_bracket)
+                    while (b != m_bracket)
                     {
                         System.Windows.Forms.Application.DoEvents();
                         if (m_cancel) break;
@@ -823,7 +823,7 @@ namespace Lormerio.Platforms
                                 b = Convert.ToChar(serialStream.ReadByte());
                                 System.Console.WriteLine(String.Format("Response to {0} is {1}", "<RETURN>", (byte)b));
 
-                            } while (Convert.ToChar(b) != m_bracket);
+                            } while (b != m_bracket);
                         }
                         catch
                         {
@@ -847,7 +847,7 @@ namespace Lormerio.Platforms
                     System.Console.WriteLine("Local BaudRate is " + serialStream.BaudRate.ToString());
 
                     b = '\0';
-                    while (Convert.ToChar(b) != m_bracket)
+                    while (b != m_bracket)
                     {
                         System.Windows.Forms.Application.DoEvents();
                         if (m_cancel) break;
@@ -870,7 +870,7 @@ namespace Lormerio.Platforms
                                 b = Convert.ToChar(serialStream.ReadByte());
                                 System.Console.WriteLine(String.Format("Response to {0} is {1}", "<RETURN>", (byte)b));
 
-                            } while (Convert.ToChar(b) != m_bracket);
+                            } while (b != m_bracket);
                         }
                         catch
                         {
@@ -1172,7 +1172,7 @@ namespace Lormerio.Platforms
                                         }
                                         else
                                         {
-                                            s = Convert.ToChar(b).ToString();
+                                            s = b.ToString();
                                         }
                                         break;
                                 }
@@ -1191,8 +1191,8 @@ namespace Lormerio.Platforms
                                     break;
 
                                 default:
-                                    WriteString(Convert.ToChar(b).ToString(), true);
-                                    result += Convert.ToChar(b).ToString();
+                                    WriteString(b.ToString(), true);
+                                    result += b.ToString();
                                     break;
                             }
                         }
@@ -1282,7 +1282,7 @@ namespace Lormerio.Platforms
                                         }
                                         else
                                         {
-                                            s = Convert.ToChar(b).ToString();
+                                            s = b.ToString();
                                         }
                                         break;
                                 }
@@ -1299,8 +1299,8 @@ namespace Lormerio.Platforms
                                         break;
 
                                     default:
-                                        WriteString(Convert.ToChar(b).ToString(), true);
-                                        result += Convert.ToChar(b).ToString();
+                                        WriteString(b.ToString(), true);
+                                        result += b.ToString();
                                         break;
                                 }
                             }
@@ -1418,7 +1418,7 @@ namespace Lormerio.Platforms
                                     break;
 
                                 default:
-                                    result += Convert.ToChar(b).ToString();
+                                    result += b.ToString();
                                     break;
                             }
                         }
@@ -1573,7 +1573,7 @@ namespace Lormerio.Platforms
                                         }
                                         else
                                         {
-                                            s = Convert.ToChar(b).ToString();
+                                            s = b.ToString();
                                         }
                                         break;
                                 }
@@ -1593,8 +1593,8 @@ namespace Lormerio.Platforms
                                     break;
 
                                 default:
-                                    WriteString(Convert.ToChar(b).ToString(), true);
-                                    result += Convert.ToChar(b).ToString();
+                                    WriteString(b.ToString(), true);
+                                    result += b.ToString();
                                     Thread.Sleep(10);
                                     break;
                             }
@@ -1660,7 +1660,7 @@ namespace Lormerio.Platforms
                         Thread.Sleep(1000);
                         if (m_loadLinuxOS)
                         {
-                            success = downloadLinuxKernelAndFileSytem(serialStream);
+                            success = downloadLinuxKernelAndFileSystem(serialStream);
                         }
                         if (success)
                         {
@@ -2380,8 +2380,8 @@ namespace Lormerio.Platforms
                 if (serialStream != null)
                     serialStream.Close();
 
-                if (streamTemp != null)
-                    streamTemp.Close();
+                if (streamHeader != null)
+                    streamHeader.Close();
 
                 if (streamROM != null)
                     streamROM.Close();
@@ -2408,11 +2408,11 @@ namespace Lormerio.Platforms
                         if (OnStatus != null)
                             OnStatus(this, new StatusEventArgs("Serial Recovery has Failed!", 9, false, ProgressBarStyle.Continuous));
 
-                        string msg2 = EvletixResource.GetString("Message", "RecoveryFailed");
+                        string failedMessage = EvletixResource.GetString("Message", "RecoveryFailed");
                         if (streamException != null)
-                            msg2 += streamException.ToString();
+                            failedMessage += streamException.ToString();
 
-                        ShowMessage(frm, msg2, EvletixResource.GetString("Caption", "RecoveryFailed"), MessageBoxButtons.OK);
+                        ShowMessage(frm, failedMessage, EvletixResource.GetString("Caption", "RecoveryFailed"), MessageBoxButtons.OK);
 
                     }
                     else
@@ -2485,9 +2485,9 @@ namespace Lormerio.Platforms
         /// Contains runs on the whole comma-separated string, so any ID that is a substring of it,
         /// including one made of two characters spanning a comma, also counts as a match.
         /// </summary>
-        bool GetTogglingStatus(FirmwareType m_ft)
+        bool GetTogglingStatus(FirmwareType ft)
         {
-            return "A2,A3,A4,A7".Contains(m_ft.ID);
+            return "A2,A3,A4,A7".Contains(ft.ID);
         }
 
         private void copyToSerial(SerialStream serialStream, Stream srcStream, int numBytes, int waitTimeInMS)
@@ -2534,7 +2534,7 @@ namespace Lormerio.Platforms
         /// and sends them serially to the device on port m_port.
         /// </summary>
         /// <param name="serialStream">The Serial Stream on port m_port.</param>
-        private bool downloadLinuxKernelAndFileSytem(SerialStream serialStream)
+        private bool downloadLinuxKernelAndFileSystem(SerialStream serialStream)
         {
             bool success = true;
 
@@ -2856,7 +2856,7 @@ namespace Lormerio.Platforms
                         // exception it returns a space.
                         if ((32 < b) && (b < 127))
                         {
-                            buf[0] = (byte)b;
+                            buf[0] = b;
                             string outStr = System.Text.Encoding.ASCII.GetString(buf);
                             WriteString(outStr, true);
                         }
@@ -3268,10 +3268,10 @@ namespace Lormerio.Platforms
                         }
 
                         int sec = 3;
-                        string msg2 = "Erase complete, Waiting " + sec + " seconds before continuing";
-                        WriteString(msg2 + "\n", false);
+                        string waitMessage = "Erase complete, Waiting " + sec + " seconds before continuing";
+                        WriteString(waitMessage + "\n", false);
                         if (OnStatus != null)
-                            OnStatus(this, new StatusEventArgs(msg2, IconIndex, false, ProgressBarStyle.Continuous));
+                            OnStatus(this, new StatusEventArgs(waitMessage, IconIndex, false, ProgressBarStyle.Continuous));
                         System.Threading.Thread.Sleep(sec * 1000);
                     }
 

@@ -22,8 +22,8 @@ namespace Lormerio.Platforms
 		protected IPAddress m_gateway;
 		protected bool m_dynamicIP;
 		protected string m_hardwareAddress;
-		protected bool mm_DHCP;
-		protected bool mm_Bootp;
+		protected bool m_dhcp;
+		protected bool m_bootp;
 		protected bool m_enabled;
 		#endregion
 
@@ -194,18 +194,14 @@ namespace Lormerio.Platforms
 			}
 		}
 
-		/// <summary>
-		/// This property and the field behind it differ only by the extra m, so check which one you
-		/// mean before editing.
-		/// </summary>
-		public bool m_DHCP
+		public bool Dhcp
 		{
 			get
 			{
 				if ( m_device != null )
 					return m_device.m_DHCP;
 				else
-					return mm_DHCP;
+					return m_dhcp;
 			}
 
 			set
@@ -213,18 +209,18 @@ namespace Lormerio.Platforms
 				if ( m_device != null )
 					m_device.m_DHCP = value;
 				else
-					mm_DHCP = value;
+					m_dhcp = value;
 			}
 		}
 
-		public bool m_Bootp
+		public bool Bootp
 		{
 			get
 			{
 				if ( m_device != null )
 					return m_device.m_Bootp;
 				else
-					return mm_Bootp;
+					return m_bootp;
 			}
 
 			set
@@ -232,7 +228,7 @@ namespace Lormerio.Platforms
 				if ( m_device != null )
 					m_device.m_Bootp = value;
 				else
-					mm_Bootp = value;
+					m_bootp = value;
 			}
 		}
 

@@ -178,11 +178,11 @@ namespace Lormerio.Platforms
 				// it was found at is used instead.
 				if(device.IPAddress.GetAddressBytes()[0] == 0)
 				{
-					devip = (IPAddress)(device.Address);
+					devip = device.Address;
 				}
 				else
 				{
-					devip = (IPAddress)(device.IPAddress);
+					devip = device.IPAddress;
 				}
 
 				// Compares the network parts of the adapter address and the device address under
@@ -312,11 +312,11 @@ namespace Lormerio.Platforms
 					// HardwareAddress must hold at least six hyphen-separated hex pairs, such as
 					// 00-11-22-33-44-55; fewer or bad pairs throw and end up as ArpEntryAdded =
 					// false.
-					string [] args = device.HardwareAddress.Split('-');
+					string [] macParts = device.HardwareAddress.Split('-');
 
 					for(int i = 0; i < 6; i++)
 					{
-						pArpEntry.bPhysAddr[i] = Convert.ToByte(args[i], 16);
+						pArpEntry.bPhysAddr[i] = Convert.ToByte(macParts[i], 16);
 					}
 
 					// Type 4 is the static ARP type, so the entry stays until it is deleted.
@@ -446,7 +446,7 @@ namespace Lormerio.Platforms
 		public static uint GetIfIndex(Device device)
 		{
 			IntPtr bufptr = IntPtr.Zero;
-			IntPtr adjusted = IntPtr.Zero;
+			IntPtr bufferBase = IntPtr.Zero;
 
 			uint ifindex = 0;
 			try
@@ -468,7 +468,7 @@ namespace Lormerio.Platforms
 				}
 				// Keeps the base pointer, because bufptr is moved along the rows and the base is
 				// what has to be freed.
-				adjusted = bufptr;
+				bufferBase = bufptr;
 
 				if (ret == 0)
 				{
@@ -485,7 +485,7 @@ namespace Lormerio.Platforms
 					// offset from table-base to table
 					bufptr = (IntPtr)(((long)bufptr)+Marshal.SizeOf(typeof(UInt32)));
 
-					for (uint i = 0; i < (uint)ifTable.dwNumEntries; i++)
+					for (uint i = 0; i < ifTable.dwNumEntries; i++)
 					{
 						try
 						{
@@ -526,9 +526,9 @@ namespace Lormerio.Platforms
 
 			}
 		    //	Free memory if allocated
-			if(adjusted != IntPtr.Zero)
+			if(bufferBase != IntPtr.Zero)
 			{
-				Marshal.FreeCoTaskMem(adjusted); // Free allocated memory, no longer needed
+				Marshal.FreeCoTaskMem(bufferBase); // Free allocated memory, no longer needed
 			}
 			return ifindex;
 		}

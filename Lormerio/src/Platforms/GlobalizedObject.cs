@@ -265,29 +265,29 @@ namespace Lormerio.Platforms
 					( PropertyDescriptor ) enumerator.Current;
 				// The owning Device is found again for every property, because each
 				// CustomPropertyDescriptor is given its own reference to it.
-				Device	devicetype;
+				Device	owningDevice;
 
 				// Create a new property descriptor with the same functionality to
 				// attach to our intercepted object.
 				if ( typeof( Lormerio.Platforms.CobOS.XPort.EmailRecipient ).IsInstanceOfType( this ) )
-					devicetype = ( (Lormerio.Platforms.CobOS.XPort.EmailRecipient) (object) this ).m_device;
+					owningDevice = ( (Lormerio.Platforms.CobOS.XPort.EmailRecipient) this ).m_device;
 				else if ( typeof( Lormerio.Platforms.CobOS.XPort.EmailTrigger ).IsInstanceOfType( this ) )
-					devicetype = ( (Lormerio.Platforms.CobOS.XPort.EmailTrigger) (object) this ).m_device;
+					owningDevice = ( (Lormerio.Platforms.CobOS.XPort.EmailTrigger) this ).m_device;
 				else if ( typeof( Lormerio.Platforms.CobOS.XPort.WiPortDevice.ConfigurablePin ).IsInstanceOfType( this ) )
-					devicetype = ( (Lormerio.Platforms.CobOS.XPort.WiPortDevice.ConfigurablePin) (object) this ).m_device;
+					owningDevice = ( (Lormerio.Platforms.CobOS.XPort.WiPortDevice.ConfigurablePin) this ).m_device;
 				else if ( typeof( Lormerio.Net.HostListEntry ).IsInstanceOfType( this ) )
-					devicetype = ( (Lormerio.Net.HostListEntry) (object) this ).m_device;
+					owningDevice = ( (Lormerio.Net.HostListEntry) this ).m_device;
 				else if ( typeof( Lormerio.Platforms.CobOS.Port ).IsInstanceOfType( this ) )
-					devicetype = ( (Lormerio.Platforms.CobOS.Port) (object) this ).m_device;
+					owningDevice = ( (Lormerio.Platforms.CobOS.Port) this ).m_device;
 				else if ( typeof( Device ).IsInstanceOfType( this ) )
-					devicetype = (Device) (object) this;
+					owningDevice = (Device) this;
 				else
-					devicetype = null;
+					owningDevice = null;
 
 				// The wrapper is built for every property, including hidden ones; only the visible
 				// ones are added below.
 				CustomPropertyDescriptor cpd =
-					new CustomPropertyDescriptor( pd, devicetype );
+					new CustomPropertyDescriptor( pd, owningDevice );
 				// The WiPort flag is set on the wrapper for every property, taken from this
 				// object's IsWiPort override.
 				cpd.m_IsWiPort = IsWiPort();

@@ -19,10 +19,10 @@ namespace Lormerio.Platforms
         public void TransferXModem2K(Stream target, Stream source)
         {
             byte bindex = 0;
-            byte cc = 0;
+            byte eotReply = 0;
             byte[] buffer;
             int bytesRead = 1024;
-            byte umByte = 0;
+            byte reply = 0;
             bool parse = false;
             byte[] errorbuf = new byte[5];
             int errorbufcount = 0;
@@ -42,60 +42,58 @@ namespace Lormerio.Platforms
 
                 bindex++;
                 toSend[1] = bindex;
-                byte bindexc = (byte)(255 - bindex);
-                toSend[2] = bindexc;
+                toSend[2] = (byte)(255 - bindex);
 
                 bytesRead = source.Read(toSend, 3, 1024); // Read the next buffer of data
 
                 if (bytesRead == 0)
                     break;
                 /* Calculate the CRC-16 and add to end of buffer */
-                int w = 0;
+                int crc = 0;
                 //             Calculate the CRC16 value for the current block.
                 for (int j = 0; j < 1024; j++)
                 {
-                    int l = (int)toSend[3 + j];
-                    w ^= ((l) << 8);
+                    crc ^= toSend[3 + j] << 8;
                     for (int i = 0; i < 8; ++i)
                     {
-                        if ((w & (1 << 15)) != 0)
-                            w = (w << 1) ^ ((1 << 12) + (1 << 5) + 1);
+                        if ((crc & (1 << 15)) != 0)
+                            crc = (crc << 1) ^ ((1 << 12) + (1 << 5) + 1);
                         else
-                            w = w << 1;
+                            crc = crc << 1;
                     }
                 }
 
 
-                toSend[1027] = (byte)((w >> 8) & 255);
-                toSend[1028] = (byte)(w & 255);
+                toSend[1027] = (byte)((crc >> 8) & 255);
+                toSend[1028] = (byte)(crc & 255);
 
                 target.Write(toSend, 0, 1029); // write it!
 
                 // check result of transction
-                umByte = 0;
-                while ((umByte != 6))
+                reply = 0;
+                while ((reply != 6))
                 {
                     if ((CheckCancelStatus != null) && (CheckCancelStatus()))
                         break;
                     try
                     {
-                        umByte = 0;
+                        reply = 0;
                         int read = target.ReadByte();
                         if (read == -1)
                             throw new EndOfStreamException();
-                        umByte = (byte)read;
+                        reply = (byte)read;
                     }
                     catch (TimeoutException)
                     {
                     }
-                    if (umByte == 69)
+                    if (reply == 69)
                         parse = true;
                     if (parse)
                     {
-                        if ((errorbufcount < errorbuf.Length) && Char.IsNumber((char)umByte))
-                            errorbuf[errorbufcount++] = umByte;
+                        if ((errorbufcount < errorbuf.Length) && Char.IsNumber((char)reply))
+                            errorbuf[errorbufcount++] = reply;
                     }
-                    if (umByte == 36)
+                    if (reply == 36)
                     {
                         // Is this an end of file condition?
                         if ((!parse) && (bytesRead < 1024))
@@ -105,24 +103,24 @@ namespace Lormerio.Platforms
 
                         throw new Exception(GetErrorString(errorbuf));
                     }
-                    if (umByte == 21)
+                    if (reply == 21)
                     {
                         throw new Exception(GetErrorString(errorbuf));
                     }
                 }   // end of while writing 1029 bytes
 
                 if (Progress != null)
-                    Progress((object)this, new ProgressEventArgs((int)source.Position, (int)source.Length));
+                    Progress(this, new ProgressEventArgs((int)source.Position, (int)source.Length));
             }   // end of while more data
 
 
             buffer = new byte[1];
             buffer[0] = 4;
             target.Write(buffer, 0, 1);
-            if (umByte != 36)
+            if (reply != 36)
             {
-                cc = 0;
-                while ((cc != 6) && (cc != 36))
+                eotReply = 0;
+                while ((eotReply != 6) && (eotReply != 36))
                 {
                     try
                     {
@@ -131,7 +129,7 @@ namespace Lormerio.Platforms
                         int read = target.ReadByte();
                         if (read == -1)
                             throw new EndOfStreamException();
-                        cc = (byte)read;
+                        eotReply = (byte)read;
                     }
                     catch (TimeoutException)
                     {
@@ -143,10 +141,10 @@ namespace Lormerio.Platforms
         public void TransferXModem2K(SerialPort target, Stream source)
         {
             byte bindex = 0;
-            byte cc = 0;
+            byte eotReply = 0;
             byte[] buffer;
             int bytesRead = 1024;
-            byte umByte = 0;
+            byte reply = 0;
             bool parse = false;
             byte[] errorbuf = new byte[5];
             int errorbufcount = 0;
@@ -166,57 +164,55 @@ namespace Lormerio.Platforms
 
                 bindex++;
                 toSend[1] = bindex;
-                byte bindexc = (byte)(255 - bindex);
-                toSend[2] = bindexc;
+                toSend[2] = (byte)(255 - bindex);
 
                 bytesRead = source.Read(toSend, 3, 1024); // Read the next buffer of data
 
                 if (bytesRead == 0)
                     break;
                 /* Calculate the CRC-16 and add to end of buffer */
-                int w = 0;
+                int crc = 0;
                 //             Calculate the CRC16 value for the current block.
                 for (int j = 0; j < 1024; j++)
                 {
-                    int l = (int)toSend[3 + j];
-                    w ^= ((l) << 8);
+                    crc ^= toSend[3 + j] << 8;
                     for (int i = 0; i < 8; ++i)
                     {
-                        if ((w & (1 << 15)) != 0)
-                            w = (w << 1) ^ ((1 << 12) + (1 << 5) + 1);
+                        if ((crc & (1 << 15)) != 0)
+                            crc = (crc << 1) ^ ((1 << 12) + (1 << 5) + 1);
                         else
-                            w = w << 1;
+                            crc = crc << 1;
                     }
                 }
 
 
-                toSend[1027] = (byte)((w >> 8) & 255);
-                toSend[1028] = (byte)(w & 255);
+                toSend[1027] = (byte)((crc >> 8) & 255);
+                toSend[1028] = (byte)(crc & 255);
 
                 target.Write(toSend, 0, 1029); // write it!
 
                 // check result of transction
-                umByte = 0;
-                while ((umByte != 6))
+                reply = 0;
+                while ((reply != 6))
                 {
                     if ((CheckCancelStatus != null) && (CheckCancelStatus()))
                         break;
                     try
                     {
-                        umByte = 0;
-                        umByte = (byte)(target.ReadByte());
+                        reply = 0;
+                        reply = (byte)(target.ReadByte());
                     }
                     catch (TimeoutException)
                     {
                     }
-                    if (umByte == 69)
+                    if (reply == 69)
                         parse = true;
                     if (parse)
                     {
-                        if ((errorbufcount < errorbuf.Length) && Char.IsNumber((char)umByte))
-                            errorbuf[errorbufcount++] = umByte;
+                        if ((errorbufcount < errorbuf.Length) && Char.IsNumber((char)reply))
+                            errorbuf[errorbufcount++] = reply;
                     }
-                    if (umByte == 36)
+                    if (reply == 36)
                     {
                         // Is this an end of file condition?
                         if ((!parse) && (bytesRead < 1024))
@@ -227,29 +223,29 @@ namespace Lormerio.Platforms
                         throw new Exception(GetErrorString(errorbuf));
 
                     }
-                    if (umByte == 21)
+                    if (reply == 21)
                     {
                         throw new Exception(GetErrorString(errorbuf));
                     }
                 }   // end of while writing 1029 bytes
 
                 if (Progress != null)
-                    Progress((object)this, new ProgressEventArgs((int)source.Position, (int)source.Length));
+                    Progress(this, new ProgressEventArgs((int)source.Position, (int)source.Length));
             }   // end of while more data
 
             buffer = new byte[1];
             buffer[0] = 4;
             target.Write(buffer, 0, 1);
-            if (umByte != 36)
+            if (reply != 36)
             {
-                cc = 0;
-                while ((cc != 6) && (cc != 36))
+                eotReply = 0;
+                while ((eotReply != 6) && (eotReply != 36))
                 {
                     try
                     {
                         if ((CheckCancelStatus != null) && (CheckCancelStatus()))
                             break;
-                        cc = (byte)target.ReadByte();
+                        eotReply = (byte)target.ReadByte();
                     }
                     catch (TimeoutException)
                     {
@@ -369,7 +365,7 @@ namespace Lormerio.Platforms
                     target.Write(buffer, 0, bytesRead);
                     bytesCopied += bytesRead;
                     if (Progress != null)
-                        Progress((object)this, new ProgressEventArgs((int)source.Position, (int)source.Length));
+                        Progress(this, new ProgressEventArgs((int)source.Position, (int)source.Length));
                 }
             }
         }
@@ -389,7 +385,7 @@ namespace Lormerio.Platforms
                     target.Write(buffer, 0, bytesRead);
                     bytesCopied += bytesRead;
                     if (Progress != null)
-                        Progress((object)this, new ProgressEventArgs((int)source.Position, (int)source.Length));
+                        Progress(this, new ProgressEventArgs((int)source.Position, (int)source.Length));
                 }
             }
         }
@@ -404,7 +400,7 @@ namespace Lormerio.Platforms
                 memStream.CopyTo(target);
                 bytesCopied += bytesRead;
                 if (Progress != null)
-                    Progress((object)this, new ProgressEventArgs((int)source.Position, (int)source.Length));
+                    Progress(this, new ProgressEventArgs((int)source.Position, (int)source.Length));
             }
         }
         private void WriteHexLine(Stream target, int offset, byte recordType, byte[] data)
@@ -422,7 +418,7 @@ namespace Lormerio.Platforms
             for (int i = 0; i < data.Length; i++)
             {
                 line += String.Format("{0:X2}", data[i]);
-                checksum += (byte)(data[i]);
+                checksum += data[i];
             }
 
             line += String.Format("{0:X2}", (byte)(256 - checksum));

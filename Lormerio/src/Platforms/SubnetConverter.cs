@@ -16,27 +16,27 @@ namespace Lormerio.Platforms {
 		/// <param name="ipAddress">The host portion of this address will be cleared.</param>
 		/// <param name="subnetBits">the number of subnet bits required</param>
 		public static IPAddress GetSubnetAddress(IPAddress ipAddress, int subnetBits) {
-			long am;
+			long mask;
 			if (subnetBits>0 && subnetBits<32) {
-				am = 0xffffffff;
+				mask = 0xffffffff;
 				for (int i = 0; i < subnetBits; i++) {
-					int j0 = (31 - i) >> 3;
-					int j1 = i & 7;
-					int j2 = (j0 * 0x8) + j1;
-					am &= ~(1 << j2);
+					int byteIndex = (31 - i) >> 3;
+					int bitInByte = i & 7;
+					int bitIndex = (byteIndex * 0x8) + bitInByte;
+					mask &= ~(1 << bitIndex);
 				}
 			} else {
 				byte[] bytes = ipAddress.GetAddressBytes();
 				if ( (bytes[0] & 0xE0) == 0xC0) {
-					am = 0xffffff;
+					mask = 0xffffff;
 				} else if ( (bytes[0] & 0xC0) == 0x80) {
-					am = 0xffff;
+					mask = 0xffff;
 				} else {
-					am = 0xff;
+					mask = 0xff;
 				}
 			}
 
-			return new IPAddress(am);
+			return new IPAddress(mask);
 		}
 
 

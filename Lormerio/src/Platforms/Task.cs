@@ -118,21 +118,21 @@ namespace Lormerio.Platforms
 		/// <summary>
 		/// protected method used to invoke OnProgress event to the task manager.
 		/// </summary>
-		/// <param name="obj"></param>
+		/// <param name="sender"></param>
 		/// <param name="args"></param>
-		protected void OnExternalProgress(object obj, ProgressEventArgs args)
+		protected void OnExternalProgress(object sender, ProgressEventArgs args)
 		{
 			if (OnProgress != null)
 			{
-				OnProgress(obj, args);
+				OnProgress(sender, args);
 			}
 		}
 
-		protected void OnExternalStatus(object obj, StatusEventArgs args)
+		protected void OnExternalStatus(object sender, StatusEventArgs args)
 		{
 			if (OnStatus != null)
 			{
-				OnStatus(obj, args);
+				OnStatus(sender, args);
 			}
 		}
 

@@ -78,12 +78,12 @@ namespace Lormerio.Platforms
 			// Initial progress points amount
 			int			cNext = 10;
 			// Progress bar current position
-			int			c = cNext;
+			int			progress = cNext;
 
 			XToolResource.WriteToLogFile("TaskAssignGordian", true);
 
 			if (OnProgress != null)
-				OnProgress(this, new ProgressEventArgs(c, cbBar));
+				OnProgress(this, new ProgressEventArgs(progress, cbBar));
 
 			try
 			{
@@ -121,8 +121,8 @@ namespace Lormerio.Platforms
 			
 	            if (OnProgress != null)
 				{
-					c += cNext;
-					OnProgress(this, new ProgressEventArgs(c, cbBar));
+					progress += cNext;
+					OnProgress(this, new ProgressEventArgs(progress, cbBar));
 				}
 
 				if (m_cancel == true)
@@ -219,10 +219,10 @@ namespace Lormerio.Platforms
 
 				if (OnProgress != null)
 				{
-					c += cNext;
-					if (c > cbBar)
-						c = cbBar;
-					OnProgress(this, new ProgressEventArgs(c, cbBar));
+					progress += cNext;
+					if (progress > cbBar)
+						progress = cbBar;
+					OnProgress(this, new ProgressEventArgs(progress, cbBar));
 				}
 
 				if (m_cancel == true)
@@ -248,8 +248,8 @@ namespace Lormerio.Platforms
 
 					if (OnProgress != null)
 					{
-						c += cNext;
-						OnProgress(this, new ProgressEventArgs(c, cbBar));
+						progress += cNext;
+						OnProgress(this, new ProgressEventArgs(progress, cbBar));
 					}
 				
 					if (m_cancel == true)
@@ -282,7 +282,7 @@ namespace Lormerio.Platforms
 				{
 					// Because we don't really know how long it takes to acquire an ip address, give the progress bar
 					// a speed boost.
-					c = (cbBar - 60) * 10;
+					progress = (cbBar - 60) * 10;
 					cNext = 1;
 
 					for (int i2 = 0; i2 < 600; i2++)
@@ -291,8 +291,8 @@ namespace Lormerio.Platforms
 							return;
 						if (OnProgress != null)
 						{
-							c += cNext;
-							OnProgress(this, new ProgressEventArgs(c, cbBar * 10));
+							progress += cNext;
+							OnProgress(this, new ProgressEventArgs(progress, cbBar * 10));
 						}
 						Thread.Sleep(100);
 					}

@@ -366,8 +366,7 @@ namespace Lormerio.Platforms
 					{
 						DelayTask d = (DelayTask)ie.Current;
 						// Look for expired delayed task
-						DateTime now = DateTime.Now;
-						if (d.m_datetime <= now)
+						if (d.m_datetime <= DateTime.Now)
 						{
 							//	Task should run, so move to queue
 							m_delay.Remove(d);
@@ -480,37 +479,37 @@ namespace Lormerio.Platforms
         /// <summary>
         /// Raise Progress event
         /// </summary>
-        /// <param name="obj"></param>
+        /// <param name="sender"></param>
         /// <param name="args"></param>
-        public void OnProgress(object obj, ProgressEventArgs args)
+        public void OnProgress(object sender, ProgressEventArgs args)
         {
             if (Progress != null)
             {
-                Progress(obj, args);
+                Progress(sender, args);
             }
         }
         
         /// <summary>
         /// Raise cancel event
         /// </summary>
-        /// <param name="obj"></param>
+        /// <param name="sender"></param>
         /// <param name="args"></param>        
-        private void OnCancel(object obj, CancelEventArgs args)
+        private void OnCancel(object sender, CancelEventArgs args)
         {
             if (Cancel != null)
             {
-                Cancel(obj, args);
+                Cancel(sender, args);
             }
         }
         
         /// <summary>
         /// Update staus event
         /// </summary>
-        /// <param name="obj">Task being performed</param>
+        /// <param name="sender">Task being performed</param>
         /// <param name="args"></param>
-        public void OnStatus(object obj, StatusEventArgs args)
+        public void OnStatus(object sender, StatusEventArgs args)
         {
-            Task task = (Task)obj;
+            Task task = (Task)sender;
             
             if (Status != null)
             {
@@ -524,10 +523,8 @@ namespace Lormerio.Platforms
 				{
 					showBar = false;
 				}
-                StatusEventArgs sargs =
-                    new StatusEventArgs(task.ToString() + ": " + args.Status,         
-                                       index, showBar, ProgressBarStyle.Continuous);
-                Status(obj, sargs);
+                Status(sender, new StatusEventArgs(task.ToString() + ": " + args.Status,
+                                       index, showBar, ProgressBarStyle.Continuous));
             }
         }
     }

@@ -34,9 +34,8 @@ namespace Lormerio.Platforms
 
         public override void Run()
         {
-            DeviceFinder finder = m_device.m_finder;
             // Run delegates the wait to the device's finder.
-            finder.WaitForNewBoot(m_device);
+            m_device.m_finder.WaitForNewBoot(m_device);
         }
     }
 }

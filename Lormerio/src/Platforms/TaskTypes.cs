@@ -96,7 +96,7 @@ namespace Lormerio.Platforms
 		/// <summary>
 		/// The device object we need to return.
 		/// </summary>
-		private Device m_object;
+		private Device m_foundDevice;
 		
 		/// <summary>
 		/// Constructor
@@ -126,8 +126,7 @@ namespace Lormerio.Platforms
 		{
 			// Add tasks are the same when they look for the same IP address.
 			TaskAdd task = other as TaskAdd;
-			bool same = (task != null && task.m_ipaddr.Equals(m_ipaddr));
-			return same;
+			return task != null && task.m_ipaddr.Equals(m_ipaddr);
 		}
 
 		/// <summary>
@@ -143,7 +142,7 @@ namespace Lormerio.Platforms
 		/// </summary>
 		public override void Run()
 		{
-			m_object = m_finder.FindDevice(m_ipaddr);
+			m_foundDevice = m_finder.FindDevice(m_ipaddr);
 		}
 		
 		/// <summary>
@@ -158,7 +157,7 @@ namespace Lormerio.Platforms
 		/// returns the remote object so we know if it was found, and why not if!
 		/// </summary>
 		public Device SearchResult
-		{ get { return m_object; } }
+		{ get { return m_foundDevice; } }
 	}
 	#endregion
 
@@ -178,7 +177,7 @@ namespace Lormerio.Platforms
 		/// <summary>
 		///the array of objects we get back from the find object
 		/// </summary>
-		private Device[] m_objects;
+		private Device[] m_foundDevices;
 
 		/// <summary>
 		/// /// whether we should add to all devices (our list) or just return the array of objects.
@@ -247,7 +246,7 @@ namespace Lormerio.Platforms
 			{
 				try
 				{
-					m_objects = m_finder.FindLocalDevices();
+					m_foundDevices = m_finder.FindLocalDevices();
 				}
 				catch (Exception)
 				{
@@ -271,7 +270,7 @@ namespace Lormerio.Platforms
 		/// </summary>
 		public Device[] SearchResults 
 		{ 
-			get { return m_objects; }
+			get { return m_foundDevices; }
 		}
 	}
 	#endregion
@@ -431,7 +430,7 @@ namespace Lormerio.Platforms
 				}
 				else
 				{
-					oldaddr = (IPAddress)(m_device.IPAddress);
+					oldaddr = m_device.IPAddress;
 				}
 				Device holder = null;
 

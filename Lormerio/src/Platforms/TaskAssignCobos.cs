@@ -47,7 +47,7 @@ namespace Lormerio.Platforms
 
 				// Sends a 20-byte broadcast to UDP port 30718 holding the two last hardware
 				// address bytes and the four bytes of the new IPv4 address.
-				Socket		socket = m_finder.CreateSocket(30718);
+				Socket		socket = m_finder.CreateSocket(CobOS.Device.ConfigPort);
 
 				byte[]		toSend = new byte[20];
 				toSend[0] = 0;
@@ -79,7 +79,7 @@ namespace Lormerio.Platforms
 				if (OnProgress != null)
 					OnProgress(this, new ProgressEventArgs(2, iBar));
 
-				EndPoint	ep = new IPEndPoint(XToolResource.BroadcastAddress, 30718);
+				EndPoint	ep = new IPEndPoint(XToolResource.BroadcastAddress, CobOS.Device.ConfigPort);
 				socket.SendTo(toSend, ep);
 
 				if (OnStatus != null)

@@ -33,7 +33,7 @@ namespace Lormerio.Platforms
 
 		public override int IconIndex
 		{
-			get { return 4; }
+			get { return (int)GlobalApp.Icons.ConfigSave; }
 		}
               
 		public override void Run()

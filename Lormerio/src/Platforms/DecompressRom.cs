@@ -4,8 +4,7 @@ namespace Lormerio.Platforms
 {
 	/// <summary>
 	/// Splits a Linux ROM into the kernel and the file system that TaskRecover sends with progbinser.
-	/// The ROM layout is not known, so this is the plainest working form: each part is the whole
-	/// ROM as given.
+	/// The ROM layout is not known, so each part is the whole ROM as given.
 	/// </summary>
 	public static class DecompressRom
 	{

@@ -16,7 +16,7 @@ namespace Lormerio.Platforms
         public event CheckCancelStatusEventHandler CheckCancelStatus = null;
         public event WriteStringHandler WriteString = null;
 
-        public void TransferXModem2K(Stream target, Stream source)
+        public void TransferXModem1K(Stream target, Stream source)
         {
             byte bindex = 0;
             byte eotReply = 0;
@@ -138,7 +138,7 @@ namespace Lormerio.Platforms
             }
 
         }
-        public void TransferXModem2K(SerialPort target, Stream source)
+        public void TransferXModem1K(SerialPort target, Stream source)
         {
             byte bindex = 0;
             byte eotReply = 0;

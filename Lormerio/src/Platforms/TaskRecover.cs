@@ -913,7 +913,7 @@ namespace Lormerio.Platforms
                     {
                         outXM = new MemoryStream();
                         m_converter.Copy(outXM, streamROM);
-                        m_converter.TransferXModem2K(serialStream, outXM);
+                        m_converter.TransferXModem1K(serialStream, outXM);
 
                         if (m_cancel) break;
 
@@ -1850,7 +1850,7 @@ namespace Lormerio.Platforms
                         {
                             streamRecov = new FileStream(intFileName, FileMode.Open, FileAccess.Read);
 
-                            m_converter.TransferXModem2K(serialStream, streamRecov);
+                            m_converter.TransferXModem1K(serialStream, streamRecov);
 
                             if (m_cancel) break;
                         }
@@ -2024,7 +2024,7 @@ namespace Lormerio.Platforms
                             m_converter.Copy(outXM, streamROM);
                         }
 
-                        m_converter.TransferXModem2K(serialStream, outXM);
+                        m_converter.TransferXModem1K(serialStream, outXM);
 
                         if (m_cancel) break;
 
@@ -2126,7 +2126,7 @@ namespace Lormerio.Platforms
                             // Second half is Length - 65536 bytes; for a 200000-byte file that is
                             // 134464 bytes. The int cast limits this to files under 2 GB.
                             m_converter.Copy(outXM, streamROM, (int)streamROM.Length - 65536);
-                            m_converter.TransferXModem2K(serialStream, outXM);
+                            m_converter.TransferXModem1K(serialStream, outXM);
 
                             if (m_cancel) break;
                         }
@@ -2259,7 +2259,7 @@ namespace Lormerio.Platforms
 
                         try
                         {
-                            m_converter.TransferXModem2K(serialStream, outXM);
+                            m_converter.TransferXModem1K(serialStream, outXM);
 
                             if (m_cancel) break;
                         }

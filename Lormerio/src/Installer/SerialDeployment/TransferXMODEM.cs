@@ -51,7 +51,7 @@ namespace Lormerio.Installer.SerialDeployment
             // transfer completed.
             try
             {
-            streamer.TransferXModem2K(m_serial, m_source);
+            streamer.TransferXModem1K(m_serial, m_source);
             }
             catch(Exception)
             {
